@@ -1,0 +1,16 @@
+/// <summary>
+/// ANNOTATION_NONE is 0, so an unset value means no annotation.
+/// </summary>
+public enum AN_PlusBtnAnnotation : int
+{
+	ANNOTATION_NONE = 0,
+	ANNOTATION_BUBBLE = 1,
+	ANNOTATION_INLINE = 2,
+}
+public enum AN_PlusBtnSize : int
+{
+	SIZE_SMALL = 0,
+	SIZE_MEDIUM = 1,
+	SIZE_TALL = 2,
+	SIZE_STANDARD = 3,
+}
