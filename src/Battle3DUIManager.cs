@@ -178,7 +178,7 @@ public class Battle3DUIManager : Singleton<Battle3DUIManager> {
 	{
 		CardsAppearing = true;
 
-		if(Singleton<BattleManager>.Instance.currentBattleType != BattleType.PVPBattle) {
+		if(Singleton<BattleManager>.Instance.currentBattleType != BattleType.PVPCreatureBattle) {
 			SingletonPersistent<AudioManager>.Instance.cardsAppearing.Play();
 		}
 
@@ -279,7 +279,7 @@ public class Battle3DUIManager : Singleton<Battle3DUIManager> {
 			}
 		}
 
-		if(Singleton<BattleManager>.Instance.currentBattleType != BattleType.PVPBattle) {
+		if(Singleton<BattleManager>.Instance.currentBattleType != BattleType.PVPCreatureBattle) {
 			SingletonPersistent<AudioManager>.Instance.cardsAppearing.Play();
 		}
 

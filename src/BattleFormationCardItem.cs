@@ -142,7 +142,7 @@ public class BattleFormationCardItem : MonoBehaviour {
             myCreatureCardImageContainer.SetActive(false);
             myRangeBox.gameObject.SetActive(true);
             myRangeIcon.sprite = SingletonPersistent<GameManager>.Instance.rangeIconSprites[(int)myCard.range];
-            if (newCard.cardType == CardType.Card) {
+            if (newCard.cardType == CardType.Character) {
                 // The opponent's cards use collection art except in PVP battles, where both sides
                 // use battle art.
                 if (playerIndex == 0 || Singleton<BattleManager>.Instance.currentBattleType == BattleType.PVPCreatureBattle || Singleton<BattleManager>.Instance.currentBattleType == BattleType.PVPEventBattle) {
@@ -187,7 +187,7 @@ public class BattleFormationCardItem : MonoBehaviour {
     }
     public void ChangeGridPosition(GridPosition newPosition) {
         myGridPosition = newPosition;
-        if (myCard.cardType == CardType.Card) {
+        if (myCard.cardType == CardType.Character) {
             Color newFrameColor = Color.white;
             // Cards fade by row: row 2 at half alpha, row 3 at a fifth, and rows above 3
             // invisible. Stars follow the same alpha.

@@ -894,7 +894,7 @@ public class BattleManager : Singleton<BattleManager> {
 	/// </summary>
 	int GetCardScore(Card card, int stackQuantity, bool winBonus){
 		int points = 0;
-		if(card.cardType == CardType.Card){
+		if(card.cardType == CardType.Character){
 			points = SingletonPersistent<GameManager>.Instance.basePointsPerRarity[card.rarity - 1];
 		}else if(card.cardType == CardType.StackCard){
 			points = SingletonPersistent<GameManager>.Instance.basePointsPerStackCard * stackQuantity;
@@ -965,7 +965,7 @@ public class BattleManager : Singleton<BattleManager> {
 				if(opponentCardCount == 1){
 					effectMult = 3;
 				}
-				if(card.cardType == CardType.Card){
+				if(card.cardType == CardType.Character){
 					int effectCount = attack.target.myCard.rarity * 2;
 					FirePointEffect(attack.target.transform.position, card.rarity * 2 * effectMult, points);
 				}else if(card.cardType == CardType.StackCard){

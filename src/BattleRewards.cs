@@ -18,7 +18,7 @@ public struct BattleRewards {
 	/// The parameter _creaturePiece fills creaturePieceID, so argument order must match the field
 	/// list.
 	/// </summary>
-	public BattleRewards(int _xp, int _coins, int _gems, int _stackCardID, int _stackCardQuantity, int _creaturePiece, int _characterCardID, int _shopItemID, int _ticketID) {
+	public BattleRewards(int _xp, int _coins, int _gems, int _stackCardID, int _stackCardQuantity, int _creaturePiece = -1, int _characterCardID = -1, int _shopItemID = -1, int _ticketID = -1) {
 		xp = _xp;
 		coins = _coins;
 		gems = _gems;

@@ -901,7 +901,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 		for (int i = 0; i < SingletonPersistent<GameManager>.Instance.playerFormationCards.Length; i++)
 		{
 			int cardIndex = SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardIndex;
-			if (SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardType == CardType.MainCard) 
+			if (SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardType == CardType.Character) 
 			{
 				// The enhance tip needs a main card below its rarity's max level, with rarity 3 or
 				// higher and at least 3000 coins.
@@ -919,7 +919,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 		for (int i = 0; i < SingletonPersistent<GameManager>.Instance.formationColumns; i++)
 		{
 			int cardIndex = SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardIndex;
-			if (SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardType == CardType.MainCard) 
+			if (SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardType == CardType.Character) 
 			{
 				if (SingletonPersistent<GameManager>.Instance.currentCharacterDeck[cardIndex].range == RangeType.Medium) 
 				{
@@ -934,7 +934,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 		for (int i = SingletonPersistent<GameManager>.Instance.formationColumns; i < SingletonPersistent<GameManager>.Instance.playerFormationCards.Length; i++)
 		{
 			int cardIndex = SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardIndex;
-			if (SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardType == CardType.MainCard) 
+			if (SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardType == CardType.Character) 
 			{
 				// A short-range main card without an ability outside the first formationColumns
 				// slots triggers this tip only if one of those first slots is empty.
@@ -963,7 +963,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 			{
 				totalPlayerDeckCost += SingletonPersistent<GameManager>.Instance.GetDeckCostOfStack(SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardQuantity);
 			} 
-			else if (SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardType == CardType.MainCard) 
+			else if (SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardType == CardType.Character) 
 			{
 				Card playerCard = SingletonPersistent<GameManager>.Instance.currentCharacterDeck [SingletonPersistent<GameManager>.Instance.playerFormationCards [i].cardIndex];
 				totalPlayerDeckCost += playerCard.deckCost;

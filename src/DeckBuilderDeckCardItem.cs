@@ -265,7 +265,7 @@ public class DeckBuilderDeckCardItem : MonoBehaviour
 		}
 		else
 		{
-			if(myCard.cardType == CardType.Ability)
+			if(myCard.cardType == CardType.Character)
 			{
 				myRarityStars.DisplayRarityStars(newCard.rarity);
 

@@ -70,7 +70,7 @@ public class EffectManager : Singleton<EffectManager>
             projectilePrefab = creatureProjectile;
             explosionPrefab = creatureExplosion;
         }
-        else if(card.cardType == CardType.FactionCard)
+        else if(card.cardType == CardType.Character)
         {
             // Faction value is used directly as an index into the audio and prefab arrays, so
             // every array must have one entry per faction in the same order.

@@ -49,7 +49,7 @@ public class EnergyRefillUIManager : Singleton<EnergyRefillUIManager> {
             if (secondsToRecover > 0) {
                 // Only quest battles read the quest timer; every other battle type, including PVP
                 // events, falls through to the PVP timer.
-                if (currentBattleType == BattleType.QuestCreatureBattle) {
+                if (currentBattleType == BattleType.QuestBattle) {
                     secondsToRecover = GameManager.Instance.secondsUntilQuestEnergyRefill;
                 } else {
                     secondsToRecover = GameManager.Instance.secondsUntilPVPEnergyRefill;
@@ -77,7 +77,7 @@ public class EnergyRefillUIManager : Singleton<EnergyRefillUIManager> {
         energyRefillPanel.SetActive(show);
 
         if (show) {
-            if (currentBattleType == BattleType.QuestCreatureBattle) {
+            if (currentBattleType == BattleType.QuestBattle) {
                 AnalyticsManager.Instance.SendEvent("exit_quest_no_energy");
             }
 
@@ -86,7 +86,7 @@ public class EnergyRefillUIManager : Singleton<EnergyRefillUIManager> {
             secondsToRecover = 0;
             if (currentBattleType == BattleType.PVPCreatureBattle || currentBattleType == BattleType.PVPEventBattle) {
                 secondsToRecover = GameManager.Instance.secondsUntilPVPEnergyRefill;
-            } else if (currentBattleType == BattleType.QuestCreatureBattle) {
+            } else if (currentBattleType == BattleType.QuestBattle) {
                 secondsToRecover = GameManager.Instance.secondsUntilQuestEnergyRefill;
             }
 

@@ -12,8 +12,9 @@ public enum FamilyType : int
 	Burnies = 8,
 	Tics = 9,
 	Reeps = 10,
+	Urban = 11,
 	/// <summary>
-	/// FamilyTypeCount equals the number of families (11); keep it last.
+	/// FamilyTypeCount equals the number of families (12); keep it last.
 	/// </summary>
-	FamilyTypeCount = 11,
+	FamilyTypeCount = 12,
 }

@@ -164,7 +164,7 @@ public class FullScreenUpgradeableUIManager : Singleton<FullScreenUpgradeableUIM
             paginationDotParent.anchoredPosition = new Vector2(paginationDotParent.anchoredPosition.x, -6f);
             paginationLineBorders.SetActive(false);
         }
-        else if (viewMode == FullScreenViewMode.Upgrade) {
+        else if (viewMode == FullScreenViewMode.DeckBuilder) {
             paginationDotParent.anchoredPosition = new Vector2(paginationDotParent.anchoredPosition.x, 154f);
             paginationLineBorders.SetActive(true);
         }
@@ -191,7 +191,7 @@ public class FullScreenUpgradeableUIManager : Singleton<FullScreenUpgradeableUIM
         Vector2 paginationDotParentAnchoredPosition = paginationDotView.GetComponent<RectTransform>().anchoredPosition;
         Vector2 upgradeCardListScrollViewOffsetMin = upgradeCardListScrollView.GetComponent<RectTransform>().offsetMin;
 
-        if (myViewMode == FullScreenViewMode.Upgrade)
+        if (myViewMode == FullScreenViewMode.DeckBuilder)
         {
             myUpgradeMode = FullScreenUpgradeType.None;
 
@@ -237,7 +237,7 @@ public class FullScreenUpgradeableUIManager : Singleton<FullScreenUpgradeableUIM
 
         // Selecting the enhance tab also starts SetToMaxEnhance, which moves the enhance scroller
         // to the highest affordable level.
-        if (myViewMode == FullScreenViewMode.Upgrade) {
+        if (myViewMode == FullScreenViewMode.DeckBuilder) {
             EnhanceTabPressed();
         }
     }
@@ -347,7 +347,7 @@ public class FullScreenUpgradeableUIManager : Singleton<FullScreenUpgradeableUIM
         upgradeCardListScrollView.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 
         float paginationDotVerticalMargin;
-        if (myViewMode == FullScreenViewMode.Upgrade) {
+        if (myViewMode == FullScreenViewMode.DeckBuilder) {
             paginationDotVerticalMargin = paginationDotView.GetComponent<RectTransform>().anchoredPosition.y + paginationDotVertPadding;
         }
         else {
@@ -469,7 +469,7 @@ public class FullScreenUpgradeableUIManager : Singleton<FullScreenUpgradeableUIM
     public void LoadPreviousWindow() {
         if (myViewMode == FullScreenViewMode.Collections) {
             
-        } else if (myViewMode == FullScreenViewMode.Upgrade) {
+        } else if (myViewMode == FullScreenViewMode.DeckBuilder) {
             resultsPanel.SetActive(false);
             Singleton<DeckBuilderUIManager>.Instance.ShowCardDetailPanel(true);
         }

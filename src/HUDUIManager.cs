@@ -132,7 +132,7 @@ public class HUDUIManager : Singleton<HUDUIManager> {
 	/// This works on the cached values from SetEnergyAndXPValues, not on the player stats. Those
 	/// values must be set first, and maxEnergy and maxXP must be nonzero.
 	/// </summary>
-	public void UpdateCircularBars(int energySpent, int xpGained, bool showFeedbackBubbles, System.Action onComplete = null) {
+	public void UpdateCircularBars(int energySpent, int xpGained, bool showFeedbackBubbles = false, System.Action onComplete = null) {
 
 		if(showFeedbackBubbles) {
 			DisplayFeedbackBubbles(xpGained, energySpent, onComplete);

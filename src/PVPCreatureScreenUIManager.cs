@@ -222,7 +222,7 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager> 
 	/// is reset to -1 and only set again by the deck search for a newly unlocked creature, or later
 	/// by PopulateCreature. While it is -1, SelectedNewCreaturePiece uses level 1.
 	/// </summary>
-	public void ShowPVPCreatureScreen(bool show, int creatureID) {
+	public void ShowPVPCreatureScreen(bool show, int creatureID = 0) {
 		mainPVPCreaturePanel.SetActive(show);
 		creatureScroll.enabled = false;
 		if (show) {
@@ -330,7 +330,7 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager> 
 		}
 	}
 
-	public void PlayerSelected(PVPOpponent p, PVPPlayerEntryItem item) {
+	public void PlayerSelected(PVPOpponent p, PVPPlayerEntryItem item = null) {
 		selectedOpponent = p;
 		selectedEntryItem = item;
 	}

@@ -30,10 +30,10 @@ public class QuestNodeController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The effect only spawns while the stored status is NotComplete; the argument is not read.
+	/// The effect only spawns while the stored status is NotCompleted; the argument is not read.
 	/// </summary>
 	public void QuestCompleted(int _questID) {
-		if (myQuestStatus == QuestCompletionStatus.NotComplete) {
+		if (myQuestStatus == QuestCompletionStatus.NotCompleted) {
 			Vector3 pos = transform.position;
 			// Region nodes get the region effect, other nodes the area effect, both at this node's
 			// position.

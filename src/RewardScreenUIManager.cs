@@ -465,7 +465,7 @@ public class RewardScreenUIManager : Singleton<RewardScreenUIManager> {
 		if (newCard.cardType == CardType.StackCard) {
 			newCardImage.sprite = SingletonPersistent<GameManager>.Instance.stackCardSprites [newCard.cardID];
 			newCardQuantity.text = SingletonPersistent<GameManager>.Instance.currentStackCardDeck [newCard.cardID].stackCardQuantity.ToString ();
-		} else if (newCard.cardType == CardType.CharacterCard) {
+		} else if (newCard.cardType == CardType.Character) {
 			newCardName.text = newCard.cardName;
 		}
 	}

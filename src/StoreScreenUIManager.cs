@@ -135,7 +135,7 @@ public class StoreScreenUIManager : Singleton<StoreScreenUIManager>
     /// </summary>
     public void ShowShopPanel(bool show, InGameCurrency _currencyType)
     {
-        if (Singleton<BattleUIManager>.Instance.GetUIState() != GameUIStateType.Battle_Normal)
+        if (Singleton<BattleUIManager>.Instance.GetUIState() != BattleUIManager.BattleUIState.Hidden)
         {
             return;
         }
@@ -193,7 +193,7 @@ public class StoreScreenUIManager : Singleton<StoreScreenUIManager>
     /// </summary>
     public void ShowCardPanel(bool show, CardPack[] cardPacksToShow)
     {
-        if (Singleton<BattleUIManager>.Instance.GetUIState() != GameUIStateType.Battle_Normal)
+        if (Singleton<BattleUIManager>.Instance.GetUIState() != BattleUIManager.BattleUIState.Hidden)
         {
             return;
         }

@@ -121,7 +121,7 @@ public class TutorialManager : Singleton<TutorialManager> {
 		Debug.Log("Starting tutorial quest " + battleID);
 		TutorialBattle tut = tutorialBattles[ battleID ];
 
-		if( tut.battleType == BattleType.PVE ) {
+		if( tut.battleType == BattleType.QuestBattle ) {
 			var battleSteps = new List<BattleStepDetails>( tut.battleSteps );
 			Singleton<BattleManager>.Instance.ClearVisualizationBuffer();
 			Singleton<BattleManager>.Instance.StartServerBattle( battleSteps );
@@ -482,12 +482,12 @@ public class TutorialManager : Singleton<TutorialManager> {
 		GameObject dialogueTextObject = PlayMakerGlobals.Instance.Variables.FindFsmGameObject("DialogueText").Value;
 
 		if( dialogueTextObject != null ) {
-            EffectManager[] effectManagers = dialogueTextObject.GetComponentsInChildren<EffectManager>();
+            TextFx.LegacyContent.EffectManager[] effectManagers = dialogueTextObject.GetComponentsInChildren<TextFx.LegacyContent.EffectManager>();
             TextFxUGUI[] textFxUGUIs = dialogueTextObject.GetComponentsInChildren<TextFxUGUI>();
 
             // A first tap during a running effect jumps it to its end state and does not advance,
             // so the text is never skipped unseen.
-            foreach (EffectManager em in effectManagers) {
+            foreach (TextFx.LegacyContent.EffectManager em in effectManagers) {
                 if (em.Playing) {
                     playing = true;
                     em.SetEndState();

@@ -70,7 +70,7 @@ public class UIManager : Singleton<UIManager>
 		ChangeUIState(previousUIState, previousHUDActive, previousHUDProfileActive);
 	}
 	
-	public void ChangeUIState(UIStateType newState, bool showHUD, bool showHUDProfile, object additionalParameter = null)
+	public void ChangeUIState(UIStateType newState, bool showHUD = false, bool showHUDProfile = false, object additionalParameter = null)
 	{
 		// Any open message panel is closed on every transition, even one that returns early below.
 		Singleton<MessageScreenUIManager>.Instance.ShowMessagePanel(false, "");

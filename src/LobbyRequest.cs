@@ -1,0 +1,37 @@
+/// <summary>
+/// Requests to the game server; the name is the message type sent.
+/// </summary>
+public enum LobbyRequest : int
+{
+	Authenticate = 0,
+	ConnectFacebookAccount = 1,
+	ChangePlayerName = 2,
+	SetPlayerFaction = 3,
+	FindPVPOpponents = 4,
+	RequestPVPDetails = 5,
+	RequestQuestDetails = 6,
+	StartBattle = 7,
+	ContinueBattle = 8,
+	UpdateFormation = 9,
+	PurchaseEnergy = 10,
+	EnhanceCard = 11,
+	EvolveCard = 12,
+	OpenCardPack = 13,
+	SellCards = 14,
+	IAPPurchase = 15,
+	Feedback = 16,
+	ChangeLeaderCardID = 17,
+	OpenDailyReward = 18,
+	WakeCreature = 19,
+	AdViewReward = 20,
+	AchievementGet = 21,
+	DebugGiveAllCards = 22,
+	DebugRefillEnergy = 23,
+	DebugGive50KCoins = 24,
+	DebugGive100Gems = 25,
+	DebugResetAccount = 26,
+	DebugCreateTestAccounts = 27,
+	DebugGive5CreatureKeys = 28,
+	DebugCreateFakeScores = 29,
+	DebugReplaySavedMatch = 30,
+}

@@ -1,0 +1,5 @@
+public enum SortOrder : int
+{
+	Ascending = 0,
+	Descending = 1,
+}

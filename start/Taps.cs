@@ -1,0 +1,94 @@
+// The start's taps: a line names a component type and one of its public methods with literal
+// arguments, as a scene button's On Click entry does ("FactionSelectionScreenUIManager.FactionButtonPressed 1").
+// "Type[n].Method" picks the n-th live object holding that component; "key Escape" presses a key for one frame.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class Taps
+{
+    /// <summary>Carries out one line of input on the live scene, and logs and returns what it did.</summary>
+    public static string Run(string line)
+    {
+        line = line.Trim();
+        if (line.Length == 0) return null;
+        string[] words = Split(line);
+        if (words[0] == "key")
+        {
+            KeyCode key;
+            if (words.Length < 2 || !Enum.TryParse(words[1], out key)) return Say("tap: no key " + (words.Length < 2 ? "" : words[1]));
+            EngineHost.PressKey(key);
+            return Say("tap: key " + key);
+        }
+        int dot = words[0].LastIndexOf('.');
+        if (dot <= 0) return Say("tap: '" + line + "' names no Component.Method");
+        string typeName = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
+        int index = 0;
+        int bracket = typeName.IndexOf('[');
+        if (bracket > 0)
+        {
+            int.TryParse(typeName.Substring(bracket + 1).TrimEnd(']'), out index);
+            typeName = typeName.Substring(0, bracket);
+        }
+        Type type = typeof(Taps).Assembly.GetType(typeName) ?? typeof(GameObject).Assembly.GetType(typeName);
+        if (type == null || !typeof(Component).IsAssignableFrom(type)) return Say("tap: no component type " + typeName);
+        UnityEngine.Object[] live = UnityEngine.Object.FindObjectsOfType(type);
+        if (index >= live.Length) return Say("tap: no live " + typeName + (index > 0 ? "[" + index + "]" : ""));
+        string[] args = words.Skip(1).ToArray();
+        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
+        if (method == null) return Say("tap: " + typeName + " has no public method " + methodName + " taking " + args.Length + " argument(s)");
+        ParameterInfo[] parameters = method.GetParameters();
+        object[] values = new object[parameters.Length];
+        for (int i = 0; i < parameters.Length; i++)
+        {
+            try { values[i] = i < args.Length ? Convert(args[i], parameters[i].ParameterType) : parameters[i].DefaultValue; }
+            catch (Exception) { return Say("tap: '" + args[i] + "' is not a " + parameters[i].ParameterType.Name); }
+        }
+        string said = "tap: " + typeName + (index > 0 ? "[" + index + "]" : "") + "." + methodName + "(" + string.Join(", ", args) + ")";
+        Say(said);
+        try { method.Invoke(method.IsStatic ? null : live[index], values); }
+        catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+        return said;
+    }
+
+    static string Say(string said)
+    {
+        Debug.Log(said);
+        return said;
+    }
+
+    static object Convert(string word, Type type)
+    {
+        if (type == typeof(string)) return word;
+        if (type.IsEnum) return Enum.Parse(type, word);
+        return System.Convert.ChangeType(word, type, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    // Words split at spaces; a "quoted string" is one word.
+    static string[] Split(string line)
+    {
+        var words = new System.Collections.Generic.List<string>();
+        int i = 0;
+        while (i < line.Length)
+        {
+            if (line[i] == ' ') { i++; continue; }
+            if (line[i] == '"')
+            {
+                int end = line.IndexOf('"', i + 1);
+                if (end < 0) end = line.Length;
+                words.Add(line.Substring(i + 1, end - i - 1));
+                i = end + 1;
+            }
+            else
+            {
+                int end = line.IndexOf(' ', i);
+                if (end < 0) end = line.Length;
+                words.Add(line.Substring(i, end - i));
+                i = end;
+            }
+        }
+        return words.ToArray();
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for I2 Localization's Localize component: the translation that a localize callback may rewrite.
+using UnityEngine;
+
+namespace I2.Loc
+{
+    public class Localize : MonoBehaviour
+    {
+        public static string MainTranslation;
+    }
+}
