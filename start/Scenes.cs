@@ -64,7 +64,85 @@ public static class Scenes
             created.Add(holder.AddComponent(type));
         }
         BuildMap();
+        Wire();
         foreach (Component component in created) FillIndexedArrays(component);
+    }
+
+    // Scene references the code looks into: objects that must carry a component, lists it indexes.
+    static void Wire()
+    {
+        Find<LoadingScreenUIManager>().loadingPanel = Hidden(Find<LoadingScreenUIManager>(), "loadingPanel");
+        var background = Find<HomeScreenBackgroundManager>();
+        background.newStarredBackgroundStars = Child<MeshRenderer>(background, "newStarredBackgroundStars").gameObject;
+        background.newStarredBackgroundPurple = Child<MeshRenderer>(background, "newStarredBackgroundPurple").gameObject;
+        background.newStarredBackgroundPurpleBottom = Child<MeshRenderer>(background, "newStarredBackgroundPurpleBottom").gameObject;
+        background.mandalaRingTurnSpeed = new float[6];
+        var packs = Find<CardPackOpeningManager>();
+        packs.cardSprites = new List<Transform> { Child<Transform>(packs, "cardSprite") };
+        // The list entries the screens instantiate, with what the code looks up on each.
+        Find<Battle3DUIManager>().battleFormationCardSlotItemPrefab = Prefab("BattleFormationCardSlot", typeof(BattleFormationCardItem));
+        var collections = Find<CollectionsScreenUIManager>();
+        collections.collectionsSlotPrefab = Prefab("CollectionsSlot", typeof(CollectionCardSlotItem));
+        collections.collectionsGridCellPrefab = Prefab("CollectionsGridCell");
+        var deckBuilder = Find<DeckBuilderUIManager>();
+        deckBuilder.formationSlotItemPrefab = Prefab("FormationSlotItem", typeof(DeckBuilderFormationSlotItem));
+        deckBuilder.deckCardItemPrefab = Prefab("DeckCardItem", typeof(DeckBuilderDeckCardItem));
+        var guided = Find<GuidedDeckBuilderUIManager>();
+        guided.formationSlotItemPrefab = deckBuilder.formationSlotItemPrefab;
+        guided.deckCardItemPrefab = deckBuilder.deckCardItemPrefab;
+        Find<EnhanceScreenUIManager>().enhanceItemPrefab = CardImagePrefab("EnhanceItem", typeof(EnhanceCardSlotItem));
+        Find<EvolveScreenUIManager>().evolveItemPrefab = CardImagePrefab("EvolveItem", typeof(EvolveCardSlotItem));
+        Find<SellScreenUIManager>().sellCardItemPrefab = CardImagePrefab("SellCardItem", typeof(SellCardEntryItem));
+        var upgrade = Find<FullScreenUpgradeableUIManager>();
+        upgrade.evolveOptionPrefab = CardImagePrefab("EvolveOption");
+        upgrade.enhanceOptionPrefab = Prefab("EnhanceOption", typeof(EnhanceOptionSlotItem));
+        upgrade.cardListItemPrefab = Prefab("CardListItem", typeof(UpgradeCardListItem)).GetComponent<UpgradeCardListItem>();
+        var events = Find<EventScreenUIManager>();
+        events.leaderboardEntryPrefab = Prefab("LeaderboardEntry", typeof(LeaderboardEntryItem));
+        events.eventPlayerItemPrefab = Prefab("EventPlayerItem", typeof(PVPPlayerEntryItem));
+        events.eventRewardItemPrefab = Prefab("EventRewardItem", typeof(EventRewardListItem));
+        Find<HelpBoxUIManager>().helpBoxPrefab = Prefab("HelpBox", typeof(HelpBoxItem));
+        var store = Find<StoreScreenUIManager>();
+        store.cardsShopItemPrefab = Prefab("CardsShopItem", typeof(ShopCardItemEntry));
+        store.cardFeatureItemPrefab = Prefab("CardFeatureItem", typeof(ShopCardItemEntry));
+        store.candyShopItemPrefab = Prefab("CandyShopItem", typeof(ShopItemEntry));
+        store.candyFeatureItemPrefab = Prefab("CandyFeatureItem", typeof(ShopItemEntry));
+        store.fishheadShopItemPrefab = Prefab("FishheadShopItem", typeof(ShopItemEntry));
+        store.fishheadFeatureItemPrefab = Prefab("FishheadFeatureItem", typeof(ShopItemEntry));
+        var daily = Find<DailyRewardUIManager>().dailyRewardItemPrefab = Prefab("DailyRewardItem");
+        Child<Image>(daily.transform, "RewardImage");
+        Child<Text>(daily.transform, "HeaderText");
+        var creatures = Find<PVPCreatureScreenUIManager>();
+        creatures.playersLoadedPrefab = Prefab("PlayersLoaded", typeof(PVPPlayerEntryItem));
+        creatures.creaturesMapSnap = Child<ScrollRectSnap>(creatures, "creaturesMapSnap", typeof(ScrollRect));
+        creatures.creatureSnap = Child<ScrollRectSnap>(creatures, "creatureSnap", typeof(ScrollRect));
+    }
+
+    // A panel that the scene keeps hidden until the code shows it.
+    static GameObject Hidden(Component owner, string name)
+    {
+        GameObject panel = Child<Transform>(owner, name).gameObject;
+        panel.SetActive(false);
+        return panel;
+    }
+
+    // A list entry whose card picture the code finds by name.
+    static GameObject CardImagePrefab(string name, params Type[] components)
+    {
+        GameObject prefab = Prefab(name, components);
+        Child<Image>(prefab.transform, "CardImage");
+        return prefab;
+    }
+
+    static T Find<T>() where T : Component { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+    // A child object of the owner's carrying T (after the other components named).
+    static T Child<T>(Component owner, string name, params Type[] others) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(owner.transform, false);
+        foreach (Type type in others) go.AddComponent(type);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
     static GameObject GameManagerPrefab()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events (headless): UnityEvent and UnityAction, calling their runtime listeners in order.
+// Stand-in for UnityEngine.Events (headless): UnityEvent and UnityAction, calling their listeners in order.
 using System;
 using System.Collections.Generic;
 

@@ -17,7 +17,8 @@ namespace UnityEngine.UI
         Vector2 m_Velocity;
         bool m_Dragging;
 
-        public RectTransform content { get; set; }
+        [SerializeField] RectTransform m_Content;
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;

@@ -21,7 +21,16 @@ namespace UnityEngine
 
         public static void LogException(Exception exception)
         {
-            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, GameFrames(exception.StackTrace));
+        }
+
+        // Without the frames of the engine stand-in's own dispatch (reflection, the player loop) below the game's code.
+        static string GameFrames(string stackTrace)
+        {
+            if (stackTrace == null) return "";
+            int cut = stackTrace.IndexOf("   at System.Reflection.MethodBaseInvoker", StringComparison.Ordinal);
+            if (cut < 0) cut = stackTrace.IndexOf("   at UnityEngine.Engine.", StringComparison.Ordinal);
+            return cut > 0 ? stackTrace.Substring(0, cut).TrimEnd() : stackTrace;
         }
 
         // Pauses the editor; a player build ignores it.
@@ -52,7 +61,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                lock (s_Lock) Console.Out.WriteLine("Exception: in a log handler: " + e);
+                lock (s_Lock) Console.Out.WriteLine("Exception: in a log handler: " + e.GetType().Name + ": " + e.Message + TopFrame(e.StackTrace));
             }
             finally { s_Depth--; }
         }

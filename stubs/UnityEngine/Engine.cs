@@ -464,8 +464,9 @@ namespace UnityEngine
         }
 
         // Destroys the scene objects not kept, runs the build (nothing woken), gives the built fields the serializer's
-        // defaults, wakes the new scene's active objects in creation order, then OnLevelWasLoaded everywhere.
-        internal static void LoadNow(int index)
+        // defaults, wakes the new scene's active objects in creation order, then OnLevelWasLoaded everywhere (not for the
+        // first scene at launch, as in Unity).
+        internal static void LoadNow(int index, bool launch = false)
         {
             KeyValuePair<string, Action> scene;
             if (!s_Scenes.TryGetValue(index, out scene))
@@ -495,7 +496,7 @@ namespace UnityEngine
                 for (int i = 0; i < comps.Count && go.ActiveRaw && !go.m_Destroyed; i++)
                     if (comps[i] is MonoBehaviour) Wake((MonoBehaviour)comps[i]);
             }
-            Broadcast("OnLevelWasLoaded", index);
+            if (!launch) Broadcast("OnLevelWasLoaded", index);
         }
 
         // ---- finding

@@ -57,7 +57,7 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime) { Engine.RunFrame(deltaTime); }
 
         // Loads scene 0 at once, as Unity does at launch.
-        public static void Boot() { Engine.LoadNow(0); }
+        public static void Boot() { Engine.LoadNow(0, true); }
 
         // Boot, then about 60 frames a second in real time until Application.Quit().
         public static void Run()
