@@ -63,15 +63,53 @@ public static class Scenes
             holder.transform.SetParent(canvas.transform, false);
             created.Add(holder.AddComponent(type));
         }
+        roots.Add(canvas);
         BuildMap();
         Wire();
+        foreach (GameObject root in roots.ToArray()) AddWidgets(root);
         foreach (Component component in created) FillIndexedArrays(component);
+        roots.Clear();
+    }
+
+    // The objects the build made at the top (the canvas, the map, the prefabs), for the passes below.
+    static readonly List<GameObject> roots = new List<GameObject>();
+
+    // Components that instantiate or look into their own children: wherever a scene or prefab field
+    // names one, it is made with what the code needs of it. A panel is kept hidden until the code
+    // shows it, as the scenes keep them.
+    static readonly Dictionary<Type, Action<Component>> Widgets = new Dictionary<Type, Action<Component>>
+    {
+        { typeof(PaginationDotView), c => ((PaginationDotView)c).dotPrefab = Prefab("Dot", typeof(Image)) },
+        { typeof(RarityStarsManager), c => ((RarityStarsManager)c).starPrefab = Prefab("Star", typeof(Image)) },
+        { typeof(CreatureHeartsManager), c => ((CreatureHeartsManager)c).creatureHeartPrefab = Prefab("Heart", typeof(Image)) },
+        { typeof(ScrollRectSnap), c => { } },
+    };
+
+    static void AddWidgets(GameObject go)
+    {
+        foreach (Component component in go.GetComponents<Component>())
+            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                Action<Component> wire;
+                if (field.GetValue(component) as UnityEngine.Object != null || field.FieldType.IsInstanceOfType(component)) continue;
+                if (field.FieldType == typeof(GameObject) && field.Name.Contains("Panel")) field.SetValue(component, Hidden(component, field.Name));
+                if (!Widgets.TryGetValue(field.FieldType, out wire)) continue;
+                var widget = new GameObject(field.Name);
+                widget.transform.SetParent(go.transform, false);
+                if (field.FieldType == typeof(ScrollRectSnap)) widget.AddComponent<ScrollRect>();
+                Component made = widget.AddComponent(field.FieldType);
+                wire(made);
+                field.SetValue(component, made);
+            }
+        foreach (Transform child in go.transform) AddWidgets(child.gameObject);
     }
 
     // Scene references the code looks into: objects that must carry a component, lists it indexes.
     static void Wire()
     {
-        Find<LoadingScreenUIManager>().loadingPanel = Hidden(Find<LoadingScreenUIManager>(), "loadingPanel");
+        var faction = Find<FactionSelectionScreenUIManager>();
+        faction.facebookScreenBlocker = Child<Image>(faction, "facebookScreenBlocker").gameObject;
+        faction.introLoadingScreenBlocker = Child<Image>(faction, "introLoadingScreenBlocker").gameObject;
         var background = Find<HomeScreenBackgroundManager>();
         background.newStarredBackgroundStars = Child<MeshRenderer>(background, "newStarredBackgroundStars").gameObject;
         background.newStarredBackgroundPurple = Child<MeshRenderer>(background, "newStarredBackgroundPurple").gameObject;
@@ -114,8 +152,6 @@ public static class Scenes
         Child<Text>(daily.transform, "HeaderText");
         var creatures = Find<PVPCreatureScreenUIManager>();
         creatures.playersLoadedPrefab = Prefab("PlayersLoaded", typeof(PVPPlayerEntryItem));
-        creatures.creaturesMapSnap = Child<ScrollRectSnap>(creatures, "creaturesMapSnap", typeof(ScrollRect));
-        creatures.creatureSnap = Child<ScrollRectSnap>(creatures, "creatureSnap", typeof(ScrollRect));
     }
 
     // A panel that the scene keeps hidden until the code shows it.
@@ -165,6 +201,7 @@ public static class Scenes
     static void BuildMap()
     {
         var map = new GameObject("Map");
+        roots.Add(map);
         var quests = Data("Quests").ToList();
         foreach (JsonElement quest in quests)
         {
@@ -196,6 +233,7 @@ public static class Scenes
     {
         GameObject prefab = EngineHost.CreatePrefab(name);
         foreach (Type type in components) prefab.AddComponent(type);
+        roots.Add(prefab);
         return prefab;
     }
 

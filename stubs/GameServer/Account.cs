@@ -52,7 +52,9 @@ namespace GameServer
             QuestEnergy = MaxQuestEnergy;
             PvpEnergy = Server.Var("maxPVPEnergy");
             Started = LastLogin = QuestRefillFrom = PvpRefillFrom = Server.Now;
-            DailyRewardOpened = AdDay = default(DateTime);
+            // A new account's first daily reward is due on its next day.
+            DailyRewardOpened = Server.Now.AddHours(Server.Var("dailyRewardTimeZoneOffset", -7));
+            AdDay = default(DateTime);
             Tickets = new[] { 2, 0, 0 };
             Lessons = new int[5];
             PacksOpened.Clear(); Pieces.Clear(); Characters.Clear(); Creatures.Clear(); Stacks.Clear(); QuestKilled.Clear();

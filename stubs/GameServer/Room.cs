@@ -18,7 +18,6 @@ namespace GameServer
         // GameManager.energyRubyCost: gems per energy refill (a client constant).
         const int EnergyGemCost = 100;
 
-        public readonly string UserId;
         public Account Account { get; private set; }
         readonly Action<string, object[]> send;
         readonly Action<string> dropped;
@@ -28,9 +27,8 @@ namespace GameServer
         Account opponent;
         Battle battle;
 
-        internal Room(string userId, Action<string, object[]> send, Action<string> dropped)
+        internal Room(Action<string, object[]> send, Action<string> dropped)
         {
-            UserId = userId;
             this.send = send;
             this.dropped = dropped;
         }

@@ -79,10 +79,10 @@ namespace GameServer
             foreach (Room room in Rooms.ToArray()) room.Kick("Connection lost");
         }
 
-        public static Room Join(string roomType, string userId, Action<string, object[]> send, Action<string> dropped)
+        public static Room Join(string roomType, Action<string, object[]> send, Action<string> dropped)
         {
             if (RefuseConnections || roomType != "MainRoom") return null;
-            var room = new Room(userId, send, dropped);
+            var room = new Room(send, dropped);
             Rooms.Add(room);
             if (timer == null) timer = new Timer(_ => EngineHost.Post(Tick), null, 1000, 1000);
             return room;

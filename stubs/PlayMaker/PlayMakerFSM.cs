@@ -4,8 +4,10 @@ using UnityEngine;
 
 public class PlayMakerFSM : MonoBehaviour
 {
-    /// <summary>Every event broadcast since the last PlayMakerGlobals.Reset, in order (tests read it).</summary>
+    /// <summary>Every event broadcast since the install (EngineHost.Reset), in order (tests read it).</summary>
     public static readonly List<string> SentEvents = new List<string>();
+
+    static PlayMakerFSM() { EngineHost.Resetting += SentEvents.Clear; }
 
     public static void BroadcastEvent(string fsmEventName)
     {

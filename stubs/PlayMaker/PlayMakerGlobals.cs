@@ -5,6 +5,9 @@ public class PlayMakerGlobals
 {
     static PlayMakerGlobals instance;
 
+    // A fresh install (EngineHost.Reset) starts with an empty store.
+    static PlayMakerGlobals() { UnityEngine.EngineHost.Resetting += Reset; }
+
     public static PlayMakerGlobals Instance
     {
         get { return instance ?? (instance = new PlayMakerGlobals()); }
@@ -12,10 +15,5 @@ public class PlayMakerGlobals
 
     public FsmVariables Variables { get; set; } = new FsmVariables();
 
-    /// <summary>Empties the global store and the list of broadcast events (tests).</summary>
-    public static void Reset()
-    {
-        instance = null;
-        PlayMakerFSM.SentEvents.Clear();
-    }
+    static void Reset() { instance = null; }
 }

@@ -56,7 +56,7 @@ namespace PlayerIOClient
         internal Client(string userId)
         {
             ConnectUserId = userId;
-            Multiplayer = new Multiplayer(userId);
+            Multiplayer = new Multiplayer();
             BigDB = new BigDB();
             Notifications = new Notifications();
             PlayerInsight = new PlayerInsight();
@@ -65,9 +65,6 @@ namespace PlayerIOClient
 
     public class Multiplayer
     {
-        readonly string userId;
-        internal Multiplayer(string userId) { this.userId = userId; }
-
         // Kept as set; rooms are always the in-process server's.
         public ServerEndpoint DevelopmentServer { get; set; }
 
@@ -75,7 +72,7 @@ namespace PlayerIOClient
             Callback<Connection> successCallback, Callback<PlayerIOError> errorCallback)
         {
             var connection = new Connection();
-            Room room = Server.Join(roomType, userId, connection.Deliver, connection.Dropped);
+            Room room = Server.Join(roomType, connection.Deliver, connection.Dropped);
             if (room == null)
             {
                 Debug.Log("PlayerIO.CreateJoinRoom " + roomType + " failed");

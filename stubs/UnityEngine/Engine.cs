@@ -518,6 +518,8 @@ namespace UnityEngine
 
         internal static void ResetAll()
         {
+            // The running behaviours are disabled first, so what they hooked into static events is let go.
+            Broadcast("OnDisable", null);
             foreach (GameObject go in s_Objects) MarkDestroyed(go);
             s_Objects.Clear();
             s_Scenes.Clear();

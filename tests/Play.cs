@@ -1,0 +1,94 @@
+// The tests' player: a fresh install and a fresh server, the start's scenes run on the stand-ins
+// with a fixed time step, and the taps a user makes (the start's own Taps).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public sealed class Play : IDisposable
+{
+    public const float Step = 0.05f;
+
+    /// <summary>Every exception and error the game logged.</summary>
+    public readonly List<string> Errors = new List<string>();
+    public readonly List<string> Log = new List<string>();
+
+    public Play(Action beforeBoot = null)
+    {
+        EngineHost.Reset();
+        Server.Reset();
+        EngineHost.Logged += Record;
+        Scenes.Register();
+        if (beforeBoot != null) beforeBoot();
+        EngineHost.Boot();
+    }
+
+    void Record(string condition, string stackTrace, LogType type)
+    {
+        Log.Add(condition);
+        if (type == LogType.Exception || type == LogType.Error) Errors.Add(condition + "\n" + stackTrace);
+    }
+
+    public void Dispose() { EngineHost.Logged -= Record; }
+
+    public void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += Step) EngineHost.RunFrame(Step);
+    }
+
+    /// <summary>Runs frames until the condition holds; fails the test after the time given.</summary>
+    public void RunUntil(Func<bool> condition, float seconds = 120, string what = null)
+    {
+        for (float t = 0; t < seconds; t += Step)
+        {
+            if (condition()) return;
+            EngineHost.RunFrame(Step);
+        }
+        Assert.True(condition(), "timed out waiting for " + (what ?? "the game") + (Errors.Count > 0 ? "; first error: " + Errors[0] : ""));
+    }
+
+    /// <summary>Presses what a scene's button calls, as the start does, and runs that frame.</summary>
+    public string Tap(string line)
+    {
+        string said = Taps.Run(line);
+        EngineHost.RunFrame(Step);
+        return said;
+    }
+
+    public static T Get<T>() where T : Component { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+    public static GameManager Game { get { return Get<GameManager>(); } }
+
+    public static bool Shown(GameObject panel) { return panel != null && panel.activeInHierarchy; }
+
+    /// <summary>The account the game is logged into, on the server's side.</summary>
+    public Account Account { get { return Server.Accounts.Single(); } }
+
+    /// <summary>Boots a fresh install to the faction selection.</summary>
+    public Play ToFactionSelection()
+    {
+        RunUntil(() => Get<FactionSelectionScreenUIManager>() != null && Shown(Get<FactionSelectionScreenUIManager>().factionSelectionPanel), what: "the faction selection");
+        return this;
+    }
+
+    /// <summary>A first run: a faction, then the tutorial left as a guest, to Home with a new account.</summary>
+    public Play ToHome(int faction = 1)
+    {
+        ToFactionSelection();
+        Tap("FactionSelectionScreenUIManager.FactionButtonPressed " + faction);
+        RunUntil(() => Application.loadedLevel == (int)GameScenes.Tutorial && Get<CutsceneManager>() != null, what: "the tutorial scene");
+        Tap("CutsceneManager.ConnectAsGuest");
+        RunUntil(AtHome, what: "Home");
+        return this;
+    }
+
+    public static bool AtHome()
+    {
+        return Application.loadedLevel == (int)GameScenes.Main && Get<HomeScreenUIManager>() != null && Shown(Get<HomeScreenUIManager>().homePanel)
+            && Game != null && Game.UserAuthenticated;
+    }
+}
