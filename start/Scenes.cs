@@ -10,7 +10,7 @@ using System.Text.Json;
 using UnityEngine;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
     public const string GameVersion = "1.0.0";
 
@@ -152,7 +152,29 @@ public static class Scenes
         Child<Text>(daily.transform, "HeaderText");
         var creatures = Find<PVPCreatureScreenUIManager>();
         creatures.playersLoadedPrefab = Prefab("PlayersLoaded", typeof(PVPPlayerEntryItem));
+        WireLogin();
+        WireTutorial();
+        WireHome();
+        WireMap();
+        WirePvp();
+        WireDeck();
+        WireUpgrade();
+        WireStore();
+        WireServices();
+        WireLocalBattle();
     }
+
+    // What each job's screens need beyond the above, one file each (start/Scenes.<Job>.cs).
+    static partial void WireLogin();
+    static partial void WireTutorial();
+    static partial void WireHome();
+    static partial void WireMap();
+    static partial void WirePvp();
+    static partial void WireDeck();
+    static partial void WireUpgrade();
+    static partial void WireStore();
+    static partial void WireServices();
+    static partial void WireLocalBattle();
 
     // A panel that the scene keeps hidden until the code shows it.
     static GameObject Hidden(Component owner, string name)
