@@ -153,6 +153,10 @@ public class AudioManager : SingletonPersistent<AudioManager>
 		{
 			ToggleMusicMute (true);
 		}
+		else
+		{
+			isMute = false;
+		}
 	}
 
 	public void BeginBattleMusic()
@@ -304,10 +308,8 @@ public class AudioManager : SingletonPersistent<AudioManager>
 		int toggleMusic = 0;
 		if (isMute)
 		{
-			// -80 dB mutes the mixer groups, and both music and master are muted, so sound effects
-			// go quiet as well.
+			// -80 dB mutes the music group; sound effects keep their own volume.
 			audioMixer.SetFloat("masterMusicVolume", -80f);
-			audioMixer.SetFloat("masterVolume", -80f);
 		}
 		else
 		{

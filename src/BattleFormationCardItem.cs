@@ -234,13 +234,12 @@ public class BattleFormationCardItem : MonoBehaviour {
         if (myCard.cardType == CardType.StackCard) {
             // Stack health is split into bands of stackCardHealthPerCard; the count only drops
             // once health falls to or below the top of the next band down. Example with 100 per
-            // card and 3 cards: health 250 leaves 3, since 200 >= 250 is false; health 180 gives
-            // 180/100+1 = 2.
+            // card and 3 cards: health 250 leaves 3, since 200 >= 250 is false; health 200 gives
+            // 200/100 = 2 and health 180 rounds up to 2.
             if ((currentStackCardQuantity-1) * SingletonPersistent<GameManager>.Instance.stackCardHealthPerCard >= currentHealth) {
-                // Integer division rounds toward zero, so any health from 1 to
-                // stackCardHealthPerCard leaves one card, and health 0 or below can give 0 or
-                // fewer. The setter clamps only the shown text to 0.
-                CurrentStackCardQuantity = (currentHealth / SingletonPersistent<GameManager>.Instance.stackCardHealthPerCard)+1;
+                // Rounding up, any health from 1 to stackCardHealthPerCard leaves one card, and
+                // health 0 or below gives 0 or fewer. The setter clamps only the shown text to 0.
+                CurrentStackCardQuantity = Mathf.CeilToInt((float)currentHealth / SingletonPersistent<GameManager>.Instance.stackCardHealthPerCard);
                 currentAttack = myCard.attack * currentStackCardQuantity;
             }
             // Each hit strips defense by 10 minus the damage, so small hits wear defense down more

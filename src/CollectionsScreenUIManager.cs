@@ -148,10 +148,12 @@ public class CollectionsScreenUIManager : Singleton<CollectionsScreenUIManager>
             familyGridCell.transform.SetParent(collectionsLayoutGroup.transform, false);
             familyCellElements.Add(familyGridCell);
 
-            // Muerto cards are shown on the Urban page and have no page of their own.
+            // Muerto cards are shown on the Urban page and Roadies on the Aristocrats page, as their
+            // tabs count them; neither has a page of its own.
             List<Card> familyCardList = (from x in SingletonPersistent<GameManager>.Instance.masterCharacterDeck
                                          where x.family == targetFamily ||
-                                         (targetFamily == FamilyType.Urban && x.family == FamilyType.Muerto)
+                                         (targetFamily == FamilyType.Urban && x.family == FamilyType.Muerto) ||
+                                         (targetFamily == FamilyType.Aristocrats && x.family == FamilyType.Roadies)
                                          select x).ToList();
             familyCardList = familyCardList.OrderBy(x => x.rarity).ToList();
             
@@ -240,6 +242,7 @@ public class CollectionsScreenUIManager : Singleton<CollectionsScreenUIManager>
     {
         // Counts distinct card IDs owned, so duplicate copies count once.
         int count = (from x in SingletonPersistent<GameManager>.Instance.currentCharacterDeck
+                     where x.cardType == CardType.Character
                      select x.cardID).Distinct().Count();
         int maxCount = (from x in SingletonPersistent<GameManager>.Instance.masterCharacterDeck
                         where x.isEnabled

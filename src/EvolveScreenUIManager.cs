@@ -351,6 +351,8 @@ public class EvolveScreenUIManager : Singleton<EvolveScreenUIManager> {
 		// Evolving needs an authenticated user; the server reply arrives through
 		// EvolveResultReceived, which hides the loading screen.
 		if(SingletonPersistent<GameManager>.Instance.UserAuthenticated){
+			// The results screen works the evolved card out from the pair.
+			Singleton<UpgradeResultsScreenUIManager>.Instance.AssignCardsForEvolve(selectedCard1, selectedCard2);
 			SingletonPersistent<GameManager>.Instance.RequestCardEvolve(selectedCard1, selectedCard2);
 			Singleton<LoadingScreenUIManager>.Instance.Loading(true);	
 		}else{

@@ -512,12 +512,12 @@ public class FullScreenUpgradeableUIManager : Singleton<FullScreenUpgradeableUIM
                 eoi.levelText.color = preCenterMaterial.color;
             } else if (i > targetIndex) {
                 eoi.coinImage.material = postCenterMaterial;
-                eoi.costText.color = centerMaterial.color;
-                eoi.levelText.color = centerMaterial.color;
-            } else {
-                eoi.coinImage.material = centerMaterial;
                 eoi.costText.color = postCenterMaterial.color;
                 eoi.levelText.color = postCenterMaterial.color;
+            } else {
+                eoi.coinImage.material = centerMaterial;
+                eoi.costText.color = centerMaterial.color;
+                eoi.levelText.color = centerMaterial.color;
             }
         }
     }

@@ -1077,9 +1077,7 @@ public class GameManager : SingletonPersistent<GameManager>
             if (DateTime.Compare(dtNow.AddHours(dailyRewardTimeZoneOffset), playerStats.dailyRewardLastOpened) > 0)
             {
                 DateTime dt = DateTime.UtcNow;
-                // Only the day of month is compared, so a last-opened date exactly one month
-                // earlier on the same day counts as the same day.
-                if (dt.AddHours(dailyRewardTimeZoneOffset).Day != playerStats.dailyRewardLastOpened.Day)
+                if (dt.AddHours(dailyRewardTimeZoneOffset).Date != playerStats.dailyRewardLastOpened.Date)
                 {
                     //Show Daily Reward
                     Singleton<UIManager>.Instance.ChangeUIState(UIStateType.DailyReward);
@@ -1452,8 +1450,8 @@ public class GameManager : SingletonPersistent<GameManager>
                         case CardType.StackCard:
                             if (masterStackCardDeckByCardID.ContainsKey(outcome.cardID))
                             {
-                                // Copying the master card resets quantity, so the slot's quantity
-                                // is applied afterwards.
+                                // Copying the master card resets quantity and level, so the slot's
+                                // values are applied afterwards.
                                 fieldCard = new Card(masterStackCardDeckByCardID[outcome.cardID]);
                                 fieldCard.stackCardQuantity = outcome.stackCardQuantity;
                             }
@@ -1463,6 +1461,7 @@ public class GameManager : SingletonPersistent<GameManager>
                         default:
                             break;
                     }
+                    fieldCard.level = outcome.level;
                 }
 
                 field[formationIndex] = fieldCard;
@@ -1632,7 +1631,11 @@ public class GameManager : SingletonPersistent<GameManager>
 
     public void CardEnhanceResponse(bool success)
     {
-        Singleton<FullScreenUpgradeableUIManager>.Instance.EnhanceResultReceived(success);
+        // The older enhance screen, when it sent the request, shows its own result.
+        if (Singleton<EnhanceScreenUIManager>.Instance.setEnhanceLevelPanel.activeInHierarchy)
+            Singleton<EnhanceScreenUIManager>.Instance.EnhanceResultReceived(success);
+        else
+            Singleton<FullScreenUpgradeableUIManager>.Instance.EnhanceResultReceived(success);
     }
 
     public void RequestCardSell(Card[] cardsToSell)
@@ -1652,7 +1655,9 @@ public class GameManager : SingletonPersistent<GameManager>
 
     public void CardEvolveResponse(bool success)
     {
-        if (success)
+        if (success && Singleton<EvolveScreenUIManager>.Instance.evolvePreviewPanel.activeInHierarchy)
+            Singleton<EvolveScreenUIManager>.Instance.EvolveResultReceived(success);
+        else if (success)
             Singleton<FullScreenUpgradeableUIManager>.Instance.EvolveResultReceived(success);
         else
         {
@@ -1708,9 +1713,8 @@ public class GameManager : SingletonPersistent<GameManager>
                 // from the master deck throws.
                 Card receivedCard = new Card(SingletonPersistent<GameManager>.Instance.masterCharacterDeckByCardID[cardIDs[i]]);
                 openPack[i] = receivedCard;
-                // Reset for every card, so a pack opening never starts in recording state from
-                // this method.
-                isRecording4or5StarCardOpening = false;
+                if (hasBoughtStandardShelfCardPack && receivedCard.rarity >= 4)
+                    isRecording4or5StarCardOpening = true;
                 Debug.Log("New card received: " + openPack[i].cardID + " rarity: "+openPack[i].rarity);
                 //stats for card pack openings
                 SingletonPersistent<AnalyticsManager>.Instance.SendEvent(AnalyticsEvent.card_pack_opened, "New received cardID "+openPack[i].cardID, ((i +1).ToString() + " of "+openPack.Length+" received"));
@@ -1724,26 +1728,18 @@ public class GameManager : SingletonPersistent<GameManager>
     {
         if (isQuestEnergy)
         {
-            // The same formula as SetEnergyRefillTimes but fed the server's new total. Player
-            // stats are only written while the home panel is active.
+            // The same formula as SetEnergyRefillTimes but fed the server's new total. The HUD
+            // bars are only redrawn while the home panel is active.
             secondsUntilQuestEnergyRefill = (GetMaxEnergy(playerStats.currentLevel, 0) - energyTotal) * questEnergyMinutesToRefill * 60;
+            playerStats.currentQuestEnergy = (int)energyTotal;
         }
         else
         {
             secondsUntilPVPEnergyRefill = (maxPvPEnergy - energyTotal) * pvpEnergyMinutesToRefill * 60;
+            playerStats.currentPvPEnergy = energyTotal;
         }
         if (Singleton<HomeScreenUIManager>.Instance.homePanel.activeSelf)
         {
-            if (isQuestEnergy)
-            {
-                //Update UI
-                playerStats.currentQuestEnergy = (int)energyTotal;
-            }
-            else
-            {
-                playerStats.currentPvPEnergy = energyTotal;
-            }
-
             Singleton<HUDUIManager>.Instance.TimedEnergyRefill();
         }
     }
@@ -1813,8 +1809,8 @@ public class GameManager : SingletonPersistent<GameManager>
         KeyStealer keyStealer = default(KeyStealer);
         keyStealer.stealerName = thiefUserName;
         keyStealer.stealerUserID = thiefUserID;
-        // Dictionary.Add throws if the same key ID is reported stolen twice before being cleared.
-        SingletonPersistent<GameManager>.Instance.keyStealers.Add(keyID, keyStealer);
+        // A key ID reported stolen again before being shown keeps only its latest stealer.
+        SingletonPersistent<GameManager>.Instance.keyStealers[keyID] = keyStealer;
         Singleton<HomeScreenUIManager>.Instance.UpdateJourneyNotification();
 
         playerStats.creaturePieces.Remove(keyID);

@@ -919,33 +919,12 @@ using I2.Loc;
         }
 
         /// <summary>
-        /// Deck save yes button pressed. Saves the formation onto gameManager and 
-        /// sends the request to the server.
+        /// Deck save yes button pressed. The guide's formation holds the lesson's master cards, not
+        /// the player's, so it is never saved over the player's formation: leaving is as with no.
         /// </summary>
         public void DeckSaveYesButtonPressed()
         {
-            // Sized from the grid dimensions, and filled in formationSlots order, which is
-            // row-major from PopulateFormationGrid.
-            PlayerFormationCard[] newFormation = new PlayerFormationCard[SingletonPersistent<GameManager>.Instance.formationRows * SingletonPersistent<GameManager>.Instance.formationColumns];
-            for (int i = 0; i < formationSlots.Count; i++)
-            {
-                // Uses the slot's grid position as the key into the GameManager formation.
-                SingletonPersistent<GameManager>.Instance.playerFormation[formationSlots[i].myGridPosition] = formationSlots[i].myDeckCard;
-                newFormation[i] = formationSlots[i].myFormationCard;
-                // Cells covered by a creature are saved as None, so only the anchor cell stores
-                // the creature. The grid rebuild then marks the other cells again.
-                if (newFormation[i].cardType == CardType.CreaturePart)
-                {
-                    newFormation[i].cardType = CardType.None;
-                }
-                // The quantity is saved for every slot. It is used only where the saved type is
-                // StackCard.
-                newFormation[i].cardQuantity = formationSlots[i].CurrentStackCardQuantity;
-            }
-
-            SingletonPersistent<GameManager>.Instance.SavePlayerFormation(newFormation);
-            deckSavePanel.SetActive(false);
-            UIManager.Instance.ChangeUIState(UIStateType.Home, true, true);
+            DeckSaveNoButtonPressed();
         }
 
         /// <summary>

@@ -65,12 +65,12 @@ public class MapUIManager : Singleton<MapUIManager>
         // Without a server connection and authentication the press is silently ignored.
         if (SingletonPersistent<GameManager>.Instance.ConnectedToServer && SingletonPersistent<GameManager>.Instance.UserAuthenticated)
         {
-            // selectedCreatureID stays 0 here, so the PVP screen always opens with creature 0.
             Singleton<UIManager>.Instance.ChangeUIState(UIStateType.PVPCreature, true, true, selectedCreatureID);
         }
     }
 
     public void SetPvpCreature(int creatureID)
     {
+        selectedCreatureID = creatureID;
     }
 }

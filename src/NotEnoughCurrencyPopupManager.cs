@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Linq;
 
 public class NotEnoughCurrencyPopupManager : Singleton<NotEnoughCurrencyPopupManager> {
 
@@ -23,6 +24,7 @@ public class NotEnoughCurrencyPopupManager : Singleton<NotEnoughCurrencyPopupMan
 		if (show)
 		{
 			//Get the lowest amount of currency possible
+			itemToPurchase = null;
 			float minCost = Mathf.Infinity;
 			for (int i = 0; i < SingletonPersistent<IAPManager>.Instance.storeProducts.Length; i++)
 			{
@@ -37,8 +39,9 @@ public class NotEnoughCurrencyPopupManager : Singleton<NotEnoughCurrencyPopupMan
 				}
 			}
 
-			// If no product qualifies, itemToPurchase keeps its previous value, or stays null on
-			// the first call.
+			// When no product covers the shortfall, the largest one offers the most there is.
+			if (itemToPurchase == null)
+				itemToPurchase = SingletonPersistent<IAPManager>.Instance.storeProducts.Where(sp => sp.currencyType == currency && sp.isEnabled).OrderBy(sp => sp.amount).LastOrDefault();
 			priceForItemText.text = "$" + itemToPurchase.priceUSD.ToString();
 			amountOfCurrencyText.text = itemToPurchase.amount.ToString();
 			// currencySprites and currencyBackgroundColors are indexed by the enum value, so their

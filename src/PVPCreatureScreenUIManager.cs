@@ -336,10 +336,9 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager> 
 	}
 
 	/// <summary>
-	/// level is never changed from 1 in this method, so the max-level branch is never taken. The
-	/// label shows nextLevel, which is the deck level + 1 capped at 5, or 1 if the creature isn't
-	/// owned. Eyes are shown closed, as the overlay, when the creature has no durability or isn't
-	/// in the deck.
+	/// A creature owned at level 5 shows the max level. Otherwise the label shows nextLevel, which
+	/// is the deck level + 1 capped at 5, or 1 if the creature isn't owned. Eyes are shown closed,
+	/// as the overlay, when the creature has no durability or isn't in the deck.
 	/// </summary>
 	public void PopulateCreature() {
 		int level = 1;
@@ -349,6 +348,7 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager> 
 		for (int i = 0; i < SingletonPersistent<GameManager>.Instance.currentCreatureDeck.Length; i++) {
 			if (SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].cardID == selectedCreatureId) {
 				currentCreatureIndex = i;
+				level = SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].level;
 				nextLevel = Mathf.Min(5, SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].level + 1);
 				creatureDurability =SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].creatureDurability;
 				if (SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].creatureDurability>0) {

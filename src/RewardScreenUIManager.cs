@@ -106,8 +106,7 @@ public class RewardScreenUIManager : Singleton<RewardScreenUIManager> {
 					rewardWonImage.sprite = Resources.Load<Sprite> ("Store/" + SingletonPersistent<IAPManager>.Instance.storeProducts [i].imageName);
 					rewardWonImage.color = Color.white;
 					rewardWonImage.SetNativeSize ();
-					// The count-up uses the product's amount, not rewards.coins.
-					IncrementCoinDisplay (SingletonPersistent<IAPManager>.Instance.storeProducts [i].amount);
+					IncrementCoinDisplay (rewards.coins);
 				}
 			}
 
@@ -144,6 +143,7 @@ public class RewardScreenUIManager : Singleton<RewardScreenUIManager> {
 			if (rewards.ticketID == (int)TicketColorType.Brass) {
 				bgSmokeManager.ChangeSmokePuffsColor (UIManager.Instance.questRewardDropCloudColors [6]);
 				ticketWonText.text = "Brass";
+				rewardWonImage.sprite = Resources.Load<Sprite> ("Store/TicketBlank");
 			} else if (rewards.ticketID == (int)TicketColorType.Silver) {
 				bgSmokeManager.ChangeSmokePuffsColor (UIManager.Instance.questRewardDropCloudColors [7]);
 				ticketWonText.text = "Silver";
@@ -245,7 +245,7 @@ public class RewardScreenUIManager : Singleton<RewardScreenUIManager> {
 		Singleton<HUDUIManager>.Instance.SpinCandyIcon(coinsToAdd, coinTickleSpeed);
 
 		while(currentCounter < newCoinsCount) {
-			currentCounter += Mathf.FloorToInt(Time.deltaTime * coinTickleSpeed);
+			currentCounter += Mathf.Max(1, Mathf.FloorToInt(Time.deltaTime * coinTickleSpeed));
 			// Clamped so the last frame shows the exact total instead of overshooting.
 			if (currentCounter > newCoinsCount) {
 				currentCounter = newCoinsCount;

@@ -159,9 +159,8 @@ public class ScrollRectSnap : UIBehaviour, IDragHandler, IBeginDragHandler, IEnd
 		// round(0.375*4) = 2.
 		targetIndex = Mathf.RoundToInt((n - offset) * totalObjects);
 
-        // Clamping happens only when maxIndex is positive, so the -1 defaults leave the index
-        // unclamped.
-        if (maxIndex > 0) {
+        // The -1 defaults leave the index unclamped.
+        if (maxIndex >= 0) {
             targetIndex = Mathf.Clamp(targetIndex, minIndex, maxIndex);
         }
 

@@ -45,7 +45,7 @@ public class SellCardEntryItem : UpgradeCardSlotItem {
         // must cover every range.
         myRangeIcon.sprite = SingletonPersistent<GameManager>.Instance.rangeIconSprites[(int)myCard.range];
 
-        // Card types other than stack and creature keep whatever stack fill and range box were set
+        // Card types other than stack and character keep whatever stack fill and range box were set
         // before.
         if (c.cardType == CardType.StackCard) {
             myStackCardBGFill.gameObject.SetActive(true);
@@ -53,7 +53,7 @@ public class SellCardEntryItem : UpgradeCardSlotItem {
             evolutionDotManager.HideEvolutionDots();
             myRangeBox.rectTransform.sizeDelta = rangeBoxOrigSize;
             myRangeBox.color = GameManager.stackCardColor;
-        } else if (c.cardType == CardType.Creature) {
+        } else if (c.cardType == CardType.Character) {
             myStackCardBGFill.gameObject.SetActive(false);
             SetBorderColor();
             evolutionDotManager.SetColors(myCard.faction, myCard.evolution);

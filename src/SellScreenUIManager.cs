@@ -168,7 +168,7 @@ public class SellScreenUIManager : Singleton<SellScreenUIManager> {
             // don't remove if is a stack card! no longer takes up a slot, now in upgrade inventory
             // remove any character cards
             for (int i = 0; i < cardsSelectedToSell.Count; i++) {
-                if (cardsSelectedToSell[i].cardType == CardType.Creature) {
+                if (cardsSelectedToSell[i].cardType == CardType.Character) {
                     cardObjectsSelectedToSell[i].SetActive(false);
                 }
             }

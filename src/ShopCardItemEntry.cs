@@ -71,8 +71,6 @@ public class ShopCardItemEntry : MonoBehaviour
             }
         }
 
-        // The pack opening hides the loading panel when the cards arrive.
-        Singleton<LoadingScreenUIManager>.Instance.Loading(true);
         Singleton<CardPackOpeningManager>.Instance.lastCardPackOpened = cardPack;
         SingletonPersistent<GameManager>.Instance.RequestOpenCardPack(cardPack.id);
     }

@@ -86,17 +86,17 @@ public class TutorialManager : Singleton<TutorialManager> {
         SingletonPersistent<GameManager>.Instance.currentCharacterDeck = new Card[playerCharacterDeckIDs.Length + 5];  //+5 for buffer room.
 		for (int i = 0; i < playerCharacterDeckIDs.Length; i++)
 		{
-			SingletonPersistent<GameManager>.Instance.currentCharacterDeck[i] = SingletonPersistent<GameManager>.Instance.masterCharacterDeckByCardID[playerCharacterDeckIDs[i]];
+			SingletonPersistent<GameManager>.Instance.currentCharacterDeck[i] = new Card(SingletonPersistent<GameManager>.Instance.masterCharacterDeckByCardID[playerCharacterDeckIDs[i]]);
 		}
 		SingletonPersistent<GameManager>.Instance.currentStackCardDeck = new Card[playerStackDeckIDs.Length];
 		for (int i = 0; i < playerStackDeckIDs.Length; i++)
 		{	
-			SingletonPersistent<GameManager>.Instance.currentStackCardDeck[i] = SingletonPersistent<GameManager>.Instance.masterStackCardDeckByCardID[playerStackDeckIDs[i]];
+			SingletonPersistent<GameManager>.Instance.currentStackCardDeck[i] = new Card(SingletonPersistent<GameManager>.Instance.masterStackCardDeckByCardID[playerStackDeckIDs[i]]);
 		}
 		SingletonPersistent<GameManager>.Instance.currentCreatureDeck = new Card[playerCreatureDeckIDs.Length];
 		for (int i = 0; i < playerCreatureDeckIDs.Length; i++)
 		{	
-			SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i] = SingletonPersistent<GameManager>.Instance.masterCreatureDeckByCardID[playerCreatureDeckIDs[i]];
+			SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i] = new Card(SingletonPersistent<GameManager>.Instance.masterCreatureDeckByCardID[playerCreatureDeckIDs[i]]);
 		}
 
 		// Slot 2 is overwritten with card 29 whatever the ID list put there, and formation entry 2
@@ -199,7 +199,7 @@ public class TutorialManager : Singleton<TutorialManager> {
 		fullScreenWhiteBG.CrossFadeAlpha(0f, 3f, true);
 		PlayMakerFSM.BroadcastEvent("ContinueCutscene");
 		yield return new WaitForSeconds(3f);
-		fullScreenWhiteBG.gameObject.SetActive(true);
+		fullScreenWhiteBG.gameObject.SetActive(false);
 	}
 
 	public void ShowStarCameraBlur( bool show ) {
@@ -828,9 +828,7 @@ public class TutorialManager : Singleton<TutorialManager> {
 	}
 
 	public void PVPScreenMoveKeyOwned( GameObject myKey, float time, float delay ) {
-		// Unlike the not-owned move, the delay argument is not passed to iTween here, so the move
-		// starts at once.
-		iTween.MoveTo(myKey, iTween.Hash("y", keyOwnedYPosition, "time", time, "islocal", true, "easetype", iTween.EaseType.easeInOutQuad));
+		iTween.MoveTo(myKey, iTween.Hash("y", keyOwnedYPosition, "time", time, "islocal", true, "delay", delay, "easetype", iTween.EaseType.easeInOutQuad));
 	}
 
 	public void PVPScreenMoveBarUpward( GameObject myBar, float time, float delay ) {

@@ -83,6 +83,7 @@ public sealed class Play : IDisposable
         RunUntil(() => Application.loadedLevel == (int)GameScenes.Tutorial && Get<CutsceneManager>() != null, what: "the tutorial scene");
         Tap("CutsceneManager.ConnectAsGuest");
         RunUntil(AtHome, what: "Home");
+        Run(Step); // the Main scene's Start methods
         return this;
     }
 

@@ -66,7 +66,7 @@ namespace GameServer
         {
             Faction = faction < 0 || faction > 2 ? 0 : faction;
             List<int> leaders = Server.Ints(Server.Load("StartingLeaderCards", Faction.ToString()), "cards");
-            LeaderCardId = leaders.Contains(leaderCardId) ? leaderCardId : leaders[0];
+            LeaderCardId = Server.Find("Cards", leaderCardId) != null ? leaderCardId : leaders[0];
             if (!string.IsNullOrEmpty(name)) Name = name;
             foreach (int id in leaders.Concat(leaders)) Characters.Add(new DeckCard { Id = id });
             Stacks.Add(new DeckCard { Id = Server.I(Server.Rows("StackCards")[0], "id"), Quantity = 10 });

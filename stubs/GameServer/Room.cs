@@ -21,7 +21,6 @@ namespace GameServer
         public Account Account { get; private set; }
         readonly Action<string, object[]> send;
         readonly Action<string> dropped;
-        readonly HashSet<int> keysReported = new HashSet<int>();
         bool closed;
         int pvpPiece = -1;
         Account opponent;
@@ -241,7 +240,6 @@ namespace GameServer
             if (created) a.Setup((int)v[10], (int)v[11], (string)v[2]);
             Account = a;
             a.LastLogin = Now;
-            keysReported.Clear();
             if (created) Send("CreateAccountSuccess", P, a.Key);
             else if (a.EventResults.Count == 0) Send("LoginSuccess", P, Pieces, "", "", a.Key);
             else
@@ -249,14 +247,8 @@ namespace GameServer
                 Send("LoginSuccess", P, Pieces, "", "", a.Key, Json.Serialize(a.EventResults));
                 a.EventResults.Clear();
             }
-            foreach (object[] key in a.StolenKeys) ReportKey(key);
+            foreach (object[] key in a.StolenKeys) Send("KeyStolen", key);
             a.StolenKeys.Clear();
-        }
-
-        void ReportKey(object[] key)
-        {
-            // The client adds each stolen piece to a dictionary once, so a piece is reported once per login.
-            if (keysReported.Add((int)key[0])) Send("KeyStolen", key);
         }
 
         static void StealKey(Account victim, int piece, Account thief)
@@ -265,7 +257,7 @@ namespace GameServer
             object[] key = { piece, thief.Name, thief.Key };
             List<Room> online = Rooms.Where(r => r.Account == victim).ToList();
             if (online.Count == 0) victim.StolenKeys.Add(key);
-            foreach (Room room in online) room.ReportKey(key);
+            foreach (Room room in online) room.Send("KeyStolen", key);
         }
 
         void CompleteCreatures()
@@ -546,7 +538,7 @@ namespace GameServer
         {
             List<Row> rewards = Rows("DailyRewards");
             DateTime local = Now.AddHours(Var("dailyRewardTimeZoneOffset", -7));
-            if (a.DailyRewardInSet >= rewards.Count || local <= a.DailyRewardOpened || local.Day == a.DailyRewardOpened.Day)
+            if (a.DailyRewardInSet >= rewards.Count || local <= a.DailyRewardOpened || local.Date == a.DailyRewardOpened.Date)
             {
                 Send("OpenDailyRewardResult", F);
                 return;

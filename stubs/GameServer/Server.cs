@@ -123,10 +123,7 @@ namespace GameServer
             for (int r = 0; r < ranked.Count; r++)
             {
                 Account a = ranked[r];
-                // Mirrors GameManager.PlayerRankResult + GetTierNumber/GetEventReward: the first reward of the
-                // type whose percent band holds the player's percentile (rank 1 counts as 100).
-                float percent = r == 0 ? 100 : (ranked.Count - (r + 1)) / (float)ranked.Count * 100f;
-                int index = rewards.FindIndex(w => I(w, "eventtype") == type && percent >= 100 - I(w, "percent"));
+                int index = TierReward(rewards, type, r, ranked.Count);
                 if (index < 0 || FakeScores.Contains(a)) continue;
                 Row reward = rewards[index];
                 if (I(reward, "tickettype") >= 0) a.Tickets[I(reward, "tickettype")] += I(reward, "ticketvalue");
@@ -136,6 +133,35 @@ namespace GameServer
             }
             foreach (Account a in Accounts.Concat(FakeScores))
                 if (type == 1) a.DailyScore = 0; else a.WeeklyScore = 0;
+        }
+
+        // Mirrors GameManager.PlayerRankResult + GetTierNumber/GetEventReward: the index of the first reward of the
+        // type whose percent band holds the percentile of the player ranked r (0-based; rank 1 counts as 100), or -1.
+        static int TierReward(List<Row> rewards, int type, int r, int count)
+        {
+            float percent = r == 0 ? 100 : (count - (r + 1)) / (float)count * 100f;
+            return rewards.FindIndex(w => I(w, "eventtype") == type && percent >= 100 - I(w, "percent"));
+        }
+
+        // The "total" row of an event's ranks: the player count, and per tier number the score, rank and name of its lowest-ranked player.
+        static Row RankTotals(bool daily, List<Account> ranked)
+        {
+            List<Row> rewards = Range("EventRewards", "byID", null);
+            int tiers = rewards.Select(w => I(w, "tier")).DefaultIfEmpty(0).Max() + 1;
+            var scores = new object[tiers];
+            var ranks = new object[tiers];
+            var users = new object[tiers];
+            for (int t = 0; t < tiers; t++) { scores[t] = ranks[t] = 0; users[t] = ""; }
+            for (int r = 0; r < ranked.Count; r++)
+            {
+                int index = TierReward(rewards, daily ? 1 : 2, r, ranked.Count);
+                if (index < 0) continue;
+                int tier = I(rewards[index], "tier");
+                scores[tier] = ranked[r].Score(daily);
+                ranks[tier] = r + 1;
+                users[tier] = ranked[r].Name;
+            }
+            return new Row { { "total", ranked.Count }, { "lowestScoresPerTier", scores.ToList() }, { "lowestRanksPerTier", ranks.ToList() }, { "lowestUserPerTier", users.ToList() } };
         }
 
         internal static List<Account> Ranking(bool daily)
@@ -163,7 +189,7 @@ namespace GameServer
             if (table == "DailyEventRanks" || table == "WeeklyEventRanks")
             {
                 List<Account> ranked = Ranking(table == "DailyEventRanks");
-                if (key == "total") return new Row { { "total", ranked.Count } };
+                if (key == "total") return RankTotals(table == "DailyEventRanks", ranked);
                 int rank = ranked.FindIndex(a => a.Key == key);
                 return rank < 0 ? null : new Row { { "rank", rank + 1 } };
             }
