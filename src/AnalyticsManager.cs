@@ -151,12 +151,14 @@ public class AnalyticsManager : SingletonPersistent<AnalyticsManager>
 
 
 	/// <summary>
-	/// Level and Facebook login are refreshed on every send, so each event reports the player's
-	/// state at that moment rather than at startup.
+	/// Level, lifetime purchases and Facebook login are refreshed on every send, so each event
+	/// reports the player's state at that moment rather than at startup.
 	/// </summary>
 	public void SendEvent(string description, int value, string parameter, string parameter2, string parameter3, string parameter4)
 	{
 		playerSuperProperty.playerLevel = GameManager.Instance.playerStats.currentLevel;
+		playerSuperProperty.lifetimeSpendValue = GameManager.Instance.playerStats.lifetimeSpendValue;
+		playerSuperProperty.lifetimePurchaseNumber = GameManager.Instance.playerStats.lifetimePurchaseNumber;
 		playerSuperProperty.connectedToFacebook = SocialManager.Instance.IsFBLoggedIn();
 
 		if (currentNetworkController != null)
@@ -330,6 +332,8 @@ public class AnalyticsManager : SingletonPersistent<AnalyticsManager>
 	public void SendPurchaseEvent(string productID)
 	{
 		playerSuperProperty.playerLevel = GameManager.Instance.playerStats.currentLevel;
+		playerSuperProperty.lifetimeSpendValue = GameManager.Instance.playerStats.lifetimeSpendValue;
+		playerSuperProperty.lifetimePurchaseNumber = GameManager.Instance.playerStats.lifetimePurchaseNumber;
 		playerSuperProperty.connectedToFacebook = SocialManager.Instance.IsFBLoggedIn();
 
 		foreach (StoreProduct product in IAPManager.Instance.storeProducts)

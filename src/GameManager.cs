@@ -1118,6 +1118,7 @@ public class GameManager : SingletonPersistent<GameManager>
         }
        
         SingletonPersistent<EveryPlayManager>.Instance.Initialize();
+        SingletonPersistent<AdvertisingManager>.Instance.InitializeAdvertisingPlugins();
     }
 
     public void NewPlayerAccountCreated()

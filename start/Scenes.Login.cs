@@ -1,5 +1,4 @@
 // The first run, login and the connection's life (jobs J1-J3, J10, J31): the scene data their code reads.
-
 public static partial class Scenes
 {
     static partial void WireLogin()

@@ -9,17 +9,19 @@ public static partial class Scenes
 {
     static partial void WireMap()
     {
-        // The journey: a page per creature, a dot per quest of that creature and one more at the end, a
-        // path (slider) between each two dots; the locator marks the player's place on the current path.
+        // The journey: a page per creature in the snapping scroll view, a dot per quest of that creature and one
+        // more at the end, a path (slider) between each two dots; the locator marks the player's place on the current path.
         var creatures = Find<PVPCreatureScreenUIManager>();
         creatures.journeyPanel = Hidden(creatures, "journeyPanel");
         GameObject locator = Prefab("JourneyLocator", typeof(JourneyLocatorController));
         locator.GetComponent<JourneyLocatorController>().guideArrowPanel = Hidden(locator.transform, "guideArrowPanel");
+        creatures.creaturesMapSnap = Child<ScrollRectSnap>(creatures.journeyPanel.transform, "creaturesMapSnap", typeof(ScrollRect));
+        var pages = creatures.creaturesMapSnap.GetComponent<ScrollRect>().content = (RectTransform)Child<Transform>(creatures.creaturesMapSnap, "content");
         var quests = Data("Quests").ToList();
         creatures.creatureMaps = new List<JourneyCreatureMap>();
         foreach (JsonElement creature in Data("MetaCreatures"))
         {
-            var page = Child<JourneyCreatureMap>(creatures.journeyPanel.transform, "JourneyCreatureMap" + Int(creature, "id"));
+            var page = Child<JourneyCreatureMap>(pages, "JourneyCreatureMap" + Int(creature, "id"));
             page.journeyLocatorPrefab = locator;
             int dots = quests.Count(q => Int(q, "creature") == Int(creature, "id")) + 1;
             page.mapDots = Enumerable.Range(0, dots).Select(i => Child<JourneyMapDot>(page, "MapDot" + i)).ToList();
