@@ -71,7 +71,7 @@ public class BattleGenerator : Singleton<BattleGenerator>
 					{
 						float rangeMult = 1;
 						// Medium-range cards count attack ×1.5 past the first row's slot indices.
-						if (tmpCard.range == RangeType.Medium && orderPositions[i] > GameManager.Instance.formationColumns)
+						if (tmpCard.range == RangeType.Medium && orderPositions[i] >= GameManager.Instance.formationColumns)
 						{
 							rangeMult = 1.5f;
 						}
@@ -94,7 +94,7 @@ public class BattleGenerator : Singleton<BattleGenerator>
 							
 							int closestDistance = Mathf.RoundToInt(Mathf.Abs(averageStatPerCard - ((tmpCard.attack*rangeMult) + tmpCard.defense)));
 							int tmpDistance = Mathf.RoundToInt(Mathf.Abs(averageStatPerCard - ((closestCard.attack*rangeMult) + closestCard.defense)));
-							if (closestDistance > tmpDistance)
+							if (closestDistance < tmpDistance)
 							{
 								closestCard = tmpCard;
 							}
@@ -164,8 +164,7 @@ public class BattleGenerator : Singleton<BattleGenerator>
 		Singleton<Battle3DUIManager>.Instance.PrepareBattle ();
 		SingletonPersistent<AudioManager>.Instance.BeginBattleMusic ();
 		Singleton<BattleUIManager>.Instance.UpdateBattleUI (BattleUIManager.BattleUIState.InBatte);
-
-		StartCoroutine (BeginFakePVPBattle ());
+		// PVPOpponentStartBattle starts the battle once the cards have appeared.
 	}
 
 	IEnumerator BeginFakePVPBattle()

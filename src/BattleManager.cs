@@ -148,11 +148,26 @@ public class BattleManager : Singleton<BattleManager> {
 		
 		Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Quest, true, true);
 		
-		
+		// With the server battle off, the local battle builds the quest's formation and prepares
+		// the screens.
+		if(!SingletonPersistent<GameManager>.Instance.serverBattle){
+			Singleton<BattleManagerLocal>.Instance.SetupQuestBattle(quest);
+			return;
+		}
 		Singleton<BattleUIManager>.Instance.PrepareBattle();
 		Singleton<Battle3DUIManager>.Instance.PrepareBattle();
 	}
 	public void StartBattle(){
+		// With the server battle off, the local battle fights on the grids the screen was given.
+		if(!SingletonPersistent<GameManager>.Instance.serverBattle){
+			BattleManagerLocal local = Singleton<BattleManagerLocal>.Instance;
+			local.playerBattleGrid = playerBattleGrid;
+			local.opponentBattleGrid = opponentBattleGrid;
+			local.gridSlotPositionCoordinates = gridSlotPositionCoordinates;
+			local.currentBattleType = currentBattleType;
+			local.StartBattle();
+			return;
+		}
 		int currentQuest = 0;
 		if(currentBattleType == BattleType.QuestBattle){
 			Debug.Log(myCurrentQuest.QuestID + " CURRENT QUEST");
@@ -872,6 +887,8 @@ public class BattleManager : Singleton<BattleManager> {
 				SingletonPersistent<GameManager>.Instance.SetEnergyRefillTimes();
 				Singleton<UIManager>.Instance.ChangeUIState(UIStateType.EnergyRefill, true, false);
 				Singleton<HUDUIManager>.Instance.RefreshHUD(true);
+			}else if(!SingletonPersistent<GameManager>.Instance.serverBattle){
+				Singleton<BattleManagerLocal>.Instance.PauseBattle(false);
 			}else{
 				// With no buffered steps the server is asked to continue; otherwise the steps
 				// already buffered are replayed.
