@@ -93,7 +93,7 @@ public class BattleGenerator : Singleton<BattleGenerator>
 							breakout--;
 							
 							int closestDistance = Mathf.RoundToInt(Mathf.Abs(averageStatPerCard - ((tmpCard.attack*rangeMult) + tmpCard.defense)));
-							int tmpDistance = Mathf.RoundToInt(Mathf.Abs(averageStatPerCard - ((closestCard.attack*rangeMult) + closestCard.defense)));
+							int tmpDistance = Mathf.RoundToInt(Mathf.Abs(averageStatPerCard - ((closestCard.attack*(closestCard.range == RangeType.Medium && orderPositions[i] >= GameManager.Instance.formationColumns ? 1.5f : 1f)) + closestCard.defense)));
 							if (closestDistance < tmpDistance)
 							{
 								closestCard = tmpCard;

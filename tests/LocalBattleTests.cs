@@ -1,60 +1,98 @@
+// The local battle and the battle generator (J32), in a build whose GameManager has serverBattle off: a quest's
+// battle fought by BattleManagerLocal round by round to its result, and the generator's fake PvP battle.
 using System;
 using System.Linq;
 using GameServer;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
+using State = BattleUIManager.BattleUIState;
 
 public class LocalBattleTests
 {
-    readonly ITestOutputHelper output; static System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>(); static void W(string s) { lines.Add(s); }
-    public LocalBattleTests(ITestOutputHelper output) { this.output = output; }
     static BattleUIManager BattleUI { get { return Play.Get<BattleUIManager>(); } }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void Gen(bool server)
+    // Home, then the server battle off (as the prefab value of such a build), then the current quest's battle screen.
+    static Play ToLocalQuest(Action data)
     {
-        using (Play play = new Play().ToHome())
+        Play play = new Play(data).ToHome();
+        Play.Game.serverBattle = false;
+        play.Tap("HomeScreenUIManager.PathButtonPressed");
+        play.Tap("JourneyLocatorController.OnPress");
+        play.RunUntil(() => BattleUI.GetUIState() == State.ReadyToBattle && !Play.Get<Battle3DUIManager>().CardsAppearing, what: "the quest's battle screen");
+        return play;
+    }
+
+    [Fact]
+    public void AQuestBattlePlaysLocallyRoundByRoundToItsAreaKillWin()
+    {
+        using (Play play = ToLocalQuest(() => Server.Tables["MetaPVE"]["1"]["cardlevel"] = 3L))
         {
-            Play.Game.serverBattle = server;
-            int mark = play.Log.Count;
-            play.Tap("HomeScreenUIManager.PathButtonPressed");
-            play.Tap("QuestNodeController.LoadBattleGenerator");
-            var local = Play.Get<BattleManagerLocal>();
-            for (int i = 0; i < 60; i++)
+            // Quest 0: card 0 (at level 3 here), card 6 and five stack cards; three kills clear its area.
+            var enemies = Play.Get<BattleManager>().opponentBattleGrid.Cast<BattleFormationCardItem>().Where(c => c != null && c.myBattleState == CardBattleStateType.Alive);
+            Assert.Equal(new[] { 0, 6, 0 }, enemies.Select(c => c.myCard.cardID));
+            Assert.Equal(3, enemies.First().myCard.level);
+            int energy = play.Account.QuestEnergy;
+            play.Tap("BattleUIManager.ConfirmPressed");
+            int pauses = 0;
+            Func<bool> won = () => Play.Shown(BattleUI.battleResultQuestAreaClear);
+            while (!won())
             {
-                play.Run(1);
-                W(i + " " + local.currentBattleState + " ui=" + BattleUI.GetUIState() + " pvp=" + Play.Game.playerStats.currentPvPEnergy);
+                play.RunUntil(() => won() || BattleUI.GetUIState() == State.BattlePaused, 60, "the round's end");
+                if (won()) break;
+                pauses++;
+                Assert.Equal(pauses == 1 ? 2 : 3, Play.Game.playerStats.currentAreaCardsKilled);
+                play.Tap("BattleUIManager.ConfirmPressed");
             }
-            foreach (var l in play.Log.Skip(mark)) if (!l.Contains("Analytics") && !l.Contains("Amplitude") && !l.Contains("DDNA") && !l.Contains("PlayerInsight") && !l.Contains("FB.") && !l.Contains("Animator") && !l.Contains("AudioSource") && !l.Contains(" vs ")) W(l.Length > 300 ? l.Substring(0, 300) : l);
-            foreach (var e in play.Errors) W("ERR " + e);
-            System.IO.File.WriteAllLines("/tmp/lb/gen" + server + ".txt", lines); lines.Clear();
+            Assert.True(pauses > 0 && Play.Shown(BattleUI.battleResultsPanel));
+            Assert.Equal(3, Play.Game.playerStats.currentAreaCardsKilled);
+            // The server was asked for nothing: no energy taken, the quest not cleared there.
+            Assert.Equal(energy, play.Account.QuestEnergy);
+            Assert.Equal(0, play.Account.Quest);
+            Assert.Empty(play.Errors);
         }
     }
 
     [Fact]
-    public void Scratch()
+    public void ALostLocalQuestBattleReturnsToTheMap()
+    {
+        // Card 6 of quest 0 made far stronger than the player's cards, hitting all of them.
+        Action strong = () => { var card = Server.Tables["Cards"]["6"]; card["attack"] = card["defense"] = card["health"] = 9999L; card["range"] = (long)RangeType.All; };
+        using (Play play = ToLocalQuest(strong))
+        {
+            play.Tap("BattleUIManager.ConfirmPressed");
+            play.RunUntil(() => BattleUI.GetUIState() == State.Hidden, 120, "the lost battle's end");
+            Assert.True(Play.Shown(Play.Get<PVPCreatureScreenUIManager>().journeyPanel));
+            Assert.True(Play.Game.playerStats.currentAreaCardsKilled < 3);
+            Assert.Empty(play.Errors);
+        }
+    }
+
+    [Fact]
+    public void TheGeneratorBuildsAStatMatchedFormationWhoseFakePvpBattleRunsLocally()
     {
         using (Play play = new Play().ToHome())
         {
-            Play.Game.serverBattle = false;
-            int mark = play.Log.Count;
+            GameManager game = Play.Game;
+            game.serverBattle = false;
+            float pvpEnergy = game.playerStats.currentPvPEnergy;
             play.Tap("HomeScreenUIManager.PathButtonPressed");
-            play.Tap("JourneyLocatorController.OnPress");
-            play.RunUntil(() => BattleUI.GetUIState() == BattleUIManager.BattleUIState.ReadyToBattle && !Play.Get<Battle3DUIManager>().CardsAppearing, 30, "ready");
-            play.Tap("BattleUIManager.ConfirmPressed");
-            var local = Play.Get<BattleManagerLocal>();
-            for (int i = 0; i < 40; i++)
+            play.Tap("QuestNodeController.LoadBattleGenerator");
+            // Each slot gets a card whose attack (x1.5 for Medium range past the front row) plus defense is within
+            // 200 +- 60 %, or, where no card is, the nearest one.
+            Card[] deck = game.masterCharacterDeck.Where(c => c.isEnabled).ToArray();
+            Func<Card, int, int> off = (c, slot) => Mathf.RoundToInt(Mathf.Abs(200 - (c.attack * (c.range == RangeType.Medium && slot >= game.formationColumns ? 1.5f : 1f) + c.defense)));
+            Assert.Equal(15, game.opponentFormation.Count);
+            foreach (var slot in game.opponentFormation)
             {
-                play.Run(1);
-                W(i + " " + local.currentBattleState + " ui=" + BattleUI.GetUIState() + " kills=" + local.currentAreaCardsKilled);
-                if (BattleUI.GetUIState() == BattleUIManager.BattleUIState.BattlePaused) play.Tap("BattleUIManager.ConfirmPressed");
+                int index = slot.Key.row * game.formationColumns + slot.Key.column, best = deck.Min(c => off(c, index));
+                Assert.Contains(slot.Value, deck);
+                if (best <= 120) Assert.InRange(off(slot.Value, index), 0, 120);
+                else Assert.Equal(best, off(slot.Value, index));
             }
-            foreach (var l in play.Log.Skip(mark)) W(l.Length > 300 ? l.Substring(0, 300) : l);
-            foreach (var e in play.Errors) W("ERR " + e);
-            System.IO.File.WriteAllLines("/tmp/lb/scratch.txt", lines); lines.Clear();
+            play.RunUntil(() => BattleUI.GetUIState() == State.PVPBattleResult, 120, "the fake PvP battle's result");
+            Assert.True(Play.Shown(BattleUI.PVPWinPanel) || Play.Shown(BattleUI.PVPLosePanel));
+            Assert.Equal(pvpEnergy - game.pvpCreatureBattleEnergyCost, game.playerStats.currentPvPEnergy);
+            Assert.Empty(play.Errors);
         }
     }
 }
