@@ -81,9 +81,11 @@ public class BattleFormationCardItem : MonoBehaviour {
     /// </summary>
     void OnEnable() {
         BattleManager.onUpdateHealthBars += UpdateHealthBar;
+        BattleManagerLocal.onUpdateHealthBars += UpdateHealthBar;
     }
     void OnDisable() {
         BattleManager.onUpdateHealthBars -= UpdateHealthBar;
+        BattleManagerLocal.onUpdateHealthBars -= UpdateHealthBar;
     }
     public void ChangeCard(Card newCard, int playerIndex) {
         myCard = newCard;

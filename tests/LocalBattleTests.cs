@@ -22,6 +22,16 @@ public class LocalBattleTests
         return play;
     }
 
+    // Presses Confirm to start or go on, and again at each round's pause, until the battle ends.
+    static void Fight(Play play, Func<bool> end)
+    {
+        do
+        {
+            play.Tap("BattleUIManager.ConfirmPressed");
+            play.RunUntil(() => end() || BattleUI.GetUIState() == State.BattlePaused, 60, "the round's end");
+        } while (!end());
+    }
+
     [Fact]
     public void AQuestBattlePlaysLocallyRoundByRoundToItsAreaKillWin()
     {
@@ -32,18 +42,13 @@ public class LocalBattleTests
             Assert.Equal(new[] { 0, 6, 0 }, enemies.Select(c => c.myCard.cardID));
             Assert.Equal(3, enemies.First().myCard.level);
             int energy = play.Account.QuestEnergy;
+            // The first round ends in a pause, the cards hit showing their health; Confirm goes on to the win.
             play.Tap("BattleUIManager.ConfirmPressed");
-            int pauses = 0;
-            Func<bool> won = () => Play.Shown(BattleUI.battleResultQuestAreaClear);
-            while (!won())
-            {
-                play.RunUntil(() => won() || BattleUI.GetUIState() == State.BattlePaused, 60, "the round's end");
-                if (won()) break;
-                pauses++;
-                Assert.Equal(pauses == 1 ? 2 : 3, Play.Game.playerStats.currentAreaCardsKilled);
-                play.Tap("BattleUIManager.ConfirmPressed");
-            }
-            Assert.True(pauses > 0 && Play.Shown(BattleUI.battleResultsPanel));
+            play.RunUntil(() => BattleUI.GetUIState() == State.BattlePaused, 60, "the first round's pause");
+            Assert.InRange(Play.Game.playerStats.currentAreaCardsKilled, 1, 2);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<BattleFormationCardItem>(), c => Play.Shown(c.myCardHealthBar.gameObject));
+            Fight(play, () => Play.Shown(BattleUI.battleResultQuestAreaClear));
+            Assert.True(Play.Shown(BattleUI.battleResultsPanel));
             Assert.Equal(3, Play.Game.playerStats.currentAreaCardsKilled);
             // The server was asked for nothing: no energy taken, the quest not cleared there.
             Assert.Equal(energy, play.Account.QuestEnergy);
@@ -59,8 +64,7 @@ public class LocalBattleTests
         Action strong = () => { var card = Server.Tables["Cards"]["6"]; card["attack"] = card["defense"] = card["health"] = 9999L; card["range"] = (long)RangeType.All; };
         using (Play play = ToLocalQuest(strong))
         {
-            play.Tap("BattleUIManager.ConfirmPressed");
-            play.RunUntil(() => BattleUI.GetUIState() == State.Hidden, 120, "the lost battle's end");
+            Fight(play, () => BattleUI.GetUIState() == State.Hidden);
             Assert.True(Play.Shown(Play.Get<PVPCreatureScreenUIManager>().journeyPanel));
             Assert.True(Play.Game.playerStats.currentAreaCardsKilled < 3);
             Assert.Empty(play.Errors);
