@@ -18,18 +18,9 @@ public class DeckTests
 
     static Play OpenDeckBuilder(Play play)
     {
+        play.RunUntil(Play.AtHome, what: "Home");
         play.Tap("HomeScreenUIManager.DeckBuilderButtonPressed");
         play.RunUntil(() => Deck.deckCards.Count > 0 && !Play.Shown(Play.Get<LoadingScreenUIManager>().loadingPanel), what: "the deck builder");
-        return play;
-    }
-
-    // The account's cards as the server has changed them, loaded by a login again (the connection dropped).
-    static Play Relogin(Play play)
-    {
-        int logins = play.Log.Count(l => l == "HandleLobbyMessage: LoginSuccess");
-        play.Tap("NetworkController.LobbyDisconnect");
-        play.RunUntil(() => play.Log.Count(l => l == "HandleLobbyMessage: LoginSuccess") > logins, what: "the login again");
-        play.RunUntil(Play.AtHome, what: "Home");
         return play;
     }
 
@@ -88,7 +79,7 @@ public class DeckTests
             Assert.Equal(second, account.SlotCard(5).Id);
             Assert.Equal(9, account.StackQuantity(7));
 
-            OpenDeckBuilder(Relogin(play));
+            OpenDeckBuilder(play.Relogin());
             Assert.Equal(CardType.None, Slot(0).cardType);
             Assert.Equal(first, Slot(1).cardID);
             Assert.Equal(second, Slot(5).cardID);
@@ -108,7 +99,7 @@ public class DeckTests
             play.Account.Creatures.Add(new DeckCard { Id = 1 });
             play.Account.Creatures.Add(new DeckCard { Id = 2 });
             Server.Tables["MetaCreatures"]["1"]["creaturewidth"] = 2L;
-            OpenDeckBuilder(Relogin(play));
+            OpenDeckBuilder(play.Relogin());
             Assert.Equal("11", Deck.currentFormationDeckCost.text);
             Assert.Equal("20", Deck.maxFormationDeckCost.text);
 
@@ -190,7 +181,7 @@ public class DeckTests
         using (var play = new Play().ToHome())
         {
             play.Account.Creatures.Add(Asleep(0, 2));
-            OpenDeckBuilder(Relogin(play));
+            OpenDeckBuilder(play.Relogin());
             play.Tap("DeckBuilderUIManager.CreaturesTabPressed");
             DeckBuilderDeckCardItem item = Deck.deckCards.Single(d => d.myCard.cardType == CardType.Creature);
             Assert.True(item.myWakeningBar.activeSelf);
@@ -217,7 +208,7 @@ public class DeckTests
         {
             play.Account.Gems = 20;
             play.Account.Creatures.Add(Asleep(0, 2));
-            OpenDeckBuilder(Relogin(play));
+            OpenDeckBuilder(play.Relogin());
             play.Tap("DeckBuilderUIManager.CreaturesTabPressed");
             DeckBuilderDeckCardItem item = Deck.deckCards.Single(d => d.myCard.cardType == CardType.Creature);
             TapCard(play, c => c.cardType == CardType.Creature, "CreatureWakeButtonPressed");
@@ -290,7 +281,7 @@ public class DeckTests
         {
             // Three lessons claimed before: the fourth tip is the current one.
             play.Account.Lessons = new[] { 1, 1, 1, 0, 0 };
-            OpenDeckBuilder(Relogin(play));
+            OpenDeckBuilder(play.Relogin());
             play.Tap("DeckBuilderUIManager.ToggleGuidePanel");
             Assert.Equal(new[] { false, false, false, true }, Tips);
             Assert.Equal(new[] { true, true, true, false }, TipsWon);

@@ -20,15 +20,6 @@ public class HomeTests
         return play;
     }
 
-    // The connection drops and the game logs in again, as a later launch does.
-    static void LogInAgain(Play play)
-    {
-        int logins = play.Log.Count(l => l == "HandleLobbyMessage: LoginSuccess");
-        play.Tap("NetworkController.LobbyDisconnect");
-        play.RunUntil(() => play.Log.Count(l => l == "HandleLobbyMessage: LoginSuccess") > logins, what: "the login again");
-        play.Run(1);
-    }
-
     [Fact]
     public void EachHomeButtonOpensItsScreenAndItsBackButtonReturnsHomeWithTheHud()
     {
@@ -119,16 +110,16 @@ public class HomeTests
     {
         using (var play = AtHome())
         {
-            LogInAgain(play);
+            play.Relogin().Run(1);
             Assert.False(Play.Shown(Home.rateMyAppPanel));
-            LogInAgain(play);
+            play.Relogin().Run(1);
             Assert.Equal(4, PlayerPrefs.GetInt("LoginCount"));
             Assert.True(Play.Shown(Home.rateMyAppPanel));
             Assert.False(Play.Shown(Home.homePanel) || Play.Shown(Hud.hudPanel));
             play.Tap("HomeScreenUIManager.RateMyAppYesPressed");
             Assert.Contains(play.Log, l => l.StartsWith("Application.OpenURL: https://play.google.com/store/apps/"));
             Assert.True(Play.AtHome() && Play.Shown(Hud.hudPanel));
-            LogInAgain(play);
+            play.Relogin().Run(1);
             Assert.False(Play.Shown(Home.rateMyAppPanel));
             Assert.Empty(play.Errors);
         }
@@ -219,7 +210,7 @@ public class HomeTests
             play.Tap("HomeScreenUIManager.HelpFAQButtonPressed");
             Assert.StartsWith("Gagnez des quêtes", Play.Get<HelpFAQUIManager>().faqText.text);
             // The next login sends the language's code.
-            LogInAgain(play);
+            play.Relogin().Run(1);
             Assert.Equal("fr", play.Log[play.Log.LastIndexOf("Request authentication: deviceID") + 1]);
             Assert.Empty(play.Errors);
         }

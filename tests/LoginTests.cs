@@ -13,14 +13,6 @@ public class LoginTests
 
     static int Count(Play play, string line) { return play.Log.Count(l => l == line); }
 
-    // A returning player's connection drops (as a lost network does); the game logs in again.
-    static void Reconnect(Play play)
-    {
-        int logins = Count(play, "HandleLobbyMessage: LoginSuccess");
-        play.Tap("NetworkController.LobbyDisconnect");
-        play.RunUntil(() => Count(play, "HandleLobbyMessage: LoginSuccess") > logins, what: "the login again");
-    }
-
     [Fact]
     public void EachFactionButtonWithoutTheTutorialLogsStraightInWithOneOfItsLeaders()
     {
@@ -52,7 +44,7 @@ public class LoginTests
         using (var play = new Play().ToHome())
         {
             string key = play.Account.Key;
-            Reconnect(play);
+            play.Relogin();
             play.RunUntil(Play.AtHome, what: "Home");
             Assert.Contains("Disconnected from lobby: Disconnected", play.Log);
             Assert.Equal(2, Count(play, "Dataset 12/12 downloaded"));
@@ -72,7 +64,7 @@ public class LoginTests
             using (var play = new Play().ToHome())
             {
                 play.Account.DailyRewardOpened = earlier(play.Account.DailyRewardOpened);
-                Reconnect(play);
+                play.Relogin();
                 play.RunUntil(() => Play.Shown(Play.Get<DailyRewardUIManager>().rewardPanel), what: "the daily reward");
                 Assert.Empty(play.Errors);
             }
@@ -87,7 +79,7 @@ public class LoginTests
             play.Account.DailyScore = 40;
             play.Account.WeeklyScore = 90;
             Server.Advance(TimeSpan.FromDays(7));
-            Reconnect(play);
+            play.Relogin();
             var results = Play.Get<EventResultsScreenUIManager>();
             play.RunUntil(() => Play.Shown(results.eventResultsPanel), what: "the event results");
             Assert.Equal("Daily", results.eventTypeText.text);

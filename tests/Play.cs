@@ -87,6 +87,15 @@ public sealed class Play : IDisposable
         return this;
     }
 
+    /// <summary>The connection drops (as a lost network drops it) and the game logs in again, as at a later start.</summary>
+    public Play Relogin()
+    {
+        int logins = Log.Count(l => l == "HandleLobbyMessage: LoginSuccess");
+        Tap("NetworkController.LobbyDisconnect");
+        RunUntil(() => Log.Count(l => l == "HandleLobbyMessage: LoginSuccess") > logins, what: "the login again");
+        return this;
+    }
+
     public static bool AtHome()
     {
         return Application.loadedLevel == (int)GameScenes.Main && Get<HomeScreenUIManager>() != null && Shown(Get<HomeScreenUIManager>().homePanel)

@@ -16,16 +16,6 @@ public class ServicesTests
 
     static GPAchievement Achievement(string id) { return GooglePlayManager.instance.GetAchievement(id); }
 
-    // The connection drops and the game logs in again, as at a later start (the first run logs in
-    // in the tutorial's scene).
-    static void Relogin(Play play)
-    {
-        int logins = play.Log.Count(l => l == "HandleLobbyMessage: LoginSuccess");
-        play.Tap("NetworkController.LobbyDisconnect");
-        play.RunUntil(() => play.Log.Count(l => l == "HandleLobbyMessage: LoginSuccess") > logins, what: "the login again");
-        play.Run(Play.Step);
-    }
-
     // A later start, with the debug button's test accounts as opponents, each left with its front card only.
     static Play ToHomeWithOpponents(Action beforeBoot = null)
     {
@@ -34,7 +24,7 @@ public class ServicesTests
         play.RunUntil(() => Server.Accounts.Count == 4, what: "the test accounts");
         foreach (Account opponent in Server.Accounts.Skip(1))
             opponent.Formation = opponent.Formation.Select((slot, i) => i == 0 ? slot : new Row()).ToList();
-        Relogin(play);
+        play.Relogin().Run(Play.Step);
         return play;
     }
 
@@ -277,7 +267,7 @@ public class ServicesTests
 
             // A creature put to sleep a minute ago.
             play.Account.Creatures.Add(new DeckCard { Id = 0, Durability = 0, Sleep = Server.Now.AddMinutes(-1) });
-            Relogin(play);
+            play.Relogin().Run(Play.Step);
             Card creature = Play.Game.currentCreatureDeck.Single();
             Play.Game.playerStats.currentPvPEnergy = 9;
             EngineHost.SendApplicationPause(true);

@@ -38,14 +38,6 @@ public class StoreTests
         return shown.ToArray();
     }
 
-    // The connection drops and the game logs in again, as at a later start.
-    static void Relogin(Play play)
-    {
-        int logins = play.Log.Count(l => l == "HandleLobbyMessage: LoginSuccess");
-        play.Tap("NetworkController.LobbyDisconnect");
-        play.RunUntil(() => play.Log.Count(l => l == "HandleLobbyMessage: LoginSuccess") > logins, what: "the login again");
-    }
-
     // A copy of the data's first card pack with the values given (before the boot).
     static void AddPack(params object[] values)
     {
@@ -117,7 +109,7 @@ public class StoreTests
         using (var play = new Play().ToHome())
         {
             play.Account.DailyRewardOpened = play.Account.DailyRewardOpened.AddDays(-1);
-            Relogin(play);
+            play.Relogin();
             var daily = Play.Get<DailyRewardUIManager>();
             play.RunUntil(() => Play.Shown(daily.rewardPanel), what: "the daily reward");
             Func<int, string> header = day => daily.rewardLayoutGroup.transform.GetChild(day).Find("HeaderText").GetComponent<Text>().text;
@@ -131,7 +123,7 @@ public class StoreTests
             Assert.Equal("Tomorrow", header(1));
             play.Tap("DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
             Assert.True(Play.AtHome());
-            Relogin(play);
+            play.Relogin();
             play.Run(1);
             Assert.False(Play.Shown(Play.Get<DailyRewardUIManager>().rewardPanel));
             Assert.Equal(1, play.Account.DailyRewardCount);
