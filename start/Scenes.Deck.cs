@@ -16,6 +16,9 @@ public static partial class Scenes
         deckBuilder.creatureCardFromCenterOffset = new float[creatures];
         // The "fishheads won" layers, one per guide lesson.
         deckBuilder.fishHeadWonLayer = Enumerable.Range(0, 5).Select(i => Hidden(deckBuilder, "fishHeadWonLayer" + i)).ToList();
+        // The guide's lessons open inside the deck builder's screen, so leaving that screen hides them too.
+        deckBuilder.deckBuilderPanel = Hidden(deckBuilder, "deckBuilderPanel");
+        guided.deckBuilderPanel = Hidden(deckBuilder.deckBuilderPanel.transform, "guidedDeckBuilderPanel");
         guided.deckCardLayoutGroup = Child<GridLayoutGroup>(guided, "deckCardLayoutGroup").gameObject;
         guided.cardDetailCreatureInfoBox = Child<Image>(guided, "cardDetailCreatureInfoBox").gameObject;
         guided.creatureCardFromCenterOffset = new float[creatures];

@@ -317,6 +317,7 @@ public class DeckTests
             play.Tap("GuidedDeckBuilderUIManager.DeckSaveYesButtonPressed");
             play.RunUntil(Play.AtHome, what: "Home");
             play.Run(1);
+            Assert.False(Play.Shown(Guide.deckBuilderPanel));
             Assert.Equal(saved, play.Account.Formation.Select(r => string.Join(",", r.OrderBy(kv => kv.Key))));
             Assert.Equal(CardType.Character, Play.Game.playerFormationCards[0].cardType);
             Assert.Empty(play.Errors);
