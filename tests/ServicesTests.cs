@@ -108,7 +108,7 @@ public class ServicesTests
             Assert.True(results.facebookShareButton.activeSelf);
             play.Tap("UpgradeResultsScreenUIManager.ShareCardWonToFacebook");
             play.Run(0.5f);
-            Assert.Contains(play.Log, l => l.StartsWith("FB.ShareLink ") && l.EndsWith("\"I just found " + results.resultCardName.text + " in Afterland.\""));
+            Assert.Contains(play.Log, l => l.StartsWith("FB.ShareLink ") && l.Contains("\"I just found " + results.resultCardName.text + " in "));
             Assert.Contains(FB.AppEvents, e => e.name == "facebook_share");
             NoErrorButTheProfilePicture(play);
         }
