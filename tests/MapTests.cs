@@ -193,7 +193,7 @@ public class MapTests
     [Fact]
     public void TheReplayCountsKillCandyUpAtSixtyFramesAndShowsAStacksCardsByItsHealth()
     {
-        using (Play play = ToMap(() => Server.Random = new System.Random(1)))
+        using (Play play = ToMap())
         {
             EnterQuest(play, 0);
             var stack = Cards(Play.Get<BattleManager>().opponentBattleGrid).First(c => c.myCard.cardType == CardType.StackCard);

@@ -20,8 +20,8 @@ namespace GameServer
         public static readonly List<Room> Rooms = new List<Room>();
         // True: authentication and room joins fail, as with an unreachable server.
         public static bool RefuseConnections;
-        // Draws (packs, rewards, abilities); a test may seed it.
-        public static System.Random Random = new System.Random();
+        // The draws (packs, rewards, ability triggers) repeat from a fresh server (Reset); a test may set another.
+        public static System.Random Random = new System.Random(1);
         // The server clock is UtcNow + ClockOffset; Advance moves it on and runs the timers.
         public static TimeSpan ClockOffset;
         public static DateTime Now { get { return DateTime.UtcNow + ClockOffset; } }
@@ -60,7 +60,7 @@ namespace GameServer
             Feedback.Clear();
             SavedMatches.Clear();
             RefuseConnections = false;
-            Random = new System.Random();
+            Random = new System.Random(1);
             ClockOffset = TimeSpan.Zero;
             serial = 0;
             eventDay = eventWeek = default(DateTime);
