@@ -132,7 +132,6 @@ public static partial class Scenes
         Find<EvolveScreenUIManager>().evolveItemPrefab = CardImagePrefab("EvolveItem", typeof(EvolveCardSlotItem));
         Find<SellScreenUIManager>().sellCardItemPrefab = CardImagePrefab("SellCardItem", typeof(SellCardEntryItem));
         var upgrade = Find<FullScreenUpgradeableUIManager>();
-        upgrade.evolveOptionPrefab = CardImagePrefab("EvolveOption");
         upgrade.enhanceOptionPrefab = Prefab("EnhanceOption", typeof(EnhanceOptionSlotItem));
         upgrade.cardListItemPrefab = Prefab("CardListItem", typeof(UpgradeCardListItem)).GetComponent<UpgradeCardListItem>();
         var events = Find<EventScreenUIManager>();

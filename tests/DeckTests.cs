@@ -11,11 +11,6 @@ public class DeckTests
     static DeckBuilderUIManager Deck { get { return Play.Get<DeckBuilderUIManager>(); } }
     static GuidedDeckBuilderUIManager Guide { get { return Play.Get<GuidedDeckBuilderUIManager>(); } }
 
-    static string Message
-    {
-        get { var m = Play.Get<MessageScreenUIManager>(); return Play.Shown(m.messagePanel) ? m.messageText.text : null; }
-    }
-
     static Play OpenDeckBuilder(Play play)
     {
         play.RunUntil(Play.AtHome, what: "Home");
@@ -27,9 +22,7 @@ public class DeckTests
     // Taps a method of the live deck list entry holding the first card that matches.
     static void TapCard(Play play, Func<Card, bool> which, string method = "OnClick")
     {
-        int index = Array.FindIndex(UnityEngine.Object.FindObjectsOfType<DeckBuilderDeckCardItem>(), item => which(item.myCard));
-        Assert.True(index >= 0, "no such card in the list");
-        play.Tap("DeckBuilderDeckCardItem[" + index + "]." + method);
+        play.TapEntry<DeckBuilderDeckCardItem>(item => which(item.myCard), method);
     }
 
     static void TapSlot(Play play, int slot, string method = "OnClick") { play.Tap("DeckBuilderFormationSlotItem[" + slot + "]." + method); }
@@ -105,7 +98,7 @@ public class DeckTests
 
             TapCard(play, c => c.cardType == CardType.Character);
             TapSlot(play, 5);
-            Assert.Equal("This card cannot be placed.", Message);
+            Assert.Equal("This card cannot be placed.", Play.ShownMessage);
             play.Tap("DeckBuilderUIManager.CardDetailBackButtonPressed");
 
             // The formation's souls up to all twelve; then none is left to place elsewhere.
@@ -117,7 +110,7 @@ public class DeckTests
             play.Tap("DeckBuilderUIManager.CardDetailBackButtonPressed");
             TapCard(play, c => c.cardType == CardType.StackCard);
             TapSlot(play, 13);
-            Assert.Equal("You have no soul cards left to place.", Message);
+            Assert.Equal("You have no soul cards left to place.", Play.ShownMessage);
             play.Tap("DeckBuilderUIManager.CardDetailBackButtonPressed");
             TapSlot(play, 7);
             play.Tap("DeckBuilderUIManager.StackCardMinusButtonPressed");
@@ -127,22 +120,22 @@ public class DeckTests
             play.Tap("DeckBuilderUIManager.CreaturesTabPressed");
             TapCard(play, c => c.cardID == 0);
             TapSlot(play, 10);
-            Assert.Equal("This creature has no durability left. Wait for it to recharge.", Message);
+            Assert.Equal("This creature has no durability left. Wait for it to recharge.", Play.ShownMessage);
             play.Tap("DeckBuilderUIManager.CardDetailBackButtonPressed");
             TapCard(play, c => c.cardID == 2);
             TapSlot(play, 10);
             Assert.Equal(2, Slot(10).cardID);
             TapCard(play, c => c.cardID == 1);
             TapSlot(play, 10);
-            Assert.Equal("The creature sizes do not match.", Message);
+            Assert.Equal("The creature sizes do not match.", Play.ShownMessage);
             play.Tap("DeckBuilderUIManager.CardDetailBackButtonPressed");
 
             play.Tap("DeckBuilderUIManager.StacksTabPressed");
             TapCard(play, c => c.cardType == CardType.StackCard);
             TapSlot(play, 10);
-            Assert.Equal("Remove the creature first.", Message);
+            Assert.Equal("Remove the creature first.", Play.ShownMessage);
             TapSlot(play, 7);
-            Assert.Equal("A soul card cannot be replaced.", Message);
+            Assert.Equal("A soul card cannot be replaced.", Play.ShownMessage);
             play.Tap("DeckBuilderUIManager.CardDetailBackButtonPressed");
 
             // 16 of 20: the wide creature fits (and covers the slot beside it); then the cap is reached.
@@ -155,11 +148,11 @@ public class DeckTests
             play.Tap("DeckBuilderUIManager.StacksTabPressed");
             TapCard(play, c => c.cardType == CardType.StackCard);
             TapSlot(play, 13);
-            Assert.Equal("This card would pass your deck capacity.", Message);
+            Assert.Equal("This card would pass your deck capacity.", Play.ShownMessage);
             play.Tap("DeckBuilderUIManager.CardDetailBackButtonPressed");
             TapSlot(play, 7);
             play.Tap("DeckBuilderUIManager.StackCardPlusButtonPressed");
-            Assert.Equal("Adding another soul card would pass your deck capacity.", Message);
+            Assert.Equal("Adding another soul card would pass your deck capacity.", Play.ShownMessage);
             Assert.Equal(10, Deck.formationSlots[7].CurrentStackCardQuantity);
             play.Tap("DeckBuilderUIManager.CardDetailBackButtonPressed");
 
@@ -223,7 +216,7 @@ public class DeckTests
             // Deck cost 3 x 10 minutes later the server wakes it and tells the game.
             Server.Advance(TimeSpan.FromMinutes(30));
             play.RunUntil(() => item.myCard.creatureDurability == 2, what: "the recharge");
-            Assert.Equal("Your creature is recharged!", Message);
+            Assert.Equal("Your creature is recharged!", Play.ShownMessage);
             play.Run(0.1f);
             Assert.False(item.myWakeningBar.activeSelf);
             Assert.Equal(20, play.Account.Gems);
@@ -300,8 +293,8 @@ public class DeckTests
             play.RunUntil(() => Guide.formationSlots.Count == 15, what: "the lesson again");
             play.Tap("GuidedDeckBuilderUIManager.FinishedGuide");
             play.Run(1);
-            Assert.Equal(1, play.Log.Count(l => l == "[GameServer] AchievementGet"));
-            Assert.Null(Message);
+            Assert.Equal(1, play.Count("[GameServer] AchievementGet"));
+            Assert.Null(Play.ShownMessage);
             Assert.Equal(gems, play.Account.Gems);
 
             // A lesson's cards placed, then left by its back button with "save": the real formation stays.

@@ -10,20 +10,11 @@ public class HomeTests
 {
     static HomeScreenUIManager Home { get { return Play.Get<HomeScreenUIManager>(); } }
     static HUDUIManager Hud { get { return Play.Get<HUDUIManager>(); } }
-    static MessageScreenUIManager Message { get { return Play.Get<MessageScreenUIManager>(); } }
-
-    // Home after its first frame (the scene's Start methods have run), where a user's first tap lands.
-    static Play AtHome()
-    {
-        var play = new Play().ToHome();
-        play.Run(Play.Step);
-        return play;
-    }
 
     [Fact]
     public void EachHomeButtonOpensItsScreenAndItsBackButtonReturnsHomeWithTheHud()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             Assert.Equal(play.Account.Coins.ToString(), Hud.coinsText.text);
             Assert.Equal(play.Account.Gems.ToString(), Hud.gemText.text);
@@ -57,7 +48,7 @@ public class HomeTests
     [Fact]
     public void ThePvpBarsShowTheWholeEnergyWithAlternatingMiddleSprites()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             Play.Game.playerStats.currentPvPEnergy = 4.9f;
             Hud.RefreshPVPEnergy();
@@ -77,7 +68,7 @@ public class HomeTests
     [Fact]
     public void TheBackKeyClosesOnePanelAtATimeThenAsksToQuitWhereNoStaysAndYesQuits()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             var quit = Play.Get<QuitConfirmScreenUIManager>();
             play.Tap("HomeScreenUIManager.SettingsButtonPressed");
@@ -99,7 +90,7 @@ public class HomeTests
             play.Tap("QuitConfirmScreenUIManager.QuitYesButtonPressed");
             Assert.True(EngineHost.QuitRequested);
             var scheduled = AndroidNotificationManager.instance.scheduled.Single();
-            Assert.Equal(I2.Loc.ScriptLocalization.Get("mPushPVPEnergyRefilled"), scheduled.message);
+            Assert.Equal(Play.Term("mPushPVPEnergyRefilled"), scheduled.message);
             Assert.Equal(3 * Play.Game.pvpEnergyMinutesToRefill * 60 + 60, scheduled.seconds);
             Assert.Empty(play.Errors);
         }
@@ -108,7 +99,7 @@ public class HomeTests
     [Fact]
     public void TheRateAppPromptShowsOnceFromTheFourthLoginAndItsYesOpensTheStorePage()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             play.Relogin().Run(1);
             Assert.False(Play.Shown(Home.rateMyAppPanel));
@@ -128,7 +119,7 @@ public class HomeTests
     [Fact]
     public void TheProfileCyclesTheOwnedCardsSavesTheAvatarOnBackAndANameOfFourToTwentyLetters()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             var profile = Play.Get<CustomizeProfileScreenUIManager>();
             int leader = play.Account.LeaderCardId;
@@ -148,7 +139,7 @@ public class HomeTests
             {
                 play.Tap("UnityEngine.UI.InputField.set_text \"" + refused + "\"");
                 play.Tap("CustomizeProfileScreenUIManager.PlayerNameEditEnd \"" + refused + "\"");
-                Assert.Equal("Your name can only have a length of 4-20 characters", Message.messageText.text);
+                Assert.Equal("Your name can only have a length of 4-20 characters", Play.Message.messageText.text);
             }
             play.Run(1);
             Assert.Equal(name, play.Account.Name);
@@ -168,7 +159,7 @@ public class HomeTests
     [Fact]
     public void FeedbackIsSentWithAnEmailHoldingAnAtAndAnsweredAsSent()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             play.Tap("HomeScreenUIManager.SettingsButtonPressed");
             play.Tap("HomeScreenUIManager.FeedbackButtonPressed");
@@ -176,13 +167,13 @@ public class HomeTests
             {
                 play.Tap("UnityEngine.UI.InputField.set_text " + email);
                 play.Tap("HomeScreenUIManager.SendFeedbackButtonPressed");
-                Assert.Equal("Please enter a valid email address", Message.messageText.text);
+                Assert.Equal("Please enter a valid email address", Play.Message.messageText.text);
                 Assert.True(Play.Shown(Home.feedbackPanel));
             }
             play.Tap("UnityEngine.UI.InputField.set_text someone@example.org");
             play.Tap("UnityEngine.UI.InputField[1].set_text \"The map is lovely\"");
             play.Tap("HomeScreenUIManager.SendFeedbackButtonPressed");
-            play.RunUntil(() => Message.messageText.text == "Feedback sent, thank you!", 5, "the answer");
+            play.RunUntil(() => Play.Message.messageText.text == "Feedback sent, thank you!", 5, "the answer");
             Assert.Equal(new[] { "someone@example.org: The map is lovely" }, Server.Feedback);
             Assert.False(Play.Shown(Home.feedbackPanel) || Play.Shown(Home.settingsPanel));
             Assert.Empty(play.Errors);
@@ -192,7 +183,7 @@ public class HomeTests
     [Fact]
     public void AChosenLanguageIsReadByTheTextsThatFollowAndALanguageTheTermsLackIsIgnored()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             play.Tap("HomeScreenUIManager.SettingsButtonPressed");
             play.Tap("HomeScreenUIManager.LanguagesButtonPressed");
@@ -219,7 +210,7 @@ public class HomeTests
     [Fact]
     public void TheMusicSwitchMutesOnlyTheMusicFromTheFirstTapAndTheChoiceIsKeptForTheNextStart()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             AudioMixer mixer = Play.Get<AudioManager>().audioMixer;
             float volume;
@@ -243,7 +234,7 @@ public class HomeTests
     [Fact]
     public void HomeButtonsPlayTheirClickSoundAndEachScreenItsMusic()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             Home.settingsButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.Contains("AudioSource sfxSource: play once menuButtonPressed at volume 1", play.Log);
@@ -263,13 +254,13 @@ public class HomeTests
     [Fact]
     public void HelpShowsAMarkerPerItemWithItsTermTheFaqAndTheFirstRunBubbleAndTriggers()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             var help = Play.Get<HelpBoxUIManager>();
             var bubble = Play.Get<SpeechBubbleManager>();
             // The first Home: the help bubble and both onboarding triggers.
             Assert.True(Play.Shown(bubble.speechBubblePanel));
-            Assert.Equal(I2.Loc.ScriptLocalization.Get("mHaveQuestionsHelpButton"), bubble.bubbleText.text);
+            Assert.Equal(Play.Term("mHaveQuestionsHelpButton"), bubble.bubbleText.text);
             Assert.True(Play.Shown(Home.journeyTriggerOneNotification) && Play.Shown(Home.deckbuilderTriggerTwoNotification));
             Assert.True(Play.Get<PVPCreatureScreenUIManager>().doStarFirstStepTriggerOne);
 
@@ -279,21 +270,21 @@ public class HomeTests
             Assert.Equal(Home.helpBoxItems.Length, UnityEngine.Object.FindObjectsOfType<HelpBoxItem>().Length);
             play.Tap("HelpBoxItem[1].HelpBoxButtonPressed");
             Assert.True(Play.Shown(help.helpBoxTextPanel));
-            Assert.Equal(I2.Loc.ScriptLocalization.Get(Home.helpBoxItems[1].helpBoxTextKey), help.helpBoxText.text);
+            Assert.Equal(Play.Term(Home.helpBoxItems[1].helpBoxTextKey), help.helpBoxText.text);
             Assert.NotEqual(Home.helpBoxItems[1].helpBoxTextKey, help.helpBoxText.text);
             play.Tap("key Escape");
             Assert.False(Play.Shown(help.helpBoxPanel) || Play.Shown(help.helpBoxTextPanel));
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<HelpBoxItem>());
 
             play.Tap("HomeScreenUIManager.HelpFAQButtonPressed");
-            Assert.Equal(I2.Loc.ScriptLocalization.Get("mFAQHome"), Play.Get<HelpFAQUIManager>().faqText.text);
+            Assert.Equal(Play.Term("mFAQHome"), Play.Get<HelpFAQUIManager>().faqText.text);
             play.Tap("HelpFAQUIManager.HelpFAQBackButtonPressed");
             Assert.False(Play.Shown(Play.Get<HelpFAQUIManager>().helpFAQPanel));
 
             // Another screen's help boxes, and no second help bubble on the next Home.
             play.Tap("HelpBoxUIManager.StoreScreenHelpBoxButtonPressed");
             play.Tap("HelpBoxItem.HelpBoxButtonPressed");
-            Assert.Equal(I2.Loc.ScriptLocalization.Get("mTipBuyCards"), help.helpBoxText.text);
+            Assert.Equal(Play.Term("mTipBuyCards"), help.helpBoxText.text);
             play.Tap("HelpBoxUIManager.HelpBoxScreenBackButtonPressed");
             play.Tap("HomeScreenUIManager.CollectionButtonPressed");
             play.Tap("CollectionsScreenUIManager.CollectionsScreenBackButtonPressed");
@@ -306,7 +297,7 @@ public class HomeTests
     [Fact]
     public void EachDebugButtonShowsItsServerResult()
     {
-        using (var play = AtHome())
+        using (var play = new Play().ToHome())
         {
             Account account = play.Account;
             play.Tap("HomeScreenUIManager.SettingsButtonPressed");

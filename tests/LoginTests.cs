@@ -1,5 +1,6 @@
-// The first run, login and the connection's life (J1, J2, J3, J10, J31): the leader choice, a login
-// without the tutorial, a returning player's reconnect, and what the game shows when the server says no.
+// The start, the first run, login and the connection's life (J1, J2, J3, J10, J31): boot, the faction and
+// leader choice, a login without the tutorial, a returning player's reconnect, and what the game shows when
+// the server says no.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,33 +10,57 @@ using Xunit;
 
 public class LoginTests
 {
-    static MessageScreenUIManager Message { get { return Play.Get<MessageScreenUIManager>(); } }
-
-    static int Count(Play play, string line) { return play.Log.Count(l => l == line); }
+    [Fact]
+    public void BootConnectsChecksTheVersionDownloadsTheDataAndOffersTheFactions()
+    {
+        using (var play = new Play().ToFactionSelection())
+        {
+            Assert.Contains("Game Version Verified", play.Log);
+            Assert.Contains("Dataset 12/12 downloaded", play.Log);
+            Assert.Equal(3, Play.Game.leaderCardIDs.GetLength(0));
+            Assert.False(Play.Shown(Play.Get<SplashScreenUIManager>().splashScreenPanel));
+            Assert.Empty(play.Errors);
+        }
+    }
 
     [Fact]
-    public void EachFactionButtonWithoutTheTutorialLogsStraightInWithOneOfItsLeaders()
+    public void AFirstRunCreatesTheAccountOfTheChosenFactionAndShowsItOnHome()
     {
-        for (int faction = 0; faction < 3; faction++)
-            using (var play = new Play().ToFactionSelection())
-            {
-                // As a scene's SceneLoader may set it for the GameManager it creates.
-                Play.Game.loadTutorial = false;
-                play.Tap("FactionSelectionScreenUIManager.FactionButtonPressed " + faction);
-                // A first login that no tutorial counted asks for a rating at once (LoginCount seeded at 3).
-                var home = Play.Get<HomeScreenUIManager>();
-                play.RunUntil(() => Play.Shown(home.rateMyAppPanel), what: "the rate-app prompt");
-                play.Tap("HomeScreenUIManager.RateMyAppNoPressed");
-                play.RunUntil(Play.AtHome, what: "Home");
-                Assert.Equal((int)GameScenes.Main, Application.loadedLevel);
-                Assert.Equal(faction, play.Account.Faction);
-                var leaders = ((List<object>)Server.Load("StartingLeaderCards", faction.ToString())["cards"]).Select(Convert.ToInt32).ToList();
-                Assert.Equal(leaders, new[] { Play.Game.leaderCardIDs[faction, 0], Play.Game.leaderCardIDs[faction, 1] });
-                Assert.Contains(play.Account.LeaderCardId, leaders);
-                Assert.Equal(play.Account.LeaderCardId, Play.Game.playerStats.leaderCardID);
-                Assert.Equal(play.Account.Name, Play.Get<HomeScreenUIManager>().playerNameText.text);
-                Assert.Empty(play.Errors);
-            }
+        using (var play = new Play().ToHome(faction: 1))
+        {
+            Account account = play.Account;
+            Assert.Equal((int)FactionType.Mayhem, account.Faction);
+            Assert.Contains(account.LeaderCardId, Play.Game.leaderCardIDs.Cast<int>().Skip(2).Take(2));
+            Assert.Equal(account.Name, Play.Get<HomeScreenUIManager>().playerNameText.text);
+            Assert.Equal(account.Coins.ToString(), Play.Get<HUDUIManager>().coinsText.text);
+            Assert.Equal(account.Gems.ToString(), Play.Get<HUDUIManager>().gemText.text);
+            Assert.Equal(account.QuestEnergy.ToString(), Play.Get<HUDUIManager>().questEnergyText.text);
+        }
+    }
+
+    [Fact]
+    public void AFactionButtonWithoutTheTutorialLogsStraightInWithOneOfItsLeaders()
+    {
+        const int faction = 2;
+        using (var play = new Play().ToFactionSelection())
+        {
+            // As a scene's SceneLoader may set it for the GameManager it creates.
+            Play.Game.loadTutorial = false;
+            play.Tap("FactionSelectionScreenUIManager.FactionButtonPressed " + faction);
+            // A first login that no tutorial counted asks for a rating at once (LoginCount seeded at 3).
+            var home = Play.Get<HomeScreenUIManager>();
+            play.RunUntil(() => Play.Shown(home.rateMyAppPanel), what: "the rate-app prompt");
+            play.Tap("HomeScreenUIManager.RateMyAppNoPressed");
+            play.RunUntil(Play.AtHome, what: "Home");
+            Assert.Equal((int)GameScenes.Main, Application.loadedLevel);
+            Assert.Equal(faction, play.Account.Faction);
+            var leaders = ((List<object>)Server.Load("StartingLeaderCards", faction.ToString())["cards"]).Select(Convert.ToInt32).ToList();
+            Assert.Equal(leaders, new[] { Play.Game.leaderCardIDs[faction, 0], Play.Game.leaderCardIDs[faction, 1] });
+            Assert.Contains(play.Account.LeaderCardId, leaders);
+            Assert.Equal(play.Account.LeaderCardId, Play.Game.playerStats.leaderCardID);
+            Assert.Equal(play.Account.Name, Play.Get<HomeScreenUIManager>().playerNameText.text);
+            Assert.Empty(play.Errors);
+        }
     }
 
     [Fact]
@@ -47,7 +72,7 @@ public class LoginTests
             play.Relogin();
             play.RunUntil(Play.AtHome, what: "Home");
             Assert.Contains("Disconnected from lobby: Disconnected", play.Log);
-            Assert.Equal(2, Count(play, "Dataset 12/12 downloaded"));
+            Assert.Equal(2, play.Count("Dataset 12/12 downloaded"));
             Assert.Equal(key, Server.Accounts.Single().Key);
             Assert.Equal(PlayerPrefs.GetString("token"), play.Account.Token);
             Assert.Equal(key, Play.Game.playerStats.playerDBKey);
@@ -58,16 +83,16 @@ public class LoginTests
     }
 
     [Fact]
-    public void AtLoginTheDailyRewardIsOfferedOnALaterDayEvenTheSameDayOfAnotherMonth()
+    public void AtLoginTheDailyRewardIsOfferedOnTheSameDayOfAnotherYear()
     {
-        foreach (Func<DateTime, DateTime> earlier in new Func<DateTime, DateTime>[] { d => d.AddDays(-1), d => d.AddYears(-1) })
-            using (var play = new Play().ToHome())
-            {
-                play.Account.DailyRewardOpened = earlier(play.Account.DailyRewardOpened);
-                play.Relogin();
-                play.RunUntil(() => Play.Shown(Play.Get<DailyRewardUIManager>().rewardPanel), what: "the daily reward");
-                Assert.Empty(play.Errors);
-            }
+        // A day later is the store's daily reward test; the same day of the month (and year) is not "today".
+        using (var play = new Play().ToHome())
+        {
+            play.Account.DailyRewardOpened = play.Account.DailyRewardOpened.AddYears(-1);
+            play.Relogin();
+            play.RunUntil(() => Play.Shown(Play.Get<DailyRewardUIManager>().rewardPanel), what: "the daily reward");
+            Assert.Empty(play.Errors);
+        }
     }
 
     [Fact]
@@ -101,8 +126,8 @@ public class LoginTests
         using (var play = new Play(() => Server.Tables["GlobalVariables"]["versions"]["client"] = new List<object> { "0.9.0android" }))
         {
             play.Run(40);
-            Assert.True(Play.Shown(Message.messagePanel));
-            Assert.Equal(I2.Loc.ScriptLocalization.Get("mIncorrectVersion"), Message.messageText.text);
+            Assert.True(Play.Shown(Play.Message.messagePanel));
+            Assert.Equal(Play.Term("mIncorrectVersion"), Play.Message.messageText.text);
             Assert.DoesNotContain(play.Log, l => l.StartsWith("Dataset"));
             Assert.False(Play.Shown(Play.Get<FactionSelectionScreenUIManager>().factionSelectionPanel));
             Assert.Empty(play.Errors);
@@ -119,9 +144,9 @@ public class LoginTests
             play.RunUntil(() => play.Log.Contains("LobbyMessage.LoginFailure: Banned"), what: "the login refused");
             Server.DropConnections();
             play.Run(40);
-            Assert.True(Play.Shown(Message.messagePanel));
-            Assert.Equal("Cannot connect, please email customer service with this ID: " + play.Account.CustomerServiceId, Message.messageText.text);
-            Assert.Equal(2, Count(play, "Starting network connection"));
+            Assert.True(Play.Shown(Play.Message.messagePanel));
+            Assert.Equal("Cannot connect, please email customer service with this ID: " + play.Account.CustomerServiceId, Play.Message.messageText.text);
+            Assert.Equal(2, play.Count("Starting network connection"));
             Assert.Empty(Server.Rooms);
             Assert.Empty(play.Errors);
         }
@@ -134,9 +159,9 @@ public class LoginTests
         {
             // NetworkController waits 30 s for a connection, then tells why it has none.
             play.Run(29);
-            Assert.False(Play.Shown(Message.messagePanel));
-            play.RunUntil(() => Play.Shown(Message.messagePanel), 2, "the cannot-connect message");
-            Assert.Equal(I2.Loc.ScriptLocalization.Get("mCannotConnect") + " Code: 0", Message.messageText.text);
+            Assert.False(Play.Shown(Play.Message.messagePanel));
+            play.RunUntil(() => Play.Shown(Play.Message.messagePanel), 2, "the cannot-connect message");
+            Assert.Equal(Play.Term("mCannotConnect") + " Code: 0", Play.Message.messageText.text);
             Assert.Empty(play.Errors);
         }
     }

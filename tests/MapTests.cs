@@ -142,8 +142,8 @@ public class MapTests
     {
         using (Play play = ToMap(() => { Quest(0)["energy"] = 15L; Vars["startingGems"] = 50L; }))
         {
-            var message = Play.Get<MessageScreenUIManager>();
-            play.Tap("JourneyMapDot[" + Array.IndexOf(UnityEngine.Object.FindObjectsOfType<JourneyMapDot>(), Dot(2)) + "].MapDotPressed");
+            var message = Play.Message;
+            play.TapEntry<JourneyMapDot>(d => d.GetQuestNumber() == 2, "MapDotPressed");
             Assert.Equal("This quest is not available yet.", message.messageText.text);
             PlayerFormationCard[] formation = Play.Game.playerFormationCards;
             Play.Game.SavePlayerFormation(formation.Select(c => new PlayerFormationCard { cardType = CardType.None }).ToArray());

@@ -65,6 +65,24 @@ public sealed class Play : IDisposable
 
     public static bool Shown(GameObject panel) { return panel != null && panel.activeInHierarchy; }
 
+    public static MessageScreenUIManager Message { get { return Get<MessageScreenUIManager>(); } }
+
+    /// <summary>The message on screen, or null.</summary>
+    public static string ShownMessage { get { return Shown(Message.messagePanel) ? Message.messageText.text : null; } }
+
+    public static string Term(string key) { return I2.Loc.ScriptLocalization.Get(key); }
+
+    /// <summary>How many log lines read exactly so.</summary>
+    public int Count(string line) { return Log.Count(l => l == line); }
+
+    /// <summary>Taps a method of the first live T that matches, as a user taps that entry of a list.</summary>
+    public void TapEntry<T>(Func<T, bool> which, string method) where T : Component
+    {
+        int index = Array.FindIndex(UnityEngine.Object.FindObjectsOfType<T>(), which.Invoke);
+        Assert.True(index >= 0, "no such " + typeof(T).Name);
+        Tap(typeof(T).Name + "[" + index + "]." + method);
+    }
+
     /// <summary>The account the game is logged into, on the server's side.</summary>
     public Account Account { get { return Server.Accounts.Single(); } }
 
@@ -90,10 +108,37 @@ public sealed class Play : IDisposable
     /// <summary>The connection drops (as a lost network drops it) and the game logs in again, as at a later start.</summary>
     public Play Relogin()
     {
-        int logins = Log.Count(l => l == "HandleLobbyMessage: LoginSuccess");
+        int logins = Count("HandleLobbyMessage: LoginSuccess");
         Tap("NetworkController.LobbyDisconnect");
-        RunUntil(() => Log.Count(l => l == "HandleLobbyMessage: LoginSuccess") > logins, what: "the login again");
+        RunUntil(() => Count("HandleLobbyMessage: LoginSuccess") > logins, what: "the login again");
         return this;
+    }
+
+    /// <summary>From Home, the debug button's three test accounts as opponents, each left with its front card only.</summary>
+    public Play WithOpponents()
+    {
+        Tap("HomeScreenUIManager.DebugCreateTestAccounts");
+        RunUntil(() => Server.Accounts.Count == 4, what: "the test accounts");
+        foreach (Account opponent in Server.Accounts.Skip(1))
+            opponent.Formation = opponent.Formation.Select((slot, i) => i == 0 ? slot : new Dictionary<string, object>()).ToList();
+        return this;
+    }
+
+    /// <summary>From Home, the journey's rescue screen listing the opponents that hold the key chosen.</summary>
+    public void ToKeyDuel()
+    {
+        Tap("HomeScreenUIManager.PathButtonPressed");
+        Tap("PVPCreatureScreenUIManager.RescueButtonPressed");
+        RunUntil(() => Get<PVPPlayerEntryItem>() != null, what: "the opponents holding the key");
+    }
+
+    /// <summary>The duel an opponent's entry starts, played to its result: a win.</summary>
+    public void WinDuel(string entryTap = "PVPPlayerEntryItem.OnPlayerCreatureBattleClicked")
+    {
+        Tap(entryTap);
+        var battle = Get<BattleUIManager>();
+        RunUntil(() => Shown(battle.PVPWinPanel) || Shown(battle.PVPLosePanel), 300, "the duel's result");
+        Assert.True(Shown(battle.PVPWinPanel));
     }
 
     public static bool AtHome()

@@ -7,23 +7,8 @@ using Row = System.Collections.Generic.Dictionary<string, object>;
 
 public class PvpTests
 {
-    // Home with the debug button's three test accounts as opponents, each left with its front card only.
-    static Play ToHomeWithOpponents()
-    {
-        Play play = new Play().ToHome();
-        play.Tap("HomeScreenUIManager.DebugCreateTestAccounts");
-        play.RunUntil(() => Opponents.Count() == 3, what: "the test accounts");
-        foreach (Account opponent in Opponents) KeepFrontCard(opponent);
-        return play;
-    }
-
     static Account Player { get { return Server.Accounts[0]; } }
     static IEnumerable<Account> Opponents { get { return Server.Accounts.Skip(1); } }
-
-    static void KeepFrontCard(Account account)
-    {
-        account.Formation = account.Formation.Select((slot, i) => i == 0 ? slot : new Row()).ToList();
-    }
 
     // The server's account holds these keys and the game downloads them, as at login.
     static void GiveKeys(Play play, params int[] pieces)
@@ -33,30 +18,15 @@ public class PvpTests
         play.RunUntil(() => Play.Game.playerStats.creaturePieces.Count == Player.Pieces.Count, what: "the keys");
     }
 
-    static void ToKeyDuel(Play play)
-    {
-        play.Tap("HomeScreenUIManager.PathButtonPressed");
-        play.Tap("PVPCreatureScreenUIManager.RescueButtonPressed");
-        play.RunUntil(() => Play.Get<PVPPlayerEntryItem>() != null, what: "the opponents holding the key");
-    }
-
-    static void Duel(Play play, string entryTap)
-    {
-        play.Tap(entryTap);
-        var battle = Play.Get<BattleUIManager>();
-        play.RunUntil(() => Play.Shown(battle.PVPWinPanel) || Play.Shown(battle.PVPLosePanel), 300, "the duel's result");
-        Assert.True(Play.Shown(battle.PVPWinPanel));
-    }
-
     static string KeyCount(int slot) { return Play.Get<PVPCreatureScreenUIManager>().currentCreatureKeysGroup.myKeys[slot].keyCountText.text; }
 
     [Fact]
     public void AWonCreatureDuelAddsItsKeyAndTooLittleEnergyOpensTheRefill()
     {
-        using (Play play = ToHomeWithOpponents())
+        using (Play play = new Play().ToHome().WithOpponents())
         {
             Player.PvpEnergy = Play.Game.pvpCreatureBattleEnergyCost;
-            ToKeyDuel(play);
+            play.ToKeyDuel();
             var screen = Play.Get<PVPCreatureScreenUIManager>();
             Assert.Equal("Livid", screen.currentCreatureNameText.text);
             Assert.Equal(0, screen.selectedCreaturePieceId);
@@ -65,7 +35,7 @@ public class PvpTests
             Account opponent = Server.FindAccount(screen.targetPlayersList[0].GetComponent<PVPPlayerEntryItem>().myOpponentStats.key);
             Assert.Contains(0, opponent.Pieces);
 
-            Duel(play, "PVPPlayerEntryItem.OnPlayerCreatureBattleClicked");
+            play.WinDuel();
             Assert.Equal(new[] { 0 }, Player.Pieces);
             Assert.DoesNotContain(0, opponent.Pieces);
             play.Tap("BattleUIManager.ConfirmPressed");
@@ -74,10 +44,10 @@ public class PvpTests
             Assert.Equal(1, screen.selectedCreaturePieceId);
 
             // The duel spent the last of the PvP energy: the next one opens the refill and asks nothing.
-            int requests = play.Log.Count(l => l == "[GameServer] RequestPVPDetails");
+            int requests = play.Count("[GameServer] RequestPVPDetails");
             play.Tap("PVPPlayerEntryItem.OnPlayerCreatureBattleClicked");
             Assert.True(Play.Shown(Play.Get<EnergyRefillUIManager>().energyRefillPanel));
-            Assert.Equal(requests, play.Log.Count(l => l == "[GameServer] RequestPVPDetails"));
+            Assert.Equal(requests, play.Count("[GameServer] RequestPVPDetails"));
             Assert.Empty(play.Errors);
         }
     }
@@ -85,10 +55,10 @@ public class PvpTests
     [Fact]
     public void TheLastKeyCompletesTheCreatureWhichIsUnlockedAndOpensTheDeckBuilderOnTheCreatureTab()
     {
-        using (Play play = ToHomeWithOpponents())
+        using (Play play = new Play().ToHome().WithOpponents())
         {
             GiveKeys(play, 1, 1, 2, 3, 4);
-            ToKeyDuel(play);
+            play.ToKeyDuel();
             // Below unlimitedKeysAtLevel a key held maxKeyCount times cannot be picked; another can.
             var screen = Play.Get<PVPCreatureScreenUIManager>();
             play.Tap("PVPCreatureKey[1].KeyPressed");
@@ -97,7 +67,7 @@ public class PvpTests
             Assert.Equal(2, screen.selectedCreaturePieceId);
             play.Tap("PVPCreatureKey[0].KeyPressed");
             play.RunUntil(() => Play.Get<PVPPlayerEntryItem>() != null, what: "the opponents holding key 0");
-            Duel(play, "PVPPlayerEntryItem.OnPlayerCreatureBattleClicked");
+            play.WinDuel();
             Assert.Equal(new[] { 1 }, Player.Pieces);
             Assert.Equal(1, Player.Creatures.Single(c => c.Id == 0).Level);
 
@@ -122,7 +92,7 @@ public class PvpTests
     [Fact]
     public void KeysStolenByOtherAccountsShowOnTheJourneyBadgeAndTheCreatureScreen()
     {
-        using (Play play = ToHomeWithOpponents())
+        using (Play play = new Play().ToHome().WithOpponents())
         {
             GiveKeys(play, 0, 0);
             Player.Formation = Player.Formation.Select(slot => new Row()).ToList();
@@ -141,7 +111,7 @@ public class PvpTests
             Assert.Equal("1", home.journeyNotificationText.text);
             Assert.Empty(Play.Game.playerStats.creaturePieces);
 
-            ToKeyDuel(play);
+            play.ToKeyDuel();
             var screen = Play.Get<PVPCreatureScreenUIManager>();
             Assert.True(Play.Shown(screen.keyStolenBanner));
             Assert.StartsWith(Opponents.ElementAt(1).Name + " ", screen.keyStealersText.text);
@@ -154,7 +124,7 @@ public class PvpTests
     [Fact]
     public void AnEventBattleAddsItsPointsToTheDailyAndWeeklyRanks()
     {
-        using (Play play = ToHomeWithOpponents())
+        using (Play play = new Play().ToHome().WithOpponents())
         {
             int n = 0;
             foreach (Account opponent in Opponents) opponent.DailyScore = opponent.WeeklyScore = ++n;
@@ -164,7 +134,7 @@ public class PvpTests
             Assert.Equal("0", events.playerScoreText.text);
             Assert.Equal("No Tier", events.playerTierText.text);
 
-            Duel(play, "PVPPlayerEntryItem.OnPlayerEventBattleClicked");
+            play.WinDuel("PVPPlayerEntryItem.OnPlayerEventBattleClicked");
             int points = Player.DailyScore;
             Assert.True(points > 0);
             Assert.Equal(points, Player.WeeklyScore);

@@ -10,35 +10,9 @@ using Row = System.Collections.Generic.Dictionary<string, object>;
 
 public class ServicesTests
 {
-    static MessageScreenUIManager Message { get { return Play.Get<MessageScreenUIManager>(); } }
     static LoadingScreenUIManager Loading { get { return Play.Get<LoadingScreenUIManager>(); } }
-    static string Term(string key) { return I2.Loc.ScriptLocalization.Get(key); }
 
     static GPAchievement Achievement(string id) { return GooglePlayManager.instance.GetAchievement(id); }
-
-    // A later start, with the debug button's test accounts as opponents, each left with its front card only.
-    static Play ToHomeWithOpponents(Action beforeBoot = null)
-    {
-        Play play = new Play(beforeBoot).ToHome();
-        play.Tap("HomeScreenUIManager.DebugCreateTestAccounts");
-        play.RunUntil(() => Server.Accounts.Count == 4, what: "the test accounts");
-        foreach (Account opponent in Server.Accounts.Skip(1))
-            opponent.Formation = opponent.Formation.Select((slot, i) => i == 0 ? slot : new Row()).ToList();
-        play.Relogin().Run(Play.Step);
-        return play;
-    }
-
-    // A duel won for the creature key chosen, from the journey's rescue screen.
-    static void WinKeyDuel(Play play)
-    {
-        play.Tap("HomeScreenUIManager.PathButtonPressed");
-        play.Tap("PVPCreatureScreenUIManager.RescueButtonPressed");
-        play.RunUntil(() => Play.Get<PVPPlayerEntryItem>() != null, what: "the opponents holding the key");
-        play.Tap("PVPPlayerEntryItem.OnPlayerCreatureBattleClicked");
-        Assert.True(Everyplay.IsRecording());
-        var battle = Play.Get<BattleUIManager>();
-        play.RunUntil(() => Play.Shown(battle.PVPWinPanel), 300, "the duel's result");
-    }
 
     // A Facebook login asks the Graph service for the profile picture, which is not here: the game logs that error.
     static void NoErrorButTheProfilePicture(Play play)
@@ -60,11 +34,7 @@ public class ServicesTests
             Assert.True(Play.Shown(Play.Get<FactionSelectionScreenUIManager>().factionSelectionPanel));
             Assert.Empty(Server.Accounts);
 
-            play.Tap("FactionSelectionScreenUIManager.FactionButtonPressed 1");
-            play.RunUntil(() => Application.loadedLevel == (int)GameScenes.Tutorial && Play.Get<CutsceneManager>() != null, what: "the tutorial scene");
-            play.Tap("CutsceneManager.ConnectAsGuest");
-            play.RunUntil(Play.AtHome, what: "Home");
-            play.Run(Play.Step);
+            play.ToHome();
             var profile = Play.Get<CustomizeProfileScreenUIManager>();
             play.Tap("HUDUIManager.PlayerProfilePressed");
             Assert.True(Play.Shown(profile.facebookSection));
@@ -94,8 +64,8 @@ public class ServicesTests
             FB.TestLogIn("fb-17");
             play.Tap("HomeScreenUIManager.SettingsButtonPressed");
             play.Tap("HomeScreenUIManager.ConnectToFacebookButtonPressed");
-            play.RunUntil(() => Play.Shown(Message.messagePanel), what: "the connection's answer");
-            Assert.Equal(Term("mFBConnected"), Message.messageText.text);
+            play.RunUntil(() => Play.Shown(Play.Message.messagePanel), what: "the connection's answer");
+            Assert.Equal(Play.Term("mFBConnected"), Play.Message.messageText.text);
             Assert.Equal("fb-17", account.FacebookId);
             Assert.Equal("facebook", PlayerPrefs.GetString("connect"));
             Assert.Equal("fb-17", PlayerPrefs.GetString("token"));
@@ -147,26 +117,26 @@ public class ServicesTests
             play.Run(Play.Step);
             Assert.Equal(0, PlayerPrefs.GetInt("NoToGooglePlayLogin"));
             play.Tap("HomeScreenUIManager.GooglePlaySignInButtonPressed");
-            Assert.Equal("You are already Signed In.", Message.messageText.text);
+            Assert.Equal("You are already Signed In.", Play.Message.messageText.text);
             play.Tap("MessageScreenUIManager.MessagePanelPressed");
 
             // The ninth day's reward, at the next login.
             play.Account.DailyRewardInSet = 8;
             play.Account.DailyRewardOpened = play.Account.DailyRewardOpened.AddDays(-1);
-            int connects = play.Log.Count(l => l == "GooglePlayConnection.connect");
+            int connects = play.Count("GooglePlayConnection.connect");
             play.Tap("NetworkController.LobbyDisconnect");
             var daily = Play.Get<DailyRewardUIManager>();
             play.RunUntil(() => Play.Shown(daily.rewardPanel), what: "the daily reward");
-            Assert.Equal(connects, play.Log.Count(l => l == "GooglePlayConnection.connect"));
+            Assert.Equal(connects, play.Count("GooglePlayConnection.connect"));
             Assert.Equal(0, Achievement("CgkI5p7uxqwTEAIQBA").currentSteps);
             play.Tap("DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
             Assert.Equal(1, Achievement("CgkI5p7uxqwTEAIQBA").currentSteps);
 
             play.Tap("HomeScreenUIManager.GooglePlaySignOutButtonPressed");
-            Assert.Equal("You have just Signed Out.", Message.messageText.text);
+            Assert.Equal("You have just Signed Out.", Play.Message.messageText.text);
             Assert.Equal(1, PlayerPrefs.GetInt("NoToGooglePlayLogin"));
             play.Tap("HomeScreenUIManager.GooglePlaySignOutButtonPressed");
-            Assert.Equal("You are already Signed Out.", Message.messageText.text);
+            Assert.Equal("You are already Signed Out.", Play.Message.messageText.text);
             Assert.Empty(play.Errors);
         }
     }
@@ -174,7 +144,7 @@ public class ServicesTests
     [Fact]
     public void TheCreatureUnlockedWhileSignedInToGooglePlayUnlocksItsAchievement()
     {
-        using (Play play = ToHomeWithOpponents())
+        using (Play play = new Play().ToHome().WithOpponents())
         {
             GooglePlayConnection.TestSignIn();
             play.Tap("HomeScreenUIManager.GooglePlaySignInButtonPressed");
@@ -182,7 +152,8 @@ public class ServicesTests
             Server.Accounts[0].Pieces.AddRange(new[] { 1, 2, 3, 4 });
             Play.Get<NetworkController>().GetPlayersCreaturePieces();
             play.RunUntil(() => Play.Game.playerStats.creaturePieces.Count == 4, what: "the keys");
-            WinKeyDuel(play);
+            play.ToKeyDuel();
+            play.WinDuel();
             play.Tap("BattleUIManager.ConfirmPressed");
             var screen = Play.Get<PVPCreatureScreenUIManager>();
             play.RunUntil(() => Play.Shown(screen.creatureUnlockedPanel), what: "the creature unlocked panel");
@@ -198,9 +169,12 @@ public class ServicesTests
     [Fact]
     public void ADuelIsRecordedWithItsMetadataAndItsResultOffersAnAdWhoseRewardAddsAFishhead()
     {
-        using (Play play = ToHomeWithOpponents())
+        // As at a later start: the result's ad buttons follow the ad state the login sets.
+        using (Play play = new Play().ToHome().WithOpponents().Relogin())
         {
-            WinKeyDuel(play);
+            play.ToKeyDuel();
+            play.WinDuel();
+            Assert.True(Everyplay.IsRecording());
             var battle = Play.Get<BattleUIManager>();
             Assert.True(Play.Shown(battle.adButtonsPanel));
             // No ad was ready at login: the button to load one shows.
@@ -217,8 +191,8 @@ public class ServicesTests
             Assert.False(Play.Shown(battle.loadRewardAdButton.gameObject));
             int gems = Server.Accounts[0].Gems;
             play.Tap("BattleUIManager.AppLovinShowRewardAdButtonPressed");
-            play.RunUntil(() => Play.Shown(Message.messagePanel), what: "the reward");
-            Assert.Equal("Ad Reward Approved: Got 1 Fishhead!", Message.messageText.text);
+            play.RunUntil(() => Play.Shown(Play.Message.messagePanel), what: "the reward");
+            Assert.Equal("Ad Reward Approved: Got 1 Fishhead!", Play.Message.messageText.text);
             Assert.Equal(gems + 1, Server.Accounts[0].Gems);
             Assert.Equal(1, Server.Accounts[0].AdViews);
             Assert.Equal(1, Play.Game.playerStats.adViews);
@@ -240,9 +214,10 @@ public class ServicesTests
     [Fact]
     public void AtTheDailyAdLimitTheResultShowsTheNoRewardTextEvenWithAnAdReady()
     {
-        using (Play play = ToHomeWithOpponents(() => Server.Tables["GlobalVariables"]["0"]["adViewDailyLimit"] = 0L))
+        using (Play play = new Play(() => Server.Tables["GlobalVariables"]["0"]["adViewDailyLimit"] = 0L).ToHome().WithOpponents().Relogin())
         {
-            WinKeyDuel(play);
+            play.ToKeyDuel();
+            play.WinDuel();
             var battle = Play.Get<BattleUIManager>();
             Assert.True(Play.Shown(battle.noRewardAdText.gameObject));
             Assert.False(Play.Shown(battle.loadRewardAdButton.gameObject));
@@ -272,7 +247,7 @@ public class ServicesTests
             Play.Game.playerStats.currentPvPEnergy = 9;
             EngineHost.SendApplicationPause(true);
             var scheduled = AndroidNotificationManager.instance.scheduled;
-            Assert.Equal(new[] { Term("mPushPVPEnergyRefilled"), Term("mPushCreatureRecharge") }, scheduled.Select(n => n.message));
+            Assert.Equal(new[] { Play.Term("mPushPVPEnergyRefilled"), Play.Term("mPushCreatureRecharge") }, scheduled.Select(n => n.message));
             Assert.Equal(Play.Game.pvpEnergyMinutesToRefill * 60 + 60, scheduled[0].seconds);
             int recharge = creature.deckCost * Play.Game.creatureDurabilityMinutesToRefill * 60;
             Assert.InRange(scheduled[1].seconds, recharge, recharge + 1);
@@ -283,7 +258,7 @@ public class ServicesTests
     }
 
     [Fact]
-    public void EachEventReachesEveryServiceWithTheAccountsPropertiesAndAPurchaseItsRevenue()
+    public void EachEventReachesEveryServiceWithTheAccountsProperties()
     {
         using (var play = new Play().ToHome())
         {
@@ -298,18 +273,6 @@ public class ServicesTests
             Assert.Equal("enter_settings_screen", AndroidGoogleAnalytics.instance.sentEvents.Last().action);
             Assert.Equal("enter_settings_screen", FB.AppEvents.Last().name);
             Assert.Contains("PlayerIO.PlayerInsight.TrackEvent enter_settings_screen 1", play.Log);
-
-            Unibiller.TestSucceedNextPurchase("receipt-1");
-            play.Tap("HUDUIManager.BuyGemsButtonTapped");
-            play.Tap("ShopItemEntry[0].OnClick");
-            play.RunUntil(() => play.Log.Contains("IAP purchase success, receipt validated"), what: "the purchase");
-            var revenue = Amplitude.Events.Single(e => e.name == "revenue").properties;
-            StoreProduct product = IAPManager.Instance.storeProducts.Single(p => p.productID == (string)revenue["productId"]);
-            Assert.Equal((double)product.priceUSD, revenue["price"]);
-            Assert.Contains(FB.AppEvents, e => e.name == "fb_mobile_purchase" && (string)e.parameters["productID"] == product.productID);
-            var transaction = DeltaDNA.DDNA.Events.Last(e => e.name == "transaction").parameters;
-            Assert.Equal(1, transaction["lifetimePurchaseNumber"]);
-            Assert.Equal(play.Account.LifetimeSpend, transaction["lifetimeSpendValue"]);
             Assert.Empty(play.Errors);
         }
     }

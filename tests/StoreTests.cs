@@ -12,8 +12,6 @@ using Row = System.Collections.Generic.Dictionary<string, object>;
 public class StoreTests
 {
     static StoreScreenUIManager Store { get { return Play.Get<StoreScreenUIManager>(); } }
-    static MessageScreenUIManager Message { get { return Play.Get<MessageScreenUIManager>(); } }
-    static string Term(string key) { return I2.Loc.ScriptLocalization.Get(key); }
 
     static string[] Listed() { return UnityEngine.Object.FindObjectsOfType<ShopCardItemEntry>().Select(e => e.nameText.text).ToArray(); }
 
@@ -96,7 +94,7 @@ public class StoreTests
             int coins = play.Account.Coins;
             play.Tap("ShopItemEntry[0].OnClick");
             play.RunUntil(() => play.Log.Contains("Purchase failed: candy_1000"), what: "billing's answer");
-            Assert.Equal(Term("mPurchaseFailed IAP error 2"), Message.messageText.text);
+            Assert.Equal(Play.Term("mPurchaseFailed IAP error 2"), Play.Message.messageText.text);
             Assert.Equal(coins, play.Account.Coins);
             Assert.Equal(0, play.Account.Purchases);
             Assert.Empty(play.Errors);
@@ -176,7 +174,7 @@ public class StoreTests
     }
 
     [Fact]
-    public void APaidBundleIsCreditedByTheServerAndTheStoreSaysSo()
+    public void APaidBundleIsCreditedByTheServerTheStoreSaysSoAndTheAnalyticsGetItsRevenue()
     {
         using (var play = new Play().ToHome())
         {
@@ -186,8 +184,15 @@ public class StoreTests
             play.Tap("ShopItemEntry[0].OnClick");
             play.RunUntil(() => play.Log.Contains("IAP purchase success, receipt validated"), what: "the purchase");
             Assert.Equal(gems + 100, play.Account.Gems);
-            Assert.Equal(Term("mfYouBought") + " 100 " + Term("mfFishheadsEx"), Message.messageText.text);
+            Assert.Equal(Play.Term("mfYouBought") + " 100 " + Play.Term("mfFishheadsEx"), Play.Message.messageText.text);
             Assert.Equal(play.Account.Gems.ToString(), Play.Get<HUDUIManager>().gemText.text);
+            var revenue = Amplitude.Events.Single(e => e.name == "revenue").properties;
+            StoreProduct product = IAPManager.Instance.storeProducts.Single(p => p.productID == (string)revenue["productId"]);
+            Assert.Equal((double)product.priceUSD, revenue["price"]);
+            Assert.Contains(Facebook.Unity.FB.AppEvents, e => e.name == "fb_mobile_purchase" && (string)e.parameters["productID"] == product.productID);
+            var transaction = DeltaDNA.DDNA.Events.Last(e => e.name == "transaction").parameters;
+            Assert.Equal(1, transaction["lifetimePurchaseNumber"]);
+            Assert.Equal(play.Account.LifetimeSpend, transaction["lifetimeSpendValue"]);
             Assert.Empty(play.Errors);
         }
     }
@@ -201,8 +206,8 @@ public class StoreTests
             play.Tap("ShopCardItemEntry[1].OnClick");
             Reveal(play, 3);
             play.Tap("ShopCardItemEntry[1].OnClick");
-            play.RunUntil(() => Play.Shown(Message.messagePanel), what: "the refusal");
-            Assert.Equal(Term("mNotPurchCardPack"), Message.messageText.text);
+            play.RunUntil(() => Play.Shown(Play.Message.messagePanel), what: "the refusal");
+            Assert.Equal(Play.Term("mNotPurchCardPack"), Play.Message.messageText.text);
             Assert.Equal(50, play.Account.Gems);
             play.Run(25);
             Assert.False(Play.Shown(Play.Get<LoadingScreenUIManager>().loadingPanel));

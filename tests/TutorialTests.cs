@@ -196,14 +196,14 @@ public class TutorialTests
         using (var play = ToTutorial(new Play()))
         {
             var enterName = Play.Get<EnterNameUIManager>();
-            var message = Play.Get<MessageScreenUIManager>();
+            var message = Play.Message;
             play.Tap("CutsceneManager.ShowEnterNameUI true");
             foreach (string refused in new[] { "Abc", new string('x', 21) })
             {
                 enterName.nameInputField.text = refused;
                 play.Tap("EnterNameUIManager.ConfirmButtonSelected");
                 Assert.True(Play.Shown(message.messagePanel));
-                Assert.Equal(I2.Loc.ScriptLocalization.Get("mNameChars"), message.messageText.text);
+                Assert.Equal(Play.Term("mNameChars"), message.messageText.text);
                 Assert.True(Play.Shown(enterName.enterNamePanel));
                 Assert.DoesNotContain("NameEntered", PlayMakerFSM.SentEvents);
             }

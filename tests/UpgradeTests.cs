@@ -11,19 +11,6 @@ public class UpgradeTests
     static FullScreenUpgradeableUIManager Detail { get { return Play.Get<FullScreenUpgradeableUIManager>(); } }
     static UpgradeResultsScreenUIManager Results { get { return Play.Get<UpgradeResultsScreenUIManager>(); } }
 
-    static string Message
-    {
-        get { var m = Play.Get<MessageScreenUIManager>(); return Play.Shown(m.messagePanel) ? m.messageText.text : null; }
-    }
-
-    // Taps a method of the n-th live T matching, as a user taps that entry of a list.
-    static void TapEntry<T>(Play play, Func<T, bool> which, string method) where T : Component
-    {
-        int index = Array.FindIndex(UnityEngine.Object.FindObjectsOfType<T>(), which.Invoke);
-        Assert.True(index >= 0, "no such " + typeof(T).Name);
-        play.Tap(typeof(T).Name + "[" + index + "]." + method);
-    }
-
     // From Home: the deck builder, then a card's full-screen detail.
     static Card OpenDetail(Play play)
     {
@@ -36,7 +23,7 @@ public class UpgradeTests
     {
         var deck = Play.Get<DeckBuilderUIManager>();
         play.RunUntil(() => deck.deckCards.Count > 0 && !Play.Shown(Play.Get<LoadingScreenUIManager>().loadingPanel), what: "the deck builder");
-        TapEntry<DeckBuilderDeckCardItem>(play, i => which(i.myCard), "OnClick");
+        play.TapEntry<DeckBuilderDeckCardItem>(i => which(i.myCard), "OnClick");
         play.Tap("DeckBuilderUIManager.ShowCardFullScreenPanel");
         play.Run(0.2f);
         Assert.True(Play.Shown(Detail.resultsPanel));
@@ -124,7 +111,7 @@ public class UpgradeTests
             play.Tap("UpgradeResultsScreenUIManager.LoadPreviousWindow");
             OpenCard(play, c => c.cardType == CardType.Character && c.cardID == first.cardID);
             play.Tap("FullScreenUpgradeableUIManager.EvolveTabPressed");
-            Assert.Equal("You need a second copy of this card to evolve it.", Message);
+            Assert.Equal("You need a second copy of this card to evolve it.", Play.ShownMessage);
             Assert.False(Play.Shown(Detail.bottomEvolveObjects));
             Assert.Empty(play.Errors);
         }
@@ -137,7 +124,7 @@ public class UpgradeTests
         {
             OpenDetail(play);
             play.Tap("FullScreenUpgradeableUIManager.EvolveTabPressed");
-            Assert.Equal("This card has already reached its highest evolution.", Message);
+            Assert.Equal("This card has already reached its highest evolution.", Play.ShownMessage);
             Assert.False(Play.Shown(Detail.bottomEvolveObjects));
             Assert.Empty(play.Errors);
         }
@@ -151,7 +138,7 @@ public class UpgradeTests
             var enhance = Play.Get<EnhanceScreenUIManager>();
             play.Tap("EnhanceScreenUIManager.ShowMainEnhanceScreen true");
             play.Run(0.2f);
-            TapEntry<EnhanceCardSlotItem>(play, i => i.myCard.deckIndex == 0, "SelectCardForEnhancing");
+            play.TapEntry<EnhanceCardSlotItem>(i => i.myCard.deckIndex == 0, "SelectCardForEnhancing");
             play.Tap("EnhanceScreenUIManager.SetEnhancePlusButtonPressed");
             play.Tap("EnhanceScreenUIManager.SetEnhanceLevelEnhanceButtonPressed");
             play.Run(5);
@@ -163,9 +150,9 @@ public class UpgradeTests
             play.Tap("EvolveScreenUIManager.ShowMainEvolveScreen true");
             play.Run(0.2f);
             Card first = Play.Game.currentCharacterDeck[0], second = Play.Game.currentCharacterDeck.Last(c => c.cardID == first.cardID);
-            TapEntry<EvolveCardSlotItem>(play, i => i.myCard == first, "SelectCardForEvolving");
+            play.TapEntry<EvolveCardSlotItem>(i => i.myCard == first, "SelectCardForEvolving");
             play.Run(0.2f);
-            TapEntry<EvolveCardSlotItem>(play, i => i.myCard == second, "SelectCardForEvolving");
+            play.TapEntry<EvolveCardSlotItem>(i => i.myCard == second, "SelectCardForEvolving");
             play.Tap("EvolveScreenUIManager.EvolveButtonPressed");
             play.RunUntil(() => Play.Shown(Results.resultsPanel), what: "the evolve result");
             Card expected = Play.Game.ProcessEvolution(first, second);
@@ -192,8 +179,8 @@ public class UpgradeTests
             Assert.Equal(deck.Select(c => c.deckIndex), UnityEngine.Object.FindObjectsOfType<SellCardEntryItem>().Select(i => i.myCard.deckIndex).OrderBy(i => i));
             Assert.All(UnityEngine.Object.FindObjectsOfType<SellCardEntryItem>(), i =>
                 Assert.Equal(new[] { "1", Play.Game.ComputeSellPrice(i.myCard).ToString() }, new[] { i.myLevelText.text, i.myActiveValueText.text }));
-            TapEntry<SellCardEntryItem>(play, i => i.myCard.deckIndex == 0, "CheckboxPressed");
-            TapEntry<SellCardEntryItem>(play, i => i.myCard.deckIndex == 1, "CheckboxPressed");
+            play.TapEntry<SellCardEntryItem>(i => i.myCard.deckIndex == 0, "CheckboxPressed");
+            play.TapEntry<SellCardEntryItem>(i => i.myCard.deckIndex == 1, "CheckboxPressed");
             int price = Play.Game.ComputeSellPrice(deck[0]) + Play.Game.ComputeSellPrice(deck[1]), coins = play.Account.Coins;
             Assert.Equal(price.ToString(), sell.sellButtonTotalPriceText.text);
             play.Account.Characters[2].Level = 5;   // the server's copy, loaded with the sale's reply
@@ -215,7 +202,7 @@ public class UpgradeTests
             play.Tap("CollectionTabsController.SellTapped");
             play.Run(0.2f);
             Assert.False(Play.Shown(sell.sellEnhancedConfirmScreen));
-            TapEntry<SellCardEntryItem>(play, i => i.myCard.deckIndex == 2, "CheckboxPressed");
+            play.TapEntry<SellCardEntryItem>(i => i.myCard.deckIndex == 2, "CheckboxPressed");
             Assert.True(Play.Shown(sell.sellEnhancedConfirmScreen));
             play.Tap("SellScreenUIManager.AddCardToSellDeclined");
             Assert.False(Play.Shown(sell.sellEnhancedConfirmScreen));
@@ -248,7 +235,7 @@ public class UpgradeTests
             Assert.Equal(Color.white, collections.paginatedDotView.displayRect.GetChild(3).GetComponent<UnityEngine.UI.Image>().color);
             Assert.Equal(3, collections.descriptionScrollRectSnap.Index);
 
-            TapEntry<CollectionCardSlotItem>(play, t => t.cardUnlocked, "CardClicked");
+            play.TapEntry<CollectionCardSlotItem>(t => t.cardUnlocked, "CardClicked");
             Assert.True(Play.Shown(Detail.resultsPanel));
             Assert.True(Play.Shown(Detail.topInfoObjects));
             Assert.False(Play.Shown(Detail.bottomUpgradeTab));

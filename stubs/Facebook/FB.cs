@@ -18,7 +18,7 @@ namespace Facebook.Unity
         bool Cancelled { get; }
     }
 
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+    public interface ILoginResult : IResult { }
     public interface IShareResult : IResult { string PostId { get; } }
     public interface IGraphResult : IResult { }
 
@@ -28,7 +28,6 @@ namespace Facebook.Unity
         public string RawResult { get; set; }
         public bool Cancelled { get; set; }
         public string PostId { get; set; }
-        public AccessToken AccessToken { get; set; }
     }
 
     public class AccessToken
@@ -81,7 +80,6 @@ namespace Facebook.Unity
                 if (userId != null)
                 {
                     AccessToken.CurrentAccessToken = new AccessToken(userId);
-                    result.AccessToken = AccessToken.CurrentAccessToken;
                     result.RawResult = "{\"user_id\":\"" + userId + "\"}";
                 }
                 else

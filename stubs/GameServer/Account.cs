@@ -90,10 +90,11 @@ namespace GameServer
         public bool HasFormation { get { return Enumerable.Range(0, Formation.Count).Any(i => SlotCard(i) != null); } }
 
         // The deck card a formation slot holds, or null.
-        public DeckCard SlotCard(int slot)
+        public DeckCard SlotCard(int slot) { return Card(Deck(SlotType(slot)), SlotIndex(slot)); }
+
+        // The card at that index of the deck, or null (none there, or removed).
+        public static DeckCard Card(List<DeckCard> deck, int index)
         {
-            List<DeckCard> deck = Deck(SlotType(slot));
-            int index = SlotIndex(slot);
             return deck != null && index >= 0 && index < deck.Count && deck[index].Id >= 0 ? deck[index] : null;
         }
 

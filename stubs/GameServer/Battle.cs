@@ -13,7 +13,7 @@ namespace GameServer
         public bool Alive { get { return Health > 0; } }
     }
 
-    // BattleAction and RewardType ints (/tmp/team/ENUMS.md).
+    // Step actions and reward types as the game's BattleAction and RewardType values.
     public class Battle
     {
         public const int Move = 1, AttackStep = 2, Kill = 3, FireAbility = 4, ReceiveAbility = 5, EndOfAbilities = 6, EndRound = 7,

@@ -12,7 +12,7 @@ namespace GameServer
     public class Room
     {
         const string S = "ResultSuccess", F = "ResultFail";
-        // ServerErrorCode ints (/tmp/team/ENUMS.md).
+        // The game's ServerErrorCode values.
         const int None = 0, NotEnoughEnergy = 1, NotEnoughCoins = 2, NotEnoughGems = 3, LockedQuest = 4, EmptyFormation = 5,
             CardPackBuyLimitReached = 6, UnableToLoadCardPack = 7, UnableToLoadCharacterCardDB = 8, UnableToLoadQuestOpponentFormation = 9, Banned = 10;
         // GameManager.energyRubyCost: gems per energy refill (a client constant).
@@ -268,11 +268,6 @@ namespace GameServer
         static int PvpCost(int battleType) { return battleType == 1 ? Var("pvpBattleEnergyCost", 3) : Var("pvpEventBattleEnergyCost", 2); }
         static IEnumerable<int> PieceIds(Row creature) { return ((List<object>)creature["CreaturePieces"]).Select(p => I((Row)p, "id")); }
 
-        static DeckCard Card(List<DeckCard> deck, int index)
-        {
-            return deck != null && index >= 0 && index < deck.Count && deck[index].Id >= 0 ? deck[index] : null;
-        }
-
         // Mirrors GameManager.ComputeEnhanceCost: 75, 150, 225, 350, 700, 1400 per level below 10, 20, ... 60.
         static int EnhanceCost(int from, int to)
         {
@@ -437,7 +432,7 @@ namespace GameServer
 
         void Enhance(int index, int cardType, int finalLevel, Account a)
         {
-            DeckCard c = cardType == 0 ? Card(a.Characters, index) : null;
+            DeckCard c = cardType == 0 ? Account.Card(a.Characters, index) : null;
             if (c == null) { Send("EnhanceCardResult", F, "Only character cards in the deck can be enhanced"); return; }
             int rarity = I(Find("Cards", c.Id), "rarity");
             // GameManager.GetCardMaxLevel: rarity * 10 + 10.
@@ -456,7 +451,7 @@ namespace GameServer
         // the rounded evolutionStatMultiplier share of each parent's level stat plus bonus; card 2 is used up.
         void Evolve(int index1, int index2, Account a)
         {
-            DeckCard c1 = Card(a.Characters, index1), c2 = Card(a.Characters, index2);
+            DeckCard c1 = Account.Card(a.Characters, index1), c2 = Account.Card(a.Characters, index2);
             if (c1 == null || c2 == null || c1 == c2 || c1.Id != c2.Id) { Send("EvolveCardResult", F, "Two copies of one card are needed"); return; }
             if (Math.Max(c1.Evolution, c2.Evolution) >= Var("maxCardEvolution", 4)) { Send("EvolveCardResult", F, "The card is at its highest evolution"); return; }
             Row m = Find("Cards", c1.Id);
@@ -521,7 +516,7 @@ namespace GameServer
             foreach (Row e in sold.OfType<Row>().Where(e => e.ContainsKey("cardtype")))
             {
                 int type = I(e, "cardtype"), index = I(e, "index");
-                DeckCard c = Card(a.Deck(type), index);
+                DeckCard c = Account.Card(a.Deck(type), index);
                 if (c == null) continue;
                 Row m = Find(type == 0 ? "Cards" : type == 1 ? "MetaCreatures" : "StackCards", c.Id);
                 total += (I(m, "rarity") - 1) * 150 + I(m, "deckcost") * 15 + EnhanceCost(1, type == 2 ? 1 : c.Level) / 2;

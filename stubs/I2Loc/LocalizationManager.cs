@@ -66,13 +66,6 @@ namespace I2.Loc
             return row.Length > 0 && row[0].Length > 0 ? row[0] : term;
         }
 
-        /// <summary>Forgets the parsed terms file, so the next call reads it again (tests).</summary>
-        public static void Reset()
-        {
-            languages = null;
-            terms = null;
-        }
-
         static string Match(string language)
         {
             if (string.IsNullOrEmpty(language)) return null;

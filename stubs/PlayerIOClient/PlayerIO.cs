@@ -129,7 +129,6 @@ namespace PlayerIOClient
         internal readonly List<object> Values = new List<object>();
         public string Type { get; private set; }
         public uint Count { get { return (uint)Values.Count; } }
-        public object this[uint index] { get { return Values[(int)index]; } }
 
         public static Message Create(string type, params object[] parameters)
         {
@@ -151,10 +150,7 @@ namespace PlayerIOClient
 
         public string GetString(uint index) { return Get<string>(index); }
         public int GetInt(uint index) { return Get<int>(index); }
-        public uint GetUInt(uint index) { return Get<uint>(index); }
-        public long GetLong(uint index) { return Get<long>(index); }
         public float GetFloat(uint index) { return Get<float>(index); }
-        public double GetDouble(uint index) { return Get<double>(index); }
         public bool GetBoolean(uint index) { return Get<bool>(index); }
 
         // As Player.IO, a value is read back only as the type it was added with.

@@ -16,12 +16,8 @@ public class PurchasableItem
     public string isoCurrencySymbol { get; internal set; }
 }
 
-// A product added at run time beside the inventory file's.
-public class ProductDefinition
-{
-    public string Id { get; private set; }
-    public ProductDefinition(string id) { Id = id; }
-}
+// A product added at run time beside the inventory file's (the game adds none).
+public class ProductDefinition { }
 
 public static class Unibiller
 {
@@ -67,8 +63,6 @@ public static class Unibiller
                     priceInLocalCurrency = e.GetProperty("price").GetDecimal(), isoCurrencySymbol = e.GetProperty("currency").GetString() });
             }
         }
-        if (runtimeProducts != null)
-            foreach (ProductDefinition p in runtimeProducts) items.Add(new PurchasableItem { Id = p.Id, LocalId = p.Id, name = p.Id });
         AllPurchasableItems = items.ToArray();
         UnibillState state = items.Count > 0 ? UnibillState.SUCCESS : UnibillState.CRITICAL_ERROR;
         Debug.Log("Unibiller.Initialise: " + items.Count + " products");

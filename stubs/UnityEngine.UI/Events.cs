@@ -16,7 +16,6 @@ namespace UnityEngine.Events
         List<UnityAction> Calls { get { return m_Calls ?? (m_Calls = new List<UnityAction>()); } }
 
         public void AddListener(UnityAction call) { Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { Calls.RemoveAll(c => c.Equals(call)); }
 
         // A copy is walked, so a listener may add or remove listeners.
         public void Invoke()

@@ -29,9 +29,6 @@ namespace UnityEngine.UI
             }
         }
 
-        // Sizes the graphic to its content; a plain graphic has none.
-        public virtual void SetNativeSize() { }
-
         // As Unity's tween: it replaces a running fade, starts from the current alpha, takes its first
         // step at once, and on an inactive object jumps to the end.
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
@@ -87,7 +84,7 @@ namespace UnityEngine.UI
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 
         // The sprite's size in pixels, at the canvas's 100 reference pixels per unit.
-        public override void SetNativeSize()
+        public void SetNativeSize()
         {
             RectTransform rt = rectTransform;
             if (m_Sprite == null || rt == null) return;

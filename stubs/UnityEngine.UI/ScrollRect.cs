@@ -35,22 +35,18 @@ namespace UnityEngine.UI
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
+            if (!IsActive()) return;
             m_Velocity = Vector2.zero;
             m_Dragging = true;
         }
 
         public virtual void OnDrag(PointerEventData eventData)
         {
-            if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
+            if (!m_Dragging || !IsActive()) return;
             Move(eventData.delta.x, eventData.delta.y);
         }
 
-        public virtual void OnEndDrag(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            m_Dragging = false;
-        }
+        public virtual void OnEndDrag(PointerEventData eventData) { m_Dragging = false; }
 
         protected override void OnDisable()
         {

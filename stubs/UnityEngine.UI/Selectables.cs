@@ -1,4 +1,4 @@
-// Stand-in for uGUI's selectables (headless): Button, Slider, Scrollbar and InputField keep their values and call their event listeners.
+// Stand-in for uGUI's selectables (headless): Button, Slider and InputField keep their values and call their event listeners; Scrollbar is only named.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -6,11 +6,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
-
-    public interface ICanvasElement
-    {
-        void Rebuild(CanvasUpdate executing);
-    }
 
     public class Selectable : UIBehaviour
     {
@@ -24,11 +19,9 @@ namespace UnityEngine.UI
         {
             if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>();
         }
-
-        public virtual bool IsInteractable() { return interactable; }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -36,13 +29,6 @@ namespace UnityEngine.UI
         ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-
-        // A click on an active, enabled and interactable button calls its listeners.
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
-            m_OnClick.Invoke();
-        }
     }
 
     public class Slider : Selectable
@@ -50,32 +36,27 @@ namespace UnityEngine.UI
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        float m_MinValue, m_MaxValue = 1f, m_Value;
+        float m_Value;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
 
-        // Clamped between minValue and maxValue; a change calls onValueChanged.
-        public virtual float value { get { return m_Value; } set { Set(value); } }
-
-        void Set(float input)
+        // Clamped between the default minValue 0 and maxValue 1; a change calls onValueChanged.
+        public virtual float value
         {
-            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_Value == v) return;
-            m_Value = v;
-            onValueChanged.Invoke(v);
+            get { return m_Value; }
+            set
+            {
+                float v = Mathf.Clamp01(value);
+                if (m_Value == v) return;
+                m_Value = v;
+                onValueChanged.Invoke(v);
+            }
         }
     }
 
-    public class Scrollbar : Selectable
-    {
-        float m_Value;
+    public class Scrollbar : Selectable { }
 
-        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
-    }
-
-    public class InputField : Selectable, ICanvasElement
+    public class InputField : Selectable
     {
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }

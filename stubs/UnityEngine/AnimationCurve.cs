@@ -21,12 +21,7 @@ namespace UnityEngine
     {
         Keyframe[] m_Keys;
 
-        public AnimationCurve() : this(new Keyframe(0f, 0f), new Keyframe(1f, 1f)) { }
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            this.keys = keys;
-        }
+        public AnimationCurve() { keys = new[] { new Keyframe(0f, 0f), new Keyframe(1f, 1f) }; }
 
         // A copy, sorted by time, as Unity hands back.
         public Keyframe[] keys

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Component, Behaviour and MonoBehaviour (headless): messages by reflection, coroutines, Invoke, SendMessage.
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour (headless): messages by reflection, coroutines, Invoke.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,21 +12,10 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return ReferenceEquals(m_GameObject, null) ? null : m_GameObject.m_Transform; } }
-        public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-        public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
-        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-
-        public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { m_GameObject.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object value) { m_GameObject.BroadcastMessage(methodName, value); }
     }
 
     public class Behaviour : Component
@@ -55,11 +44,7 @@ namespace UnityEngine
         internal readonly Action[] m_Calls = new Action[3];   // FixedUpdate, Update, LateUpdate
         internal List<Coroutine> m_Coroutines;
 
-        public MonoBehaviour() { }
-
         internal Messages Msgs { get { return m_Messages ?? (m_Messages = Messages.For(GetType())); } }
-
-        public static void print(object message) { Debug.Log(message); }
 
         // The first step runs at once, as in Unity.
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -69,10 +54,7 @@ namespace UnityEngine
             return StartNested(routine);
         }
 
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null, false); }
-        public Coroutine StartCoroutine(string methodName, object value) { return StartCoroutine(methodName, value, true); }
-
-        Coroutine StartCoroutine(string methodName, object value, bool hasValue)
+        public Coroutine StartCoroutine(string methodName)
         {
             if (!CanStartCoroutine()) return null;
             MethodInfo m = Messages.ByName(GetType(), methodName);
@@ -81,7 +63,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            object[] args = m.GetParameters().Length == 1 ? new object[] { hasValue ? value : null } : null;
+            object[] args = m.GetParameters().Length == 1 ? new object[] { null } : null;
             IEnumerator routine = (IEnumerator)m.Invoke(this, BindingFlags.DoNotWrapExceptions, null, args, null);
             Coroutine c = new Coroutine(this, routine, methodName);
             AddCoroutine(c);
@@ -122,22 +104,13 @@ namespace UnityEngine
                 if (i < m_Coroutines.Count && m_Coroutines[i].m_MethodName == methodName) m_Coroutines[i].Stop();
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && ReferenceEquals(routine.m_Owner, this)) routine.Stop();
-        }
-
         public void StopAllCoroutines()
         {
             if (m_Coroutines == null) return;
             while (m_Coroutines.Count > 0) m_Coroutines[m_Coroutines.Count - 1].Stop();
         }
 
-        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, 0f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-        public bool IsInvoking() { return Engine.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
+        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
+        public void CancelInvoke() { Engine.CancelInvoke(this); }
     }
 }

@@ -126,7 +126,6 @@ namespace UnityEngine
 
         public string url { get; private set; }
         public string error { get; private set; }
-        public bool isDone { get { return true; } }
         public Texture2D texture { get { return null; } }
         public override bool keepWaiting { get { return false; } }
     }

@@ -65,10 +65,8 @@ namespace UnityEngine
         sealed class Invocation
         {
             internal MonoBehaviour Owner;
-            internal string Name;
             internal MethodInfo Method;
             internal double Due;
-            internal float Repeat;
             internal bool Cancelled;
         }
 
@@ -117,25 +115,6 @@ namespace UnityEngine
             foreach (GameObject go in s_Objects.ToArray())
                 if (go.IsLive) foreach (Component c in go.m_Components) if (c is MonoBehaviour) list.Add((MonoBehaviour)c);
             return list;
-        }
-
-        internal static void SendMessage(GameObject go, string name, object value, bool hasValue, SendMessageOptions options, bool broadcast)
-        {
-            bool received = false;
-            List<Component> targets = new List<Component>();
-            if (broadcast) targets.AddRange(go.GetComponentsInChildren<MonoBehaviour>());
-            else foreach (Component c in go.m_Components) if (c is MonoBehaviour) targets.Add(c);
-            foreach (MonoBehaviour mb in targets)
-            {
-                MethodInfo m = Messages.ByName(mb.GetType(), name);
-                if (m == null) continue;
-                int n = m.GetParameters().Length;
-                if (n > 1) continue;
-                received = true;
-                Call(mb, m, n == 1 ? new[] { hasValue ? value : null } : null);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + name + " has no receiver!");
         }
 
         // ---- life cycle
@@ -331,7 +310,7 @@ namespace UnityEngine
 
         // ---- Invoke
 
-        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour mb, string name, float time)
         {
             MethodInfo m = Messages.ByName(mb.GetType(), name);
             if (m == null || m.GetParameters().Length != 0)
@@ -339,20 +318,13 @@ namespace UnityEngine
                 Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called.");
                 return;
             }
-            s_Invokes.Add(new Invocation { Owner = mb, Name = name, Method = m, Due = Time.s_Time + time, Repeat = repeat });
+            s_Invokes.Add(new Invocation { Owner = mb, Method = m, Due = Time.s_Time + time });
         }
 
-        internal static void CancelInvoke(MonoBehaviour mb, string name)
+        internal static void CancelInvoke(MonoBehaviour mb)
         {
             foreach (Invocation inv in s_Invokes)
-                if (ReferenceEquals(inv.Owner, mb) && (name == null || inv.Name == name)) inv.Cancelled = true;
-        }
-
-        internal static bool IsInvoking(MonoBehaviour mb, string name)
-        {
-            foreach (Invocation inv in s_Invokes)
-                if (!inv.Cancelled && ReferenceEquals(inv.Owner, mb) && (name == null || inv.Name == name)) return true;
-            return false;
+                if (ReferenceEquals(inv.Owner, mb)) inv.Cancelled = true;
         }
 
         static void RunInvokes()
@@ -364,8 +336,7 @@ namespace UnityEngine
                 Invocation inv = s_Invokes[i];
                 if (inv.Cancelled || inv.Owner.m_Destroyed) { inv.Cancelled = true; continue; }
                 if (inv.Due > Time.s_Time + 1e-6) continue;
-                if (inv.Repeat > 0f) inv.Due += inv.Repeat;
-                else inv.Cancelled = true;
+                inv.Cancelled = true;
                 Call(inv.Owner, inv.Method, null);
             }
             s_Invokes.RemoveAll(inv => inv.Cancelled);
@@ -441,7 +412,7 @@ namespace UnityEngine
         static void Forget(MonoBehaviour mb)
         {
             mb.StopAllCoroutines();
-            CancelInvoke(mb, null);
+            CancelInvoke(mb);
         }
 
         static void CompactObjects()

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> m_Components = new List<Component>(4);
@@ -16,8 +14,6 @@ namespace UnityEngine
         internal bool m_DontDestroy;
         internal string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             m_Name = name;
@@ -27,15 +23,9 @@ namespace UnityEngine
             Engine.Register(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
-
         public Transform transform { get { return m_Transform; } }
         public GameObject gameObject { get { return this; } }
         public string tag { get { return m_Tag; } set { m_Tag = value; } }
-        public bool CompareTag(string tag) { return m_Tag == tag; }
 
         public bool activeSelf { get { return m_ActiveSelf; } }
         // A prefab asset is never active in a scene.
@@ -121,24 +111,6 @@ namespace UnityEngine
                 if (children[i].m_GameObject.m_ActiveSelf) CollectInChildren(children[i].m_GameObject, found);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_Transform; !ReferenceEquals(t, null); t = t.m_Parent)
-            {
-                if (!t.m_GameObject.ActiveRaw) continue;
-                T c = t.m_GameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
-
-        public void SendMessage(string methodName) { Engine.SendMessage(this, methodName, null, false, SendMessageOptions.RequireReceiver, false); }
-        public void SendMessage(string methodName, object value) { Engine.SendMessage(this, methodName, value, true, SendMessageOptions.RequireReceiver, false); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { Engine.SendMessage(this, methodName, value, true, options, false); }
-        public void BroadcastMessage(string methodName) { Engine.SendMessage(this, methodName, null, false, SendMessageOptions.RequireReceiver, true); }
-        public void BroadcastMessage(string methodName, object value) { Engine.SendMessage(this, methodName, value, true, SendMessageOptions.RequireReceiver, true); }
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { Engine.SendMessage(this, methodName, value, true, options, true); }
-
         // Among active scene objects; "a/b" matches b under a, "/a" a root named a.
         public static GameObject Find(string name)
         {
@@ -167,16 +139,6 @@ namespace UnityEngine
             foreach (GameObject go in Engine.s_Objects)
                 if (go.m_Tag == tag && go.activeInHierarchy) return go;
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> found = new List<GameObject>();
-            foreach (GameObject go in Engine.s_Objects)
-                if (go.m_Tag == tag && go.activeInHierarchy) found.Add(go);
-            return found.ToArray();
         }
     }
 }

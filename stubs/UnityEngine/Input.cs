@@ -17,10 +17,7 @@ namespace UnityEngine
         static readonly Gyroscope s_Gyro = new Gyroscope();
 
         public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
-        public static bool GetKey(KeyCode key) { return s_Down.Contains(key); }
-        public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static Gyroscope gyro { get { return s_Gyro; } }
 
         internal static void Press(KeyCode key) { lock (s_Lock) s_Pending.Add(key); }

@@ -6,8 +6,6 @@ namespace UnityEngine
         Material m_SharedMaterial;
         [System.NonSerialized] bool m_Instanced;   // a copy makes its own instance again
 
-        public bool enabled { get; set; } = true;
-
         public Material sharedMaterial
         {
             get { return m_SharedMaterial; }
@@ -83,15 +81,13 @@ namespace UnityEngine
         bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
     }
 
-    // The tint and alpha a UI graphic is drawn with; Graphic.CrossFadeAlpha runs through it.
+    // The alpha a UI graphic is drawn with; Graphic.CrossFadeAlpha runs through it.
     public sealed class CanvasRenderer : Component
     {
-        Color m_Color = Color.white;
+        float m_Alpha = 1f;
 
-        public Color GetColor() { return m_Color; }
-        public void SetColor(Color color) { m_Color = color; }
-        public float GetAlpha() { return m_Color.a; }
-        public void SetAlpha(float alpha) { m_Color.a = alpha; }
+        public float GetAlpha() { return m_Alpha; }
+        public void SetAlpha(float alpha) { m_Alpha = alpha; }
     }
 
     public class Animator : Behaviour
