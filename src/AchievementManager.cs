@@ -91,8 +91,8 @@ public class AchievementManager : SingletonPersistent<AchievementManager>
 	}
 
 	/// <summary>
-	/// On success, clears the opt-out flag and then loads achievements. Only a user cancel sets the
-	/// opt-out flag; other failures leave it as it was.
+	/// On success, clears the opt-out flag, starts ads if AppLovin is in use, and then loads
+	/// achievements. Only a user cancel sets the opt-out flag; other failures leave it as it was.
 	/// </summary>
 	void ActionConnectionResultReceived (GooglePlayConnectionResult result)
 	{
@@ -101,6 +101,10 @@ public class AchievementManager : SingletonPersistent<AchievementManager>
 			PlayerPrefs.SetInt("NoToGooglePlayLogin", 0);
 			PlayerPrefs.Save();
 			Debug.Log ("Connected to Google Play!");
+			if(GameManager.Instance.useAppLovin)
+			{
+				AdvertisingManager.Instance.InitializeAdvertisingPlugins();
+			}
 			LoadGoogleAchievements();
 		}
 		else

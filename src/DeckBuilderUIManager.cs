@@ -171,7 +171,7 @@ public class DeckBuilderUIManager : Singleton<DeckBuilderUIManager> {
 
 	private void ConnectionStatusChanged(bool isConnected){
 		if(isConnected == false){
-			Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true, true);
+			Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true);
 		}
 	}
 
@@ -372,7 +372,7 @@ public class DeckBuilderUIManager : Singleton<DeckBuilderUIManager> {
 		if(changesMadeToFormation){
 			deckSavePanel.SetActive(true);
 		} else {
-			Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true, true);
+			Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true);
 		}
 	}
 
@@ -567,7 +567,7 @@ public class DeckBuilderUIManager : Singleton<DeckBuilderUIManager> {
 		}
 		SingletonPersistent<GameManager>.Instance.SavePlayerFormation(cardFormation);
 		deckSavePanel.SetActive(false);
-		Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true, true);
+		Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true);
 	}
 
 	public void DeckSaveNoButtonPressed(){
@@ -577,7 +577,7 @@ public class DeckBuilderUIManager : Singleton<DeckBuilderUIManager> {
 			formationSlots[i].ChangeCard(placeHolder);
 		}
 		deckSavePanel.SetActive(false);
-		Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true, true);
+		Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true);
 	}
 
 	private void ChangeCardInFormationSlot(Card newCard){

@@ -53,7 +53,7 @@ public class EventResultsScreenUIManager : Singleton<EventResultsScreenUIManager
         } else {
             // Results are cleared after the last page so they are not shown again.
             GameManager.Instance.currentEventResults = null;
-            UIManager.Instance.ChangeUIState(UIStateType.Home, true, true);
+            UIManager.Instance.ChangeUIState(UIStateType.Home, true);
         }
     }
 }

@@ -1118,7 +1118,6 @@ public class GameManager : SingletonPersistent<GameManager>
         }
        
         SingletonPersistent<EveryPlayManager>.Instance.Initialize();
-        SingletonPersistent<AdvertisingManager>.Instance.InitializeAdvertisingPlugins();
     }
 
     public void NewPlayerAccountCreated()
@@ -1451,8 +1450,8 @@ public class GameManager : SingletonPersistent<GameManager>
                         case CardType.StackCard:
                             if (masterStackCardDeckByCardID.ContainsKey(outcome.cardID))
                             {
-                                // Copying the master card resets quantity and level, so the slot's
-                                // values are applied afterwards.
+                                // Copying the master card resets quantity, so the slot's quantity
+                                // is applied afterwards.
                                 fieldCard = new Card(masterStackCardDeckByCardID[outcome.cardID]);
                                 fieldCard.stackCardQuantity = outcome.stackCardQuantity;
                             }

@@ -141,14 +141,21 @@ public class ServicesTests
         }
     }
 
+    // A sign-in from the settings that the Google Play stand-in lets succeed (the test's own call).
+    static void SignInToGooglePlay(Play play)
+    {
+        GooglePlayConnection.TestSignIn();
+        play.Tap("HomeScreenUIManager.GooglePlaySignInButtonPressed");
+        play.RunUntil(() => GooglePlayConnection.state == GPConnectionState.STATE_CONNECTED, what: "the sign-in");
+        play.Run(Play.Step);
+    }
+
     [Fact]
     public void TheCreatureUnlockedWhileSignedInToGooglePlayUnlocksItsAchievement()
     {
         using (Play play = new Play().ToHome().WithOpponents())
         {
-            GooglePlayConnection.TestSignIn();
-            play.Tap("HomeScreenUIManager.GooglePlaySignInButtonPressed");
-            play.RunUntil(() => GooglePlayConnection.state == GPConnectionState.STATE_CONNECTED, what: "the sign-in");
+            SignInToGooglePlay(play);
             Server.Accounts[0].Pieces.AddRange(new[] { 1, 2, 3, 4 });
             Play.Get<NetworkController>().GetPlayersCreaturePieces();
             play.RunUntil(() => Play.Game.playerStats.creaturePieces.Count == 4, what: "the keys");
@@ -169,9 +176,10 @@ public class ServicesTests
     [Fact]
     public void ADuelIsRecordedWithItsMetadataAndItsResultOffersAnAdWhoseRewardAddsAFishhead()
     {
-        // As at a later start: the result's ad buttons follow the ad state the login sets.
-        using (Play play = new Play().ToHome().WithOpponents().Relogin())
+        // Ads start with a Google Play sign-in (declined at the first login, made from the settings).
+        using (Play play = new Play().ToHome().WithOpponents())
         {
+            SignInToGooglePlay(play);
             play.ToKeyDuel();
             play.WinDuel();
             Assert.True(Everyplay.IsRecording());
@@ -214,8 +222,9 @@ public class ServicesTests
     [Fact]
     public void AtTheDailyAdLimitTheResultShowsTheNoRewardTextEvenWithAnAdReady()
     {
-        using (Play play = new Play(() => Server.Tables["GlobalVariables"]["0"]["adViewDailyLimit"] = 0L).ToHome().WithOpponents().Relogin())
+        using (Play play = new Play(() => Server.Tables["GlobalVariables"]["0"]["adViewDailyLimit"] = 0L).ToHome().WithOpponents())
         {
+            SignInToGooglePlay(play);
             play.ToKeyDuel();
             play.WinDuel();
             var battle = Play.Get<BattleUIManager>();
