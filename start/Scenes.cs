@@ -82,7 +82,7 @@ public static partial class Scenes
         { typeof(PaginationDotView), c => ((PaginationDotView)c).dotPrefab = Prefab("Dot", typeof(Image)) },
         { typeof(RarityStarsManager), c => ((RarityStarsManager)c).starPrefab = Prefab("Star", typeof(Image)) },
         { typeof(CreatureHeartsManager), c => ((CreatureHeartsManager)c).creatureHeartPrefab = Prefab("Heart", typeof(Image)) },
-        { typeof(ScrollRectSnap), c => { } },
+        { typeof(ScrollRectSnap), c => c.gameObject.AddComponent<ScrollRect>() },
     };
 
     static void AddWidgets(GameObject go)
@@ -96,7 +96,6 @@ public static partial class Scenes
                 if (!Widgets.TryGetValue(field.FieldType, out wire)) continue;
                 var widget = new GameObject(field.Name);
                 widget.transform.SetParent(go.transform, false);
-                if (field.FieldType == typeof(ScrollRectSnap)) widget.AddComponent<ScrollRect>();
                 Component made = widget.AddComponent(field.FieldType);
                 wire(made);
                 field.SetValue(component, made);
