@@ -1,5 +1,5 @@
-// The start's taps: a line names a component type and one of its public methods with literal
-// arguments, as a scene button's On Click entry does ("FactionSelectionScreenUIManager.FactionButtonPressed 1").
+// The start's taps: a line names a component type and one of its public instance methods with at most
+// one literal argument, as a scene button's On Click entry does ("FactionSelectionScreenUIManager.FactionButtonPressed 1").
 // "Type[n].Method" picks the n-th live object holding that component; "key Escape" presses a key for one frame.
 using System;
 using System.Linq;
@@ -36,19 +36,20 @@ public static class Taps
         UnityEngine.Object[] live = UnityEngine.Object.FindObjectsOfType(type);
         if (index >= live.Length) return Say("tap: no live " + typeName + (index > 0 ? "[" + index + "]" : ""));
         string[] args = words.Skip(1).ToArray();
-        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
-        if (method == null) return Say("tap: " + typeName + " has no public method " + methodName + " taking " + args.Length + " argument(s)");
+        if (args.Length > 1) return Say("tap: a button calls one method with at most one argument, not " + args.Length);
+        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .FirstOrDefault(m => m.Name == methodName && !m.IsGenericMethodDefinition && m.GetParameters().Length == args.Length);
+        if (method == null) return Say("tap: " + typeName + " has no public instance method " + methodName + " taking " + args.Length + " argument(s)");
         ParameterInfo[] parameters = method.GetParameters();
         object[] values = new object[parameters.Length];
         for (int i = 0; i < parameters.Length; i++)
         {
-            try { values[i] = i < args.Length ? Convert(args[i], parameters[i].ParameterType) : parameters[i].DefaultValue; }
+            try { values[i] = Convert(args[i], parameters[i].ParameterType); }
             catch (Exception) { return Say("tap: '" + args[i] + "' is not a " + parameters[i].ParameterType.Name); }
         }
         string said = "tap: " + typeName + (index > 0 ? "[" + index + "]" : "") + "." + methodName + "(" + string.Join(", ", args) + ")";
         Say(said);
-        try { method.Invoke(method.IsStatic ? null : live[index], values); }
+        try { method.Invoke(live[index], values); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         return said;
     }

@@ -102,6 +102,23 @@ public class StoreTests
     }
 
     [Fact]
+    public void AReceiptNobodyPaidIsRefusedByTheServerAndCreditsNothing()
+    {
+        using (var play = new Play().ToHome())
+        {
+            int gems = play.Account.Gems;
+            // A tap reaches what a button can: one public instance method with at most one argument.
+            Assert.StartsWith("tap: a button calls one method", play.Tap("GameManager.RequestIAPPurchase fishheads_100 forged"));
+            Assert.StartsWith("tap: GooglePlayConnection has no public instance method", play.Tap("GooglePlayConnection.TestSignIn"));
+            Play.Game.RequestIAPPurchase("fishheads_100", "forged");
+            play.RunUntil(() => play.Log.Contains("IAP purchase failed, receipt not validated"), what: "the server's answer");
+            Assert.Equal(gems, play.Account.Gems);
+            Assert.Equal(0, play.Account.Purchases);
+            Assert.Empty(play.Errors);
+        }
+    }
+
+    [Fact]
     public void TheDailyRewardIsTakenOnceADay()
     {
         using (var play = new Play().ToHome())
@@ -181,6 +198,7 @@ public class StoreTests
             play.Tap("HUDUIManager.BuyGemsButtonTapped");
             int gems = play.Account.Gems;
             Unibiller.TestSucceedNextPurchase("receipt-1");
+            Server.TestMarkReceiptPaid("receipt-1");
             play.Tap("ShopItemEntry[0].OnClick");
             play.RunUntil(() => play.Log.Contains("IAP purchase success, receipt validated"), what: "the purchase");
             Assert.Equal(gems + 100, play.Account.Gems);

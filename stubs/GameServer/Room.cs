@@ -117,7 +117,7 @@ namespace GameServer
                     break;
                 case "IAPPurchase":
                     Row product = Server.Range("StoreProducts", "byProductID", new[] { v[0] }).FirstOrDefault();
-                    if (product == null || string.IsNullOrEmpty((string)v[1])) { Send("IAPPurchaseResult", F); break; }
+                    if (product == null || !paidReceipts.Remove((string)v[1])) { Send("IAPPurchaseResult", F); break; }
                     if (I(product, "type") == 0) a.Coins += I(product, "value"); else a.Gems += I(product, "value");
                     a.Purchases++;
                     a.LifetimeSpend += (int)Math.Round(D(product, "dollars") * 100);

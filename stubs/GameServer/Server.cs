@@ -27,6 +27,8 @@ namespace GameServer
         public static DateTime Now { get { return DateTime.UtcNow + ClockOffset; } }
         public static readonly List<string> Feedback = new List<string>();
         public static readonly Dictionary<string, string> SavedMatches = new Dictionary<string, string>();
+        // The store's receipt check can't be had: every receipt is refused but those a test's own call marks paid.
+        internal static readonly HashSet<string> paidReceipts = new HashSet<string>();
         internal static readonly List<Account> FakeScores = new List<Account>();
 
         static readonly Dictionary<string, string> indexFields = new Dictionary<string, string> {
@@ -59,12 +61,16 @@ namespace GameServer
             FakeScores.Clear();
             Feedback.Clear();
             SavedMatches.Clear();
+            paidReceipts.Clear();
             RefuseConnections = false;
             Random = new System.Random(1);
             ClockOffset = TimeSpan.Zero;
             serial = 0;
             eventDay = eventWeek = default(DateTime);
         }
+
+        // Only a test's own call marks a receipt paid: the next IAPPurchase with it is credited.
+        public static void TestMarkReceiptPaid(string receipt) { paidReceipts.Add(receipt); }
 
         // Moves the server clock on and runs what the passed time calls for (refills, recharges, event ends).
         public static void Advance(TimeSpan time)
