@@ -27,6 +27,7 @@ public class ServicesTests
         {
             Assert.True(Play.Get<SocialManager>().isFBInitialized());
             play.Tap("FactionSelectionScreenUIManager.FacebookButtonClicked");
+            FB.TestCancelNextLogIn();
             play.Tap("FactionSelectionScreenUIManager.LoadGameFromFacebook");
             play.Run(0.5f);
             Assert.Contains("Login cancelled by Player", play.Log);
@@ -38,6 +39,7 @@ public class ServicesTests
             var profile = Play.Get<CustomizeProfileScreenUIManager>();
             play.Tap("HUDUIManager.PlayerProfilePressed");
             Assert.True(Play.Shown(profile.facebookSection));
+            FB.TestCancelNextLogIn();
             play.Tap("CustomizeProfileScreenUIManager.FacebookButtonPressed");
             play.Run(0.5f);
             Assert.True(Play.Shown(profile.facebookSection));
@@ -45,6 +47,7 @@ public class ServicesTests
             play.Tap("CustomizeProfileScreenUIManager.BackButtonPressed");
 
             play.Tap("HomeScreenUIManager.SettingsButtonPressed");
+            FB.TestCancelNextLogIn();
             play.Tap("HomeScreenUIManager.ConnectToFacebookButtonPressed");
             play.Run(0.5f);
             Assert.False(Play.Shown(Loading.loadingPanel));
@@ -61,14 +64,13 @@ public class ServicesTests
         using (var play = new Play().ToHome())
         {
             account = play.Account;
-            FB.TestLogIn("fb-17");
             play.Tap("HomeScreenUIManager.SettingsButtonPressed");
             play.Tap("HomeScreenUIManager.ConnectToFacebookButtonPressed");
             play.RunUntil(() => Play.Shown(Play.Message.messagePanel), what: "the connection's answer");
             Assert.Equal(Play.Term("mFBConnected"), Play.Message.messageText.text);
-            Assert.Equal("fb-17", account.FacebookId);
+            Assert.Equal("fb-" + SystemInfo.deviceUniqueIdentifier, account.FacebookId);
             Assert.Equal("facebook", PlayerPrefs.GetString("connect"));
-            Assert.Equal("fb-17", PlayerPrefs.GetString("token"));
+            Assert.Equal(account.FacebookId, PlayerPrefs.GetString("token"));
             play.Tap("MessageScreenUIManager.MessagePanelPressed");
 
             play.Tap("HomeScreenUIManager.CardPacksButtonPressed");
@@ -85,7 +87,6 @@ public class ServicesTests
         // A fresh install on another device: the faction screen's Facebook login finds the account and logs into it.
         using (var play = new Play(() => Server.Accounts.Add(account)).ToFactionSelection())
         {
-            FB.TestLogIn("fb-17");
             play.Tap("FactionSelectionScreenUIManager.LoadGameFromFacebook");
             play.RunUntil(() => Play.Game.UserAuthenticated, what: "the login");
             play.Run(1);
@@ -104,13 +105,12 @@ public class ServicesTests
             var rewards = Server.Tables["DailyRewards"];
             for (int day = rewards.Count; day < 9; day++) rewards[day.ToString()] = new Row(rewards["0"]) { ["id"] = (long)day };
         };
-        using (var play = new Play(nineDays).ToHome())
+        using (var play = new Play(() => { nineDays(); GooglePlayConnection.TestDeclineNextSignIn(); }).ToHome())
         {
             Assert.Contains("Failed to authenticate", play.Log);
             Assert.Contains("Connection to Google Play failed with code: CANCELED", play.Log);
             Assert.Equal(1, PlayerPrefs.GetInt("NoToGooglePlayLogin"));
 
-            GooglePlayConnection.TestSignIn();
             play.Tap("HomeScreenUIManager.SettingsButtonPressed");
             play.Tap("HomeScreenUIManager.GooglePlaySignInButtonPressed");
             play.RunUntil(() => GooglePlayConnection.state == GPConnectionState.STATE_CONNECTED, what: "the sign-in");
@@ -141,21 +141,12 @@ public class ServicesTests
         }
     }
 
-    // A sign-in from the settings that the Google Play stand-in lets succeed (the test's own call).
-    static void SignInToGooglePlay(Play play)
-    {
-        GooglePlayConnection.TestSignIn();
-        play.Tap("HomeScreenUIManager.GooglePlaySignInButtonPressed");
-        play.RunUntil(() => GooglePlayConnection.state == GPConnectionState.STATE_CONNECTED, what: "the sign-in");
-        play.Run(Play.Step);
-    }
-
     [Fact]
     public void TheCreatureUnlockedWhileSignedInToGooglePlayUnlocksItsAchievement()
     {
         using (Play play = new Play().ToHome().WithOpponents())
         {
-            SignInToGooglePlay(play);
+            Assert.Equal(GPConnectionState.STATE_CONNECTED, GooglePlayConnection.state);
             Server.Accounts[0].Pieces.AddRange(new[] { 1, 2, 3, 4 });
             Play.Get<NetworkController>().GetPlayersCreaturePieces();
             play.RunUntil(() => Play.Game.playerStats.creaturePieces.Count == 4, what: "the keys");
@@ -174,25 +165,23 @@ public class ServicesTests
     }
 
     [Fact]
-    public void ADuelIsRecordedWithItsMetadataAndItsResultOffersAnAdWhoseRewardAddsAFishhead()
+    public void ADuelIsRecordedWithItsMetadataAndItsResultOffersAnAdWhoseRewardAddsAFishheadUpToTheDailyLimit()
     {
-        // Ads start with a Google Play sign-in (declined at the first login, made from the settings).
-        using (Play play = new Play().ToHome().WithOpponents())
+        // Ads start with the Google Play sign-in at login; a day allows one rewarded ad here.
+        using (Play play = new Play(() => Server.Tables["GlobalVariables"]["0"]["adViewDailyLimit"] = 1L).ToHome().WithOpponents())
         {
-            SignInToGooglePlay(play);
             play.ToKeyDuel();
             play.WinDuel();
             Assert.True(Everyplay.IsRecording());
             var battle = Play.Get<BattleUIManager>();
             Assert.True(Play.Shown(battle.adButtonsPanel));
-            // No ad was ready at login: the button to load one shows.
-            Assert.True(Play.Shown(battle.loadRewardAdButton.gameObject));
-            Assert.False(Play.Shown(battle.showAdButton.gameObject));
+            // No ad from the network: the button to load one shows.
+            AppLovin.TestNoAdNextLoad();
             play.Tap("BattleUIManager.AppLovinLoadRewardAdButtonPressed");
             play.Run(Play.Step);
             Assert.True(Play.Shown(battle.loadRewardAdButton.gameObject));
+            Assert.False(Play.Shown(battle.showAdButton.gameObject));
 
-            AppLovin.TestApproveReward();
             play.Tap("BattleUIManager.AppLovinLoadRewardAdButtonPressed");
             play.Run(Play.Step);
             Assert.True(Play.Shown(battle.showAdButton.gameObject));
@@ -202,8 +191,12 @@ public class ServicesTests
             play.RunUntil(() => Play.Shown(Play.Message.messagePanel), what: "the reward");
             Assert.Equal("Ad Reward Approved: Got 1 Fishhead!", Play.Message.messageText.text);
             Assert.Equal(gems + 1, Server.Accounts[0].Gems);
-            Assert.Equal(1, Server.Accounts[0].AdViews);
             Assert.Equal(1, Play.Game.playerStats.adViews);
+            // At the limit, an ad that loads leaves the no-reward text.
+            play.Tap("BattleUIManager.AppLovinLoadRewardAdButtonPressed");
+            play.Run(Play.Step);
+            Assert.True(Play.Shown(battle.noRewardAdText.gameObject));
+            Assert.False(Play.Shown(battle.showAdButton.gameObject) || Play.Shown(battle.loadRewardAdButton.gameObject));
 
             play.Run(1);
             Assert.False(Everyplay.IsRecording());
@@ -215,27 +208,6 @@ public class ServicesTests
             Assert.True(Play.Shown(Loading.loadingPanel));
             play.Run(0.6f);
             Assert.False(Play.Shown(Loading.loadingPanel));
-            Assert.Empty(play.Errors);
-        }
-    }
-
-    [Fact]
-    public void AtTheDailyAdLimitTheResultShowsTheNoRewardTextEvenWithAnAdReady()
-    {
-        using (Play play = new Play(() => Server.Tables["GlobalVariables"]["0"]["adViewDailyLimit"] = 0L).ToHome().WithOpponents())
-        {
-            SignInToGooglePlay(play);
-            play.ToKeyDuel();
-            play.WinDuel();
-            var battle = Play.Get<BattleUIManager>();
-            Assert.True(Play.Shown(battle.noRewardAdText.gameObject));
-            Assert.False(Play.Shown(battle.loadRewardAdButton.gameObject));
-            // An ad that loads all the same (as the preload after a reward) leaves the text.
-            AppLovin.TestApproveReward();
-            Play.Get<AdvertisingManager>().PreloadARewardAdvertisement();
-            play.Run(Play.Step);
-            Assert.True(Play.Shown(battle.noRewardAdText.gameObject));
-            Assert.False(Play.Shown(battle.showAdButton.gameObject));
             Assert.Empty(play.Errors);
         }
     }

@@ -109,7 +109,7 @@ public class StoreTests
             int gems = play.Account.Gems;
             // A tap reaches what a button can: one public instance method with at most one argument.
             Assert.StartsWith("tap: a button calls one method", play.Tap("GameManager.RequestIAPPurchase fishheads_100 forged"));
-            Assert.StartsWith("tap: GooglePlayConnection has no public instance method", play.Tap("GooglePlayConnection.TestSignIn"));
+            Assert.StartsWith("tap: GooglePlayConnection has no public instance method", play.Tap("GooglePlayConnection.TestDeclineNextSignIn"));
             Play.Game.RequestIAPPurchase("fishheads_100", "forged");
             play.RunUntil(() => play.Log.Contains("IAP purchase failed, receipt not validated"), what: "the server's answer");
             Assert.Equal(gems, play.Account.Gems);

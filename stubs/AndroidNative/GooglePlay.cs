@@ -1,4 +1,4 @@
-// Stand-in for Stan's Android Native Google Play services: not signed in (connect answers cancelled); achievements kept and logged.
+// Stand-in for Stan's Android Native Google Play services: connect signs in, as a phone with a Google account does when the player agrees; achievements kept and logged.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,22 +17,24 @@ public class GooglePlayConnectionResult
 public class GooglePlayConnection : SA_Singleton<GooglePlayConnection>
 {
     GPConnectionState current;
-    bool testSignIn;
+    static bool testDecline;
+
+    static GooglePlayConnection() { EngineHost.Resetting += () => testDecline = false; }
 
     public static event Action<GooglePlayConnectionResult> ActionConnectionResultReceived;
     public static GPConnectionState state { get { return HasInstance ? instance.current : default(GPConnectionState); } }
     public bool isInitialized { get { return current == GPConnectionState.STATE_CONNECTED; } }
 
-    // Only a test's own call signs in: the next connect() succeeds.
-    public static void TestSignIn() { instance.testSignIn = true; }
+    // Only a test's own call declines: the next connect() answers cancelled, as a player who says no.
+    public static void TestDeclineNextSignIn() { testDecline = true; }
 
     public void connect()
     {
         Debug.Log("GooglePlayConnection.connect");
         if (current == GPConnectionState.STATE_CONNECTED || current == GPConnectionState.STATE_CONNECTING) return;
         current = GPConnectionState.STATE_CONNECTING;
-        bool success = testSignIn;
-        testSignIn = false;
+        bool success = !testDecline;
+        testDecline = false;
         EngineHost.Post(() =>
         {
             current = success ? GPConnectionState.STATE_CONNECTED : GPConnectionState.STATE_DISCONNECTED;

@@ -1,4 +1,4 @@
-// Stand-in for the AppLovin SDK: no ad is ready; its events reach the listener GameObject's onAppLovinEventReceived(string) in a later frame.
+// Stand-in for the AppLovin SDK: a rewarded ad (a blank one) loads when asked and, when shown, is watched to its end and its reward approved; its events reach the listener GameObject's onAppLovinEventReceived(string) in a later frame.
 using System.Reflection;
 using UnityEngine;
 
@@ -6,15 +6,15 @@ public static class AppLovin
 {
     static string listenerName;
     static bool rewardedReady;
-    static bool testReward;
+    static bool testNoAd;
 
     static AppLovin()
     {
-        EngineHost.Resetting += () => { listenerName = null; rewardedReady = testReward = false; };
+        EngineHost.Resetting += () => { listenerName = null; rewardedReady = testNoAd = false; };
     }
 
-    // Only a test's own call makes an ad available: the next load answers LOADEDREWARDED and showing it REWARDAPPROVEDINFO.
-    public static void TestApproveReward() { testReward = true; }
+    // Only a test's own call leaves the ad network without an ad: the next load answers LOADREWARDEDFAILED.
+    public static void TestNoAdNextLoad() { testNoAd = true; }
 
     public static void InitializeSdk() { Debug.Log("AppLovin.InitializeSdk"); rewardedReady = false; }
     public static void SetRewardedVideoUsername(string username) { Debug.Log("AppLovin.SetRewardedVideoUsername " + username); }
@@ -24,8 +24,8 @@ public static class AppLovin
     public static void LoadRewardedInterstitial()
     {
         Debug.Log("AppLovin.LoadRewardedInterstitial");
-        bool loaded = testReward;
-        testReward = false;
+        bool loaded = !testNoAd;
+        testNoAd = false;
         EngineHost.Post(() =>
         {
             rewardedReady = loaded;

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK 7 (Facebook.Unity): initialises, is not logged in, answers logins cancelled and Graph/share calls with errors.
+// Stand-in for the Facebook SDK 7 (Facebook.Unity): initialises; a login succeeds as a user made from the device's id; Graph calls but the user's own node answer errors, shares are dismissed.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -40,7 +40,7 @@ namespace Facebook.Unity
     public static class FB
     {
         const string NotLoggedIn = "not logged in";
-        static string testUserId;
+        static bool testCancel;
 
         // What the game logged through LogAppEvent and LogPurchase (tests read it).
         public static readonly List<(string name, float? value, Dictionary<string, object> parameters)> AppEvents =
@@ -48,14 +48,14 @@ namespace Facebook.Unity
 
         static FB()
         {
-            EngineHost.Resetting += () => { IsInitialized = false; AccessToken.CurrentAccessToken = null; testUserId = null; AppEvents.Clear(); };
+            EngineHost.Resetting += () => { IsInitialized = false; AccessToken.CurrentAccessToken = null; testCancel = false; AppEvents.Clear(); };
         }
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
-        // Only a test's own call logs in: the next LogInWith*Permissions succeeds as this user.
-        public static void TestLogIn(string userId) { testUserId = userId; }
+        // Only a test's own call cancels: the next LogInWith*Permissions answers cancelled, as a user who says no.
+        public static void TestCancelNextLogIn() { testCancel = true; }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
@@ -72,8 +72,8 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             Debug.Log("FB.LogInWithReadPermissions " + string.Join(",", permissions ?? new string[0]));
-            string userId = testUserId;
-            testUserId = null;
+            string userId = testCancel ? null : "fb-" + SystemInfo.deviceUniqueIdentifier;
+            testCancel = false;
             EngineHost.Post(() =>
             {
                 var result = new Result();
