@@ -642,6 +642,7 @@ using I2.Loc;
             }
             else
             {
+                ShowGuidedDeckBuilder(false);
                 UIManager.Instance.ChangeUIState(UIStateType.Home, true, true);
             }
         }
@@ -941,6 +942,7 @@ using I2.Loc;
                 formationSlots[i].ChangeCard(blankCard);
             }
             deckSavePanel.SetActive(false);
+            ShowGuidedDeckBuilder(false);
             UIManager.Instance.ChangeUIState(UIStateType.Home, true, true);
         }
         #endregion Formation Slot Grid

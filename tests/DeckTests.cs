@@ -313,6 +313,21 @@ public class DeckTests
             Assert.False(Play.Shown(Guide.deckBuilderPanel));
             Assert.Equal(saved, play.Account.Formation.Select(r => string.Join(",", r.OrderBy(kv => kv.Key))));
             Assert.Equal(CardType.Character, Play.Game.playerFormationCards[0].cardType);
+            // The next visit is the deck builder itself, the lesson's lists gone.
+            play.Tap("HomeScreenUIManager.DeckBuilderButtonPressed");
+            Assert.True(Play.Shown(Deck.deckBuilderPanel));
+            Assert.False(Play.Shown(Guide.deckBuilderPanel));
+            Assert.Empty(Guide.deckCards);
+            Assert.Empty(Guide.formationSlots);
+            // A lesson left unchanged goes straight Home, and is closed too.
+            play.Tap("DeckBuilderUIManager.ToggleGuidePanel");
+            play.Tap("DeckBuilderUIManager.LoadGuidedDeckBuilder 0");
+            play.RunUntil(() => Guide.formationSlots.Count == 15, what: "the lesson");
+            play.Tap("GuidedDeckBuilderUIManager.DeckBuilderBackButtonPressed");
+            play.RunUntil(Play.AtHome, what: "Home");
+            play.Tap("HomeScreenUIManager.DeckBuilderButtonPressed");
+            Assert.False(Play.Shown(Guide.deckBuilderPanel));
+            Assert.Empty(Guide.deckCards);
             Assert.Empty(play.Errors);
         }
     }
