@@ -11,6 +11,9 @@ public static partial class Scenes
     static partial void WireHome()
     {
         var home = Find<HomeScreenUIManager>();
+        // The help button's speech bubble points from Home's panel, so it closes when Home hides.
+        home.homePanel = Hidden(home, "homePanel");
+        home.helpButtonSpeechBubbleAnchor = Child<Transform>(home.homePanel.transform, "helpButtonSpeechBubbleAnchor").gameObject;
         // The menu buttons: a click runs their On Click entry and their click sound.
         home.cardPackButton = MenuButton(home, "cardPackButton", home.CardPacksButtonPressed);
         home.deckBuilderButton = MenuButton(home, "deckBuilderButton", home.DeckBuilderButtonPressed);
@@ -45,6 +48,13 @@ public static partial class Scenes
             field.SetValue(audio, Effect(field.Name));
         audio.factionProjectileFire = Enum.GetNames(typeof(FactionType)).Skip(1).Select(f => Effect("projectileFire" + f)).ToArray();
         audio.factionProjectileHit = Enum.GetNames(typeof(FactionType)).Skip(1).Select(f => Effect("projectileHit" + f)).ToArray();
+        // Each music source has a clip of its name.
+        foreach (FieldInfo field in typeof(AudioManager).GetFields().Where(f => f.FieldType == typeof(AudioSource) && f.Name.StartsWith("bgm")))
+        {
+            var music = Child<AudioSource>(audio, field.Name);
+            music.clip = Clip(field.Name);
+            field.SetValue(audio, music);
+        }
     }
 
     static GameObject MenuButton(Component owner, string name, UnityAction press)
@@ -67,10 +77,15 @@ public static partial class Scenes
         return keys.Select(key => HelpItem(Child<Transform>(screen, "helpAnchor" + key).gameObject, key)).ToArray();
     }
 
-    static AudioEffect Effect(string name)
+    static AudioClip Clip(string name)
     {
         var clip = new AudioClip();
         clip.name = name;
-        return new AudioEffect { clips = new[] { clip }, sourceType = name.EndsWith("Sting") ? AudioEffect.SourceType.Stinger : AudioEffect.SourceType.Sfx };
+        return clip;
+    }
+
+    static AudioEffect Effect(string name)
+    {
+        return new AudioEffect { clips = new[] { Clip(name) }, sourceType = name.EndsWith("Sting") ? AudioEffect.SourceType.Stinger : AudioEffect.SourceType.Sfx };
     }
 }

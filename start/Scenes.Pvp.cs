@@ -16,6 +16,9 @@ public static partial class Scenes
         battleUI.starPoints = Enumerable.Range(1, 5).Select(r => Child<Text>(battleUI, "starPoints" + r)).ToArray();
         // An event reward row picks its ticket picture by TicketType (None: the sixth).
         var events = Find<EventScreenUIManager>();
+        // The leaderboard's rows sit in its panel.
+        events.leaderboardPanel = Hidden(events, "leaderboardPanel");
+        events.leaderboardEntryGrid = Child<Transform>(events.leaderboardPanel.transform, "leaderboardEntryGrid").gameObject;
         events.eventRewardItemPrefab.GetComponent<EventRewardListItem>().ticketSprites = Enumerable.Range(0, 6).Select(i => Blank("ticket" + i)).ToArray();
     }
 }

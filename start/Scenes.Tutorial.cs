@@ -14,7 +14,8 @@ public static partial class Scenes
         if (tutorial == null) return;
         tutorial.startingPlayerStats = new Player { currentLevel = 1, currentCoins = 5000 };
         // Deck slots 0 and 1 from the IDs; setup puts card 29 in slot 2 and the leader in 3; slots 4-6 take the second faction's cards.
-        tutorial.playerCharacterDeckIDs = new[] { 2, 5 };
+        // Slot 0 is the enhance lesson's card, which it takes to level 30: a rarity 2 card, whose max level that is.
+        tutorial.playerCharacterDeckIDs = new[] { 7, 5 };
         // The formation starts with card 29 (deck slot 2) in the front row's middle.
         tutorial.playerFormationCards = Enumerable.Range(0, 15).Select(i => new PlayerFormationCard
             { cardType = i == 2 ? CardType.Character : CardType.None, cardIndex = i == 2 ? 2 : 0, cardQuantity = 1 }).ToArray();

@@ -66,6 +66,7 @@ public static partial class Scenes
         roots.Add(canvas);
         BuildMap();
         Wire();
+        foreach (Component component in created) TextsInPanel(component);
         foreach (GameObject root in roots.ToArray()) AddWidgets(root);
         foreach (Component component in created) FillIndexedArrays(component);
         roots.Clear();
@@ -173,6 +174,18 @@ public static partial class Scenes
     static partial void WireStore();
     static partial void WireServices();
     static partial void WireLocalBattle();
+
+    // A screen with one panel keeps its texts in it, as the scenes do, so they hide with it.
+    static void TextsInPanel(Component screen)
+    {
+        FieldInfo[] fields = screen.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
+        FieldInfo[] panels = fields.Where(f => f.FieldType == typeof(GameObject) && f.Name.EndsWith("Panel")).ToArray();
+        if (panels.Length != 1) return;
+        var panel = panels[0].GetValue(screen) as GameObject;
+        if (panel == null) panels[0].SetValue(screen, panel = Hidden(screen, panels[0].Name));
+        foreach (FieldInfo text in fields.Where(f => f.FieldType == typeof(Text) && f.GetValue(screen) as Text == null))
+            text.SetValue(screen, Child<Text>(panel.transform, text.Name));
+    }
 
     // A panel that the scene keeps hidden until the code shows it.
     static GameObject Hidden(Component owner, string name)

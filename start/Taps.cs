@@ -1,10 +1,13 @@
 // The start's taps: a line names a component type and one of its public instance methods with at most
 // one literal argument, as a scene button's On Click entry does ("FactionSelectionScreenUIManager.FactionButtonPressed 1").
-// "Type[n].Method" picks the n-th live object holding that component; "key Escape" presses a key for one frame.
+// "Type[n].Method" picks the n-th live object holding that component; "key Escape" presses a key for one frame;
+// "pause" and "resume" send the app to the background and back; "screen" logs what is on screen.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Taps
 {
@@ -13,6 +16,13 @@ public static class Taps
     {
         line = line.Trim();
         if (line.Length == 0) return null;
+        if (line == "pause" || line == "resume")
+        {
+            Say("tap: " + line);
+            EngineHost.SendApplicationPause(line == "pause");
+            return line;
+        }
+        if (line == "screen") return ShowScreen();
         string[] words = Split(line);
         if (words[0] == "key")
         {
@@ -52,6 +62,32 @@ public static class Taps
         try { method.Invoke(live[index], values); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         return said;
+    }
+
+    // What Unity would draw, as text: the scene, each shown panel that a behaviour's "...Panel" field holds,
+    // and each shown text that a field holds, with its owner and field (the owner indexed as taps index it).
+    static string ShowScreen()
+    {
+        var lines = new List<string> { "screen: scene " + Application.loadedLevel + " " + Application.loadedLevelName };
+        foreach (Type type in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Select(b => b.GetType()).Distinct().OrderBy(t => t.Name))
+        {
+            UnityEngine.Object[] live = UnityEngine.Object.FindObjectsOfType(type);
+            for (int i = 0; i < live.Length; i++)
+            {
+                string owner = type.Name + (live.Length > 1 ? "[" + i + "]" : "");
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+                {
+                    if (live[i].GetType() != type || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false))) continue;
+                    object value = field.GetValue(live[i]);
+                    if (value is GameObject panel && panel != null && field.Name.EndsWith("Panel") && panel.activeInHierarchy)
+                        lines.Add("panel: " + owner + "." + field.Name);
+                    else if (value is Text text && text != null && text.isActiveAndEnabled && !string.IsNullOrEmpty(text.text))
+                        lines.Add(owner + "." + field.Name + ": " + text.text.Replace("\n", "\\n"));
+                }
+            }
+        }
+        foreach (string shown in lines) Debug.Log(shown);
+        return string.Join("\n", lines);
     }
 
     static string Say(string said)

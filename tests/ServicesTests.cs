@@ -14,10 +14,10 @@ public class ServicesTests
 
     static GPAchievement Achievement(string id) { return GooglePlayManager.instance.GetAchievement(id); }
 
-    // A Facebook login asks the Graph service for the profile picture, which is not here: the game logs that error.
-    static void NoErrorButTheProfilePicture(Play play)
+    // A Facebook login asks the Graph service for the profile picture, which is not here: the game logs that error, and no other.
+    static void OnlyTheProfilePictureFailed(Play play)
     {
-        Assert.All(play.Errors, e => Assert.StartsWith("no Graph data for me/picture", e));
+        Assert.Equal(new[] { "no Graph data for me/picture" }, play.Errors.Select(e => e.Split('\n')[0]));
     }
 
     [Fact]
@@ -82,7 +82,7 @@ public class ServicesTests
             play.Run(0.5f);
             Assert.Contains(play.Log, l => l.StartsWith("FB.ShareLink ") && l.Contains("\"I just found " + results.resultCardName.text + " in "));
             Assert.Contains(FB.AppEvents, e => e.name == "facebook_share");
-            NoErrorButTheProfilePicture(play);
+            OnlyTheProfilePictureFailed(play);
         }
         // A fresh install on another device: the faction screen's Facebook login finds the account and logs into it.
         using (var play = new Play(() => Server.Accounts.Add(account)).ToFactionSelection())
@@ -93,7 +93,7 @@ public class ServicesTests
             Assert.Equal(account.Key, Play.Game.playerStats.playerDBKey);
             Assert.Equal(account.Name, Play.Get<HomeScreenUIManager>().playerNameText.text);
             Assert.Single(Server.Accounts);
-            NoErrorButTheProfilePicture(play);
+            OnlyTheProfilePictureFailed(play);
         }
     }
 

@@ -66,8 +66,6 @@ public class TutorialTests
         Taps(play, "TutorialManager.DisplayFakeAreaCompleteWindow", "TutorialManager.HideFakeAreaCompleteWindow");
     }
 
-    // The upgrade screen's own guard logs each empty deck slot: slots 4-6 stay empty until the second faction pick.
-    static string[] Faults(Play play) { return play.Errors.Where(e => !e.StartsWith("A null card has been found")).ToArray(); }
 
     [Fact]
     public void TheTutorialRunsFromTheFactionChoiceThroughItsCheckpointsToHomeWithANewAccount()
@@ -152,7 +150,10 @@ public class TutorialTests
             Assert.Equal(name, play.Account.Name);
             Assert.Equal((int)FactionType.Misery, play.Account.Faction);
             Assert.Equal(name, Play.Get<HomeScreenUIManager>().playerNameText.text);
-            Assert.Empty(Faults(play));
+            // The enhance lesson (checkpoint 3) comes before the second faction's cards fill deck slots 4-6 (checkpoint 6):
+            // the upgrade screen's own guard logs each empty slot when it opens and when it shows the result, and nothing else is an error.
+            Assert.Equal(new[] { 4, 5, 6, 4, 5, 6 }.Select(i => "A null card has been found at Character Deck Index " + i + ". Skipping..."),
+                play.Errors.Select(e => e.Split('\n')[0]));
         }
     }
 

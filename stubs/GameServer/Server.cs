@@ -20,8 +20,8 @@ namespace GameServer
         public static readonly List<Room> Rooms = new List<Room>();
         // True: authentication and room joins fail, as with an unreachable server.
         public static bool RefuseConnections;
-        // The draws (packs, rewards, ability triggers) repeat from a fresh server (Reset); a test may set another.
-        public static System.Random Random = new System.Random(1);
+        // The draws (packs, rewards, ability triggers): seeded from the clock at a start, fixed by Reset (the tests') so they repeat.
+        public static System.Random Random;
         // The server clock is UtcNow + ClockOffset; Advance moves it on and runs the timers.
         public static TimeSpan ClockOffset;
         public static DateTime Now { get { return DateTime.UtcNow + ClockOffset; } }
@@ -38,7 +38,11 @@ namespace GameServer
         static Timer timer;
         static int serial;
 
-        static Server() { Reset(); }
+        static Server()
+        {
+            Reset();
+            Random = new System.Random();
+        }
 
         // Fresh data from data.json, no accounts, no rooms (live connections are dropped silently), real time.
         public static void Reset()

@@ -43,20 +43,20 @@ namespace UnityEngine
         }
     }
 
-    // Unity's generator is xorshift128, seeded by InitState. Each start begins from the same default
-    // seed, so runs are reproducible; tests may call InitState for their own sequence.
+    // Unity's generator is xorshift128. A start seeds it from the clock, as Unity does; a fresh
+    // install made by EngineHost.Reset (the tests') from a fixed seed, so its runs repeat.
     public static class Random
     {
-        const int DefaultSeed = 1;
+        const int FixedSeed = 1;
         static uint s0, s1, s2, s3;
 
         static Random()
         {
-            InitState(DefaultSeed);
-            EngineHost.Resetting += () => InitState(DefaultSeed);
+            Seed(Environment.TickCount);
+            EngineHost.Resetting += () => Seed(FixedSeed);
         }
 
-        public static void InitState(int seed)
+        static void Seed(int seed)
         {
             s0 = (uint)seed;
             s1 = s0 * 1812433253u + 1u;
