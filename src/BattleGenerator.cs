@@ -93,7 +93,12 @@ public class BattleGenerator : Singleton<BattleGenerator>
 							breakout--;
 							
 							int closestDistance = Mathf.RoundToInt(Mathf.Abs(averageStatPerCard - ((tmpCard.attack*rangeMult) + tmpCard.defense)));
-							int tmpDistance = Mathf.RoundToInt(Mathf.Abs(averageStatPerCard - ((closestCard.attack*(closestCard.range == RangeType.Medium && orderPositions[i] >= GameManager.Instance.formationColumns ? 1.5f : 1f)) + closestCard.defense)));
+							float closestRangeMult = 1;
+							if (closestCard.range == RangeType.Medium && orderPositions[i] >= GameManager.Instance.formationColumns)
+							{
+								closestRangeMult = 1.5f;
+							}
+							int tmpDistance = Mathf.RoundToInt(Mathf.Abs(averageStatPerCard - ((closestCard.attack*closestRangeMult) + closestCard.defense)));
 							if (closestDistance < tmpDistance)
 							{
 								closestCard = tmpCard;

@@ -11,14 +11,6 @@ public class DeckTests
     static DeckBuilderUIManager Deck { get { return Play.Get<DeckBuilderUIManager>(); } }
     static GuidedDeckBuilderUIManager Guide { get { return Play.Get<GuidedDeckBuilderUIManager>(); } }
 
-    static Play OpenDeckBuilder(Play play)
-    {
-        play.RunUntil(Play.AtHome, what: "Home");
-        play.Tap("HomeScreenUIManager.DeckBuilderButtonPressed");
-        play.RunUntil(() => Deck.deckCards.Count > 0 && !Play.Shown(Play.Get<LoadingScreenUIManager>().loadingPanel), what: "the deck builder");
-        return play;
-    }
-
     // Taps a method of the live deck list entry holding the first card that matches.
     static void TapCard(Play play, Func<Card, bool> which, string method = "OnClick")
     {
@@ -31,10 +23,19 @@ public class DeckTests
 
     static DeckCard Asleep(int id, int level) { return new DeckCard { Id = id, Level = level, Durability = 0, Sleep = Server.Now }; }
 
+    // A level 2 creature put to sleep now, at the next login the deck builder's creature tab: its list entry.
+    static DeckBuilderDeckCardItem SleepingCreature(Play play)
+    {
+        play.Account.Creatures.Add(Asleep(0, 2));
+        play.Relogin().ToDeckBuilder();
+        play.Tap("DeckBuilderUIManager.CreaturesTabPressed");
+        return Deck.deckCards.Single(d => d.myCard.cardType == CardType.Creature);
+    }
+
     [Fact]
     public void AFormationEditedAndSavedOnTheServerIsFoundAgainAtTheNextLogin()
     {
-        using (var play = OpenDeckBuilder(new Play().ToHome()))
+        using (var play = new Play().ToHome().ToDeckBuilder())
         {
             Account account = play.Account;
             for (int i = 0; i < 15; i++)
@@ -72,7 +73,7 @@ public class DeckTests
             Assert.Equal(second, account.SlotCard(5).Id);
             Assert.Equal(9, account.StackQuantity(7));
 
-            OpenDeckBuilder(play.Relogin());
+            play.Relogin().ToDeckBuilder();
             Assert.Equal(CardType.None, Slot(0).cardType);
             Assert.Equal(first, Slot(1).cardID);
             Assert.Equal(second, Slot(5).cardID);
@@ -92,7 +93,7 @@ public class DeckTests
             play.Account.Creatures.Add(new DeckCard { Id = 1 });
             play.Account.Creatures.Add(new DeckCard { Id = 2 });
             Server.Tables["MetaCreatures"]["1"]["creaturewidth"] = 2L;
-            OpenDeckBuilder(play.Relogin());
+            play.Relogin().ToDeckBuilder();
             Assert.Equal("11", Deck.currentFormationDeckCost.text);
             Assert.Equal("20", Deck.maxFormationDeckCost.text);
 
@@ -173,10 +174,7 @@ public class DeckTests
     {
         using (var play = new Play().ToHome())
         {
-            play.Account.Creatures.Add(Asleep(0, 2));
-            OpenDeckBuilder(play.Relogin());
-            play.Tap("DeckBuilderUIManager.CreaturesTabPressed");
-            DeckBuilderDeckCardItem item = Deck.deckCards.Single(d => d.myCard.cardType == CardType.Creature);
+            DeckBuilderDeckCardItem item = SleepingCreature(play);
             Assert.True(item.myWakeningBar.activeSelf);
             // Deck cost 3 x 10 minutes asleep, 2 gems a minute.
             Assert.Equal("60", item.myCreatureWakeCostText.text);
@@ -200,10 +198,7 @@ public class DeckTests
         using (var play = new Play().ToHome())
         {
             play.Account.Gems = 20;
-            play.Account.Creatures.Add(Asleep(0, 2));
-            OpenDeckBuilder(play.Relogin());
-            play.Tap("DeckBuilderUIManager.CreaturesTabPressed");
-            DeckBuilderDeckCardItem item = Deck.deckCards.Single(d => d.myCard.cardType == CardType.Creature);
+            DeckBuilderDeckCardItem item = SleepingCreature(play);
             TapCard(play, c => c.cardType == CardType.Creature, "CreatureWakeButtonPressed");
             var popup = Play.Get<NotEnoughCurrencyPopupManager>();
             Assert.True(Play.Shown(popup.notEnoughCurrencyPopupPanel));
@@ -231,7 +226,7 @@ public class DeckTests
     [Fact]
     public void ALessonFinishedClaimsItsRewardAndShowsItWon()
     {
-        using (var play = OpenDeckBuilder(new Play().ToHome()))
+        using (var play = new Play().ToHome().ToDeckBuilder())
         {
             // The rewards list: the first tip is the current one, the others locked.
             play.Tap("DeckBuilderUIManager.ToggleGuidePanel");
@@ -274,7 +269,7 @@ public class DeckTests
         {
             // Three lessons claimed before: the fourth tip is the current one.
             play.Account.Lessons = new[] { 1, 1, 1, 0, 0 };
-            OpenDeckBuilder(play.Relogin());
+            play.Relogin().ToDeckBuilder();
             play.Tap("DeckBuilderUIManager.ToggleGuidePanel");
             Assert.Equal(new[] { false, false, false, true }, Tips);
             Assert.Equal(new[] { true, true, true, false }, TipsWon);

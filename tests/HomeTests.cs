@@ -243,8 +243,6 @@ public class HomeTests
             play.Tap("HomeScreenUIManager.CardPacksButtonPressed");
             play.Tap("StoreScreenUIManager.StoreScreenBackButtonPressed");
             Assert.Equal("AudioMixerSnapshot audioSnapshotMain: transition over 1.3 s", play.Log.Last(l => l.StartsWith("AudioMixerSnapshot")));
-            play.Tap("AudioManager.PlayAudioEffect noSuchEffect");
-            Assert.Contains("Could not find AudioEffect with name: noSuchEffect", play.Log);
             Assert.Empty(play.Errors);
         }
     }

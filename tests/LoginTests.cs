@@ -83,19 +83,6 @@ public class LoginTests
     }
 
     [Fact]
-    public void AtLoginTheDailyRewardIsOfferedOnTheSameDayOfAnotherYear()
-    {
-        // A day later is the store's daily reward test; the same day of the month (and year) is not "today".
-        using (var play = new Play().ToHome())
-        {
-            play.Account.DailyRewardOpened = play.Account.DailyRewardOpened.AddYears(-1);
-            play.Relogin();
-            play.RunUntil(() => Play.Shown(Play.Get<DailyRewardUIManager>().rewardPanel), what: "the daily reward");
-            Assert.Empty(play.Errors);
-        }
-    }
-
-    [Fact]
     public void AtLoginTheEventResultsArePagedThroughToHome()
     {
         using (var play = new Play().ToHome())

@@ -105,6 +105,21 @@ public sealed class Play : IDisposable
         return this;
     }
 
+    /// <summary>From Home, the deck builder with its lists filled.</summary>
+    public Play ToDeckBuilder()
+    {
+        RunUntil(AtHome, what: "Home");
+        Tap("HomeScreenUIManager.DeckBuilderButtonPressed");
+        return DeckBuilderLoaded();
+    }
+
+    /// <summary>Runs until the deck builder's lists are filled and its loading screen gone.</summary>
+    public Play DeckBuilderLoaded()
+    {
+        RunUntil(() => Get<DeckBuilderUIManager>().deckCards.Count > 0 && !Shown(Get<LoadingScreenUIManager>().loadingPanel), what: "the deck builder");
+        return this;
+    }
+
     /// <summary>The connection drops (as a lost network drops it) and the game logs in again, as at a later start.</summary>
     public Play Relogin()
     {

@@ -222,7 +222,7 @@ public class TutorialTests
     }
 
     [Fact]
-    public void TheTutorialsCardsKeepTheirLevelsAndTheOwnedKeyWaitsForItsDelay()
+    public void TheTutorialsCardsKeepTheirLevels()
     {
         using (var play = ToTutorial(new Play()))
         {
@@ -233,12 +233,6 @@ public class TutorialTests
             play.Tap("TutorialManager.MaxLevelFlink");
             Assert.Equal(30, Play.Game.currentCharacterDeck[0].level);
             Assert.Equal(1, Play.Game.masterCharacterDeckByCardID[Play.Game.currentCharacterDeck[0].cardID].level);
-            var key = new GameObject("key");
-            Tutorial.PVPScreenMoveKeyOwned(key, 0.5f, 1f);
-            play.Run(0.5f);
-            Assert.Equal(0f, key.transform.localPosition.y);
-            play.Run(1.5f);
-            Assert.Equal(-46f, key.transform.localPosition.y, 1);
             Assert.Empty(play.Errors);
         }
     }

@@ -21,9 +21,7 @@ public class UpgradeTests
     // A card of the deck builder's list, and its full-screen detail: the card shown.
     static Card OpenCard(Play play, Func<Card, bool> which)
     {
-        var deck = Play.Get<DeckBuilderUIManager>();
-        play.RunUntil(() => deck.deckCards.Count > 0 && !Play.Shown(Play.Get<LoadingScreenUIManager>().loadingPanel), what: "the deck builder");
-        play.TapEntry<DeckBuilderDeckCardItem>(i => which(i.myCard), "OnClick");
+        play.DeckBuilderLoaded().TapEntry<DeckBuilderDeckCardItem>(i => which(i.myCard), "OnClick");
         play.Tap("DeckBuilderUIManager.ShowCardFullScreenPanel");
         play.Run(0.2f);
         Assert.True(Play.Shown(Detail.resultsPanel));

@@ -21,7 +21,7 @@ namespace PlayerIOClient
             if (authenticationArguments != null) authenticationArguments.TryGetValue("userId", out userId);
             Debug.Log("PlayerIO.Authenticate " + gameId + " " + connectionId + " userId=" + userId);
             if (Server.RefuseConnections) Later(errorCallback, new PlayerIOError("Unable to connect to the server"));
-            else Later(successCallback, new Client(userId));
+            else Later(successCallback, new Client());
         }
 
         // Every callback reaches the game on the main thread in a later frame.
@@ -40,22 +40,18 @@ namespace PlayerIOClient
 
     public class ServerEndpoint
     {
-        public string Address;
-        public int Port;
-        public ServerEndpoint(string address, int port) { Address = address; Port = port; }
+        public ServerEndpoint(string address, int port) { }
     }
 
     public class Client
     {
-        public string ConnectUserId { get; private set; }
         public Multiplayer Multiplayer { get; private set; }
         public BigDB BigDB { get; private set; }
         public Notifications Notifications { get; private set; }
         public PlayerInsight PlayerInsight { get; private set; }
 
-        internal Client(string userId)
+        internal Client()
         {
-            ConnectUserId = userId;
             Multiplayer = new Multiplayer();
             BigDB = new BigDB();
             Notifications = new Notifications();

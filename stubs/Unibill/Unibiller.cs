@@ -5,7 +5,7 @@ using System.Text.Json;
 using UnityEngine;
 using Unibill;
 
-public enum UnibillState { SUCCESS, SUCCESS_WITH_ERRORS, CRITICAL_ERROR }
+public enum UnibillState { SUCCESS, CRITICAL_ERROR }
 
 public class PurchasableItem
 {

@@ -40,7 +40,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public enum MoveDirection { Left, Up, Right, Down, None }
+    public enum MoveDirection { Left, Up, Right }
 
     public class BaseEventData
     {
