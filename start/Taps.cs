@@ -74,10 +74,11 @@ public static class Taps
             UnityEngine.Object[] live = UnityEngine.Object.FindObjectsOfType(type);
             for (int i = 0; i < live.Length; i++)
             {
+                if (live[i].GetType() != type) continue;
                 string owner = type.Name + (live.Length > 1 ? "[" + i + "]" : "");
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
                 {
-                    if (live[i].GetType() != type || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false))) continue;
+                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
                     object value = field.GetValue(live[i]);
                     if (value is GameObject panel && panel != null && field.Name.EndsWith("Panel") && panel.activeInHierarchy)
                         lines.Add("panel: " + owner + "." + field.Name);
