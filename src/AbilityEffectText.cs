@@ -68,7 +68,7 @@ public class AbilityEffectText : MonoBehaviour
 		// The move is centred on y = 0, so the text rises for a buff and falls for a debuff, by
 		// textMoveAmount in total.
 		pos.y = 0;
-		Vector3 diff = pos + new Vector3(0, p > 1 ? textMoveAmount : -textMoveAmount);
+		Vector3 diff = new Vector3(0, p > 1 ? textMoveAmount : -textMoveAmount);
 		textTransform.localPosition = pos-diff*0.5f;
 		StartCoroutine(Auto.MoveTo (textTransform, pos + diff*0.5f, animateTime));
 
