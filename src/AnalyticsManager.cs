@@ -12,16 +12,15 @@ public class AnalyticsManager : SingletonPersistent<AnalyticsManager>
 	private NetworkController currentNetworkController;
 
 
-	public SuperProperty playerSuperProperty;
+	public SuperProperty playerSuperProperty = new SuperProperty();
 
 
 	/// <summary>
-	/// Runs after Awake and before the first SendEvent, so playerSuperProperty exists before any
-	/// event reads it.
+	/// Fills in the fixed player details; playerSuperProperty exists from construction, so events
+	/// sent before Start still find it and details set earlier are kept.
 	/// </summary>
 	void Start()
 	{
-		playerSuperProperty = new SuperProperty();
 		playerSuperProperty.testGroup = GameManager.Instance.currentTestGroup;
 		playerSuperProperty.language = Application.systemLanguage.ToString();
 		playerSuperProperty.appVersion = GameManager.Instance.gameVersion;
