@@ -132,10 +132,9 @@ public class Battle3DUIManager : Singleton<Battle3DUIManager> {
 			(float)SingletonPersistent<GameManager>.Instance.opponentFormation.Count / SingletonPersistent<GameManager>.Instance.formationColumns);
 			
 		Singleton<BattleManager>.Instance.opponentBattleGrid = new BattleFormationCardItem[ opponentColumns, SingletonPersistent<GameManager>.Instance.formationColumns ];
-		// The coordinate array's row size comes from the opponent count and is shared by both
-		// sides, so the player grid must not have more rows than the opponent grid or
-		// RegisterGridCoordinates goes out of range.
-		Singleton<BattleManager>.Instance.gridSlotPositionCoordinates = new Vector2[2, opponentColumns, SingletonPersistent<GameManager>.Instance.formationColumns ];
+		// The coordinate array is shared by both sides, so its row size is the larger of the
+		// player and opponent grid row counts.
+		Singleton<BattleManager>.Instance.gridSlotPositionCoordinates = new Vector2[2, Mathf.Max(opponentColumns, Singleton<BattleManager>.Instance.playerBattleGrid.GetLength(0)), SingletonPersistent<GameManager>.Instance.formationColumns ];
 
 		//	Populate opponent formation grid
 		PopulateFormationGrid(
