@@ -114,6 +114,7 @@ public class BattleManagerLocal : Singleton<BattleManagerLocal> {
 						// After the delay the state becomes UpdateFormation, which calls
 						// UpdateFormation again, so the formation settles once the start buffs and
 						// hexes have been shown.
+						formationUpdateComplete = false;
 						StartCoroutine(ContinueBattle(SingletonPersistent<GameManager>.Instance.abilityEffectTime, BattleStateType.UpdateFormation));
 					}
 					else
@@ -1334,9 +1335,9 @@ public class BattleManagerLocal : Singleton<BattleManagerLocal> {
 			if(myCurrentQuest.QuestID == SingletonPersistent<GameManager>.Instance.playerStats.currentQuest)
 			{
 				SingletonPersistent<GameManager>.Instance.currentQuestFormation = null;
-			}
 
-			SingletonPersistent<GameManager>.Instance.playerStats.currentAreaCardsKilled = currentAreaCardsKilled;
+				SingletonPersistent<GameManager>.Instance.playerStats.currentAreaCardsKilled = currentAreaCardsKilled;
+			}
 
 			if(showBattleAnimation)
 			{
@@ -1345,7 +1346,8 @@ public class BattleManagerLocal : Singleton<BattleManagerLocal> {
 			
 			// The next quest index is capped at the last quest, so finishing the final quest loads
 			// it again.
-			myCurrentQuest = SingletonPersistent<GameManager>.Instance.quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.quests.Length - 1, myCurrentQuest.QuestID + 1)];
+			if(winner == 0)
+				myCurrentQuest = SingletonPersistent<GameManager>.Instance.quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.quests.Length - 1, myCurrentQuest.QuestID + 1)];
 
 			// This index lookup expects the quest at position QuestID in the quests array to have
 			// that same ID.
@@ -1437,6 +1439,10 @@ public class BattleManagerLocal : Singleton<BattleManagerLocal> {
 
 		//Move the creature itself
 		grid[creatureCardItem.myGridPosition.row, creatureCardItem.myGridPosition.column] = null;
+		for (int i = 0; i < creatureCardItem.MyCreaturePartItems.Count; i++)
+		{
+			grid[creatureCardItem.MyCreaturePartItems[i].myGridPosition.row, creatureCardItem.MyCreaturePartItems[i].myGridPosition.column] = null;
+		}
 		creatureCardItem.ChangeGridPosition(creatureCardItem.myGridPosition.row - rowChange, creatureCardItem.myGridPosition.column + columnChange);
 		grid[creatureCardItem.myGridPosition.row, creatureCardItem.myGridPosition.column] = creatureCardItem;
 
@@ -1445,11 +1451,8 @@ public class BattleManagerLocal : Singleton<BattleManagerLocal> {
 		{
 			BattleFormationCardItem partItem = creatureCardItem.MyCreaturePartItems[i];
 
-			// Parts are moved in list order, and each one clears its old slot before writing its
-			// new one. A part that moves into a slot just cleared by another part therefore works,
-			// but one moving into a slot that a later part still holds would have that slot
-			// cleared afterwards.
-			grid[partItem.myGridPosition.row, partItem.myGridPosition.column] = null;
+			// All old slots were cleared above before any new slot is written, so the order in
+			// which the parts are moved does not matter.
 			partItem.ChangeGridPosition(partItem.myGridPosition.row - rowChange, partItem.myGridPosition.column + columnChange);
 			grid[partItem.myGridPosition.row, partItem.myGridPosition.column] = partItem;
 		}
