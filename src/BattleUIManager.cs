@@ -761,6 +761,11 @@ public class BattleUIManager : Singleton<BattleUIManager>
 		keyDropImages[1].color = Color.gray;
 		keyDropImages[2].color = Color.gray;
 		
+		if (questDropKeys == null)
+		{
+			InitializeQuestKeysPanel();
+		}
+		
 		for (int i = 0; i < keyDropImages.Length; i++)
 		{
 			// questDropKeys has three entries, so keyDropImages must not hold more than three
@@ -780,6 +785,11 @@ public class BattleUIManager : Singleton<BattleUIManager>
 	
 	public void ActivateQuestKey (int keyIndex)
 	{
+		if (questDropKeys == null)
+		{
+			InitializeQuestKeysPanel();
+		}
+		
 		for (int i = 0; i < keyDropImages.Length; i++)
 		{
 			// Only the first slot whose key matches is coloured. A key index that is not among the
