@@ -224,9 +224,9 @@ public class CutsceneManager : Singleton<CutsceneManager> {
 				characterHandSymbol.SetActive(false);
 				characterHandSymbolImage.gameObject.SetActive(false);
 				characterWhiteFlashImage.gameObject.SetActive(false);
-				// The range icon reads masterCharacterDeck indexed by leaderCardID, while
-				// ShowLeaderCard below reads masterCharacterDeckByCardID.
-				TutorialManager.Instance.UpdateRangeIcon((int)GameManager.Instance.masterCharacterDeck[GameManager.Instance.playerStats.leaderCardID].range);
+				// The range icon reads masterCharacterDeckByCardID, the same map ShowLeaderCard
+				// below reads.
+				TutorialManager.Instance.UpdateRangeIcon((int)GameManager.Instance.masterCharacterDeckByCardID[GameManager.Instance.playerStats.leaderCardID].range);
 				break;
 			case CutsceneAnimation.Introduction_ShowLeaderCard:
                 // The 3D leader card texture is unloaded before the object is hidden, to free it
