@@ -1125,7 +1125,7 @@ public class DeckBuilderUIManager : Singleton<DeckBuilderUIManager> {
 			// The refreshed card is found by cardID in the deck GameManager holds, so the item is
 			// rebound to the new Card object rather than patched.
 			for(int i=0; i < SingletonPersistent<GameManager>.Instance.currentCreatureDeck.Length; i++){
-				if(SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].cardID == currentCreatureItemToWake.myCard.cardID){
+				if(SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i] != null && SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].cardID == currentCreatureItemToWake.myCard.cardID){
 					currentCreatureItemToWake.ChangeCard(SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i]);
 					break;
 				}
