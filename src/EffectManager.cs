@@ -296,9 +296,9 @@ public class EffectManager : Singleton<EffectManager>
 		for(int i = 0; i < newPixels.Length; i++)
 		{
 			int cellLoc = 0;		
-			// Roughly scales 140 source columns to 48 (140/48 ≈ 2.9167), though the column term
-			// grows with i itself rather than with i % 48.
-			int cellCol = (int)(2.9167f * i);
+			// Roughly scales 140 source columns to 48 (140/48 ≈ 2.9167), using the target
+			// column i % 48.
+			int cellCol = (int)(2.9167f * (i % 48));
 			int cellRow = (int)(1.9167f * (i / 48));	
 			// 140 is taken as the source row width; a sprite rect of another width samples the
 			// wrong pixels.
