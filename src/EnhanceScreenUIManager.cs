@@ -85,6 +85,12 @@ public class EnhanceScreenUIManager : Singleton<EnhanceScreenUIManager> {
     private void ConnectionStatusChanged(bool isConnected) {
         if (!isConnected) {
             ShowMainEnhanceScreen(false);
+            if (setEnhanceLevelPanel.activeSelf) {
+                ShowSetEnhanceLevelScreen(false);
+            }
+            if (UpgradeResultsScreenUIManager.Instance.resultsPanel.activeInHierarchy) {
+                UpgradeResultsScreenUIManager.Instance.ShowResultsScreen(false, null, ResultScreenViewMode.Enhance);
+            }
             MapManager.Instance.ShowMap(true);
             HomeScreenUIManager.Instance.ShowHomeScreen(true);
             HUDUIManager.Instance.ShowHUD(true);
@@ -258,6 +264,9 @@ public class EnhanceScreenUIManager : Singleton<EnhanceScreenUIManager> {
 
     public void SetEnhanceMinusButtonPressed() {
         // The minimum is one level; it never drops to zero from here.
+        if (cardLevelsToIncrease == 0) {
+            return;
+        }
         cardLevelsToIncrease = Mathf.Max(1, cardLevelsToIncrease - 1);
 
         CalculateEnhanceCost();
