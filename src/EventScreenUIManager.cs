@@ -570,6 +570,33 @@ public class EventScreenUIManager : Singleton<EventScreenUIManager>
                 _tierText.text = string.Empty;
             }
             EventReward tempReward = SingletonPersistent<GameManager>.Instance.GetEventReward(_eventType, _playersTierNumber);
+            _reward1Text.enabled = _reward2Text.enabled = tempReward != null;
+            _reward1Image.gameObject.SetActive(tempReward != null);
+            _reward2Image.gameObject.SetActive(tempReward != null);
+            if (tempReward != null)
+            {
+                _reward1Text.text = tempReward.ticketValue.ToString();
+                int ticketIndex = (int)tempReward.ticketType;
+                if (tempReward.ticketType == TicketType.None)
+                {
+                    ticketIndex = 5;
+                }
+                _reward1Text.color = Singleton<UIManager>.Instance.ticketTextColors[ticketIndex];
+                _reward1Image.color = Singleton<UIManager>.Instance.ticketTextColors[ticketIndex];
+                if (tempReward.fishheadValue != 0)
+                {
+                    _reward2Text.text = tempReward.fishheadValue.ToString();
+                }
+                else if (tempReward.candyValue != 0)
+                {
+                    _reward2Text.text = tempReward.candyValue.ToString();
+                }
+                else
+                {
+                    _reward2Text.enabled = false;
+                    _reward2Image.gameObject.SetActive(false);
+                }
+            }
             if (playersRank > 0)
             {
                 _rankText.text = playersRank.ToString();
