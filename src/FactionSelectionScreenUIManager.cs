@@ -194,7 +194,7 @@ public class FactionSelectionScreenUIManager : Singleton<FactionSelectionScreenU
             playerFactionIcon.SetNativeSize();
 
             int cardID = (int)SingletonPersistent<GameManager>.Instance.playerStats.leaderCardID;
-            Card leaderCard = SingletonPersistent<GameManager>.Instance.masterCharacterDeck[cardID];
+            Card leaderCard = SingletonPersistent<GameManager>.Instance.masterCharacterDeckByCardID[cardID];
             leaderCardRangeIcon.sprite = SingletonPersistent<GameManager>.Instance.rangeIconSprites[(int)SingletonPersistent<GameManager>.Instance.masterCharacterDeckByCardID[cardID].range];
             leaderCardImage.sprite = Resources.Load<Sprite>("CardImages/" + SingletonPersistent<GameManager>.Instance.masterCharacterDeckByCardID[cardID].fileName + "_512");
             // Star background grows 62 units per rarity step above 1: rarity 3 gives a height of
