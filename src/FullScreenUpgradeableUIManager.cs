@@ -283,7 +283,7 @@ public class FullScreenUpgradeableUIManager : Singleton<FullScreenUpgradeableUIM
     /// </summary>
     public void SetMaxEnhanceIndex() {
         // Set the Max Index
-        int maxIndex = 0;
+        int maxIndex = Mathf.Max(0, enhanceObjectItems.Count - 1);
         for (int i = 0; i < enhanceObjectItems.Count; i++) {
             if (enhanceObjectItems[i].myCost > SingletonPersistent<GameManager>.Instance.playerStats.currentCoins) {
                 // Mathf.Max keeps the index at 0 when the very first option is already
