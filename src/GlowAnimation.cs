@@ -74,6 +74,6 @@ public class GlowAnimation : MonoBehaviour
 
 	void Start()
 	{
-		originalColor = Color.white;
+		originalColor = GetComponent<Image> ().color;
 	}
 }
