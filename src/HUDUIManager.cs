@@ -137,6 +137,9 @@ public class HUDUIManager : Singleton<HUDUIManager> {
 		if(showFeedbackBubbles) {
 			DisplayFeedbackBubbles(xpGained, energySpent, onComplete);
 		}
+		else if(onComplete != null) {
+			this.onCircularBarsAnimationComplete = onComplete;
+		}
 
 		float prevEnergy = this.flatEnergyBar.fillAmount;
 		float prevXp = this.circularXPFill.fillAmount;
