@@ -11,7 +11,7 @@ public class HelpBoxItem : MonoBehaviour
     public HelpBoxTextBoxShape helpBoxTextShape;
 
     /// <summary>
-    /// textBoxWide is never assigned; wide shapes keep the panel's current width instead.
+    /// textBoxWide is the panel's width at Start; wide shapes use it.
     /// </summary>
     private float textBoxWide;
     private float textBoxTall;
@@ -40,13 +40,13 @@ public class HelpBoxItem : MonoBehaviour
         textBoxTall = Singleton<HelpBoxUIManager>.Instance.textBoxTall;
         textBox1LineHeight = Singleton<HelpBoxUIManager>.Instance.textBox1LineHeight;
         textBox1WordWidth = Singleton<HelpBoxUIManager>.Instance.textBox1WordWidth;
+        textBoxWide = Singleton<HelpBoxUIManager>.Instance.helpBoxTextPanel.GetComponent<RectTransform>().sizeDelta.x;
     }
 
     public void HelpBoxButtonPressed()
     {
         RectTransform helpBoxTextPanelRect = Singleton<HelpBoxUIManager>.Instance.helpBoxTextPanel.GetComponent<RectTransform>();
         Text helpBoxTextComponent = Singleton<HelpBoxUIManager>.Instance.helpBoxText;
-        Vector2 helpBoxPanelSize = helpBoxTextPanelRect.sizeDelta;
 
         //Adjust Text Box Shape
         switch (helpBoxTextShape)
@@ -61,18 +61,18 @@ public class HelpBoxItem : MonoBehaviour
                 helpBoxTextPanelRect.sizeDelta = new Vector2(textBox1WordWidth * 3f, textBoxTall);
                 break;
             case HelpBoxTextBoxShape.Wide1Line:
-                // Wide shapes keep the panel's current width and change only its height. A width
-                // left by an earlier tall shape therefore carries over.
-                helpBoxTextPanelRect.sizeDelta = new Vector2(helpBoxPanelSize.x, textBox1LineHeight);
+                // Wide shapes use the panel's width from Start and change its height, so a width
+                // left by an earlier tall shape does not carry over.
+                helpBoxTextPanelRect.sizeDelta = new Vector2(textBoxWide, textBox1LineHeight);
                 break;
             case HelpBoxTextBoxShape.Wide2Line:
-                helpBoxTextPanelRect.sizeDelta = new Vector2(helpBoxPanelSize.x, textBox1LineHeight * 2f);
+                helpBoxTextPanelRect.sizeDelta = new Vector2(textBoxWide, textBox1LineHeight * 2f);
                 break;
             case HelpBoxTextBoxShape.Wide3Line:
-                helpBoxTextPanelRect.sizeDelta = new Vector2(helpBoxPanelSize.x, textBox1LineHeight * 3f);
+                helpBoxTextPanelRect.sizeDelta = new Vector2(textBoxWide, textBox1LineHeight * 3f);
                 break;
             case HelpBoxTextBoxShape.Wide4Line:
-                helpBoxTextPanelRect.sizeDelta = new Vector2(helpBoxPanelSize.x, textBox1LineHeight * 4f);
+                helpBoxTextPanelRect.sizeDelta = new Vector2(textBoxWide, textBox1LineHeight * 4f);
                 break;
         }
 
