@@ -457,7 +457,7 @@ public class MapManager : Singleton<MapManager>
         var path = questPaths[questID].pathSections;
 
         var quest = SingletonPersistent<GameManager>.Instance.quests[questID];
-        var progress = (float)areaCardsKilled / (float)quest.QuestAreaCardTotal;
+        var progress = areaCardsKilled > 0 ? (float)areaCardsKilled / (float)quest.QuestAreaCardTotal : 0f;
 
         return path[(int)((path.Length - 1) * progress)].transform;
     }
