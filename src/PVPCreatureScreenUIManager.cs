@@ -168,7 +168,7 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager> 
 	/// </summary>
 	public void ShowPVPCreatureSelect(bool show, int creatureID) {
 		if (show && !mainPVPCreaturePanel.activeSelf) {
-			maxCreatureID = SingletonPersistent<GameManager>.Instance.quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest].QuestCreatureID;
+			maxCreatureID = SingletonPersistent<GameManager>.Instance.quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.playerStats.currentQuest, SingletonPersistent<GameManager>.Instance.quests.Length-1)].QuestCreatureID;
 			pageDots.InitWithDotCount(maxCreatureID + 1);
 			pageDots.UpdateWithSelectedIndex(creatureID);
 			creatureSnap.minIndex = 0;
@@ -265,7 +265,7 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager> 
 
 	public void JourneyButtonPressed() {
 		Quest[] quests = SingletonPersistent<GameManager>.Instance.quests;
-		Quest currentQuest = quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest];
+		Quest currentQuest = quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.playerStats.currentQuest, quests.Length-1)];
 		// If this is the current quest's creature, only its node is selected. Any other creature
 		// shows the map first and then picks the first quest that uses that creature.
 		if (currentQuest.QuestCreatureID == selectedCreatureId) {
