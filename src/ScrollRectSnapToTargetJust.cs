@@ -167,8 +167,12 @@ public class ScrollRectSnapToTargetJust : MonoBehaviour,
         // Worked example: content 1000, 4 tiles of 250, view 200, element 1 at justification 0.5
         // gives 250 + 25 = 275, divided by 800 is about 0.34.
         var position = (element * singleWidth + (singleWidth - viewWidth) * justification);
-        // If the content is no wider than the viewport this divisor is zero or negative.
-        return position / (contentWidth - viewWidth);
+        // Content no wider than the viewport has nothing to scroll, so it stays at 0.
+        var scrollableWidth = contentWidth - viewWidth;
+        if (scrollableWidth <= 0f) {
+            return 0.0f;
+        }
+        return position / scrollableWidth;
 
     }
 
