@@ -25,6 +25,8 @@ public class SocialManager : SingletonPersistent<SocialManager>
     private Action onCompleteFBLoginSuccess;
     private Action onCompleteFBLoginFailed;
 
+    private bool fbApiRetried;
+
 
     void Awake()
     {
@@ -207,6 +209,7 @@ public class SocialManager : SingletonPersistent<SocialManager>
             }
 
             //Update API call for getting list of user friends and current app friends
+            fbApiRetried = false;
             Facebook.Unity.FB.API("/me?fields=id,first_name,friends.limit(100).fields(first_name,id)", Facebook.Unity.HttpMethod.GET, FBAPICallback);
 
             FBLoadPictureAPI(FBUtils.GetPictureURL("me", (int)fbProfileImageSize.x, (int)fbProfileImageSize.y), FBPictureCallback);
@@ -219,12 +222,16 @@ public class SocialManager : SingletonPersistent<SocialManager>
     private void FBAPICallback(Facebook.Unity.IResult result)
     {
         Debug.Log("APICallback");
-        // Retries on every error with no limit.
+        // Retries once after an error.
         if (result.Error != null)
         {
             Debug.LogError(result.Error);
             // Let's just try again
-            Facebook.Unity.FB.API("/me?fields=id,first_name,friends.limit(100).fields(first_name,id)", Facebook.Unity.HttpMethod.GET, FBAPICallback);
+            if (!fbApiRetried)
+            {
+                fbApiRetried = true;
+                Facebook.Unity.FB.API("/me?fields=id,first_name,friends.limit(100).fields(first_name,id)", Facebook.Unity.HttpMethod.GET, FBAPICallback);
+            }
             return;
         }
 
@@ -262,6 +269,11 @@ public class SocialManager : SingletonPersistent<SocialManager>
     {
         WWW www = new WWW(url);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            Debug.LogError(www.error);
+            yield break;
+        }
         callback(www.texture);
     }
 
