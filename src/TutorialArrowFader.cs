@@ -69,7 +69,8 @@ public class TutorialArrowFader : MonoBehaviour {
             yield return null;
         }
 
-        StartGlow();
+        if (isTweening)
+            StartGlow();
         yield break;
     }
 
