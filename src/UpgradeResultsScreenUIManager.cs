@@ -35,6 +35,8 @@ public class UpgradeResultsScreenUIManager : Singleton<UpgradeResultsScreenUIMan
 	private int newAttack;
 	private int newDefense;
 
+	private Coroutine levellingRoutine;
+
 	[HideInInspector]
 	public int totalCardEnhanceCost;
 
@@ -138,10 +140,13 @@ public class UpgradeResultsScreenUIManager : Singleton<UpgradeResultsScreenUIMan
 				"Cost " + totalCardEnhanceCost.ToString ()
 			);
 
-			StartCoroutine(CardLevellingAnimation(cardToShow));
+			levellingRoutine = StartCoroutine(CardLevellingAnimation(cardToShow));
 		}
 		else if(show == false){
-			StopCoroutine(CardLevellingAnimation(null));
+			if(levellingRoutine != null){
+				StopCoroutine(levellingRoutine);
+				levellingRoutine = null;
+			}
 		}
 		
 		if(show == true){
@@ -319,11 +324,14 @@ public class UpgradeResultsScreenUIManager : Singleton<UpgradeResultsScreenUIMan
 		Singleton<HUDUIManager>.Instance.ShowHUD(false);
 		Singleton<HUDUIManager>.Instance.ShowPlayerAvatarHUD(false);
 
-		StartCoroutine(CardLevellingAnimation(card));
+		levellingRoutine = StartCoroutine(CardLevellingAnimation(card));
 	}
 
 	public void TutorialCloseEnhanceScreen(){
-		StopCoroutine(CardLevellingAnimation(null));
+		if(levellingRoutine != null){
+			StopCoroutine(levellingRoutine);
+			levellingRoutine = null;
+		}
 
 		resultLevelGain.gameObject.SetActive(false);
 		resultAttackGain.gameObject.SetActive(false);

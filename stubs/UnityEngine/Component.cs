@@ -96,6 +96,8 @@ namespace UnityEngine
                 if (i < m_Coroutines.Count && ReferenceEquals(m_Coroutines[i].m_Routine, routine)) m_Coroutines[i].Stop();
         }
 
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
+
         // Stops the coroutines started by this name.
         public void StopCoroutine(string methodName)
         {
