@@ -1809,7 +1809,7 @@ using I2.Loc;
                 for (int i = 0; i < SingletonPersistent<GameManager>.Instance.currentCreatureDeck.Length; i++)
                 {
                     // Finds the refreshed card by cardID in the current creature deck.
-                    if (SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].cardID == currentCreatureItemToWake.myCard.cardID)
+                    if (SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i] != null && SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i].cardID == currentCreatureItemToWake.myCard.cardID)
                     {
                         currentCreatureItemToWake.ChangeCard(SingletonPersistent<GameManager>.Instance.currentCreatureDeck[i]);
                         break;
