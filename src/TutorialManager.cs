@@ -182,7 +182,7 @@ public class TutorialManager : Singleton<TutorialManager> {
 	}
 	public void AnalyticsAvatarSelected( string description, string parameter  ) {
     	string cardName = SingletonPersistent<GameManager>.Instance.currentCharacterDeck[3].cardName;
-		string avatarName = SingletonPersistent<GameManager>.Instance.masterCharacterDeck[SingletonPersistent<GameManager>.Instance.playerStats.leaderCardID].cardName;
+		string avatarName = SingletonPersistent<GameManager>.Instance.masterCharacterDeckByCardID[SingletonPersistent<GameManager>.Instance.playerStats.leaderCardID].cardName;
 		SingletonPersistent<AnalyticsManager>.Instance.SendEvent(description, parameter, cardName, avatarName);
 	}
 
