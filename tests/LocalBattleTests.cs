@@ -67,6 +67,8 @@ public class LocalBattleTests
             Fight(play, () => BattleUI.GetUIState() == State.Hidden);
             Assert.True(Play.Shown(Play.Get<PVPCreatureScreenUIManager>().journeyPanel));
             Assert.True(Play.Game.playerStats.currentAreaCardsKilled < 3);
+            // A loss stays on the quest lost.
+            Assert.Equal(0, Play.Get<BattleManagerLocal>().myCurrentQuest.QuestID);
             Assert.Empty(play.Errors);
         }
     }

@@ -165,6 +165,27 @@ public class UpgradeTests
     }
 
     [Fact]
+    public void TheOlderEnhanceScreenSendsNothingWithoutTheCoins()
+    {
+        using (var play = new Play().ToHome())
+        {
+            play.Account.Coins = 0;
+            play.Relogin().RunUntil(Play.AtHome, what: "Home");
+            play.Tap("EnhanceScreenUIManager.ShowMainEnhanceScreen true");
+            play.Run(0.2f);
+            play.TapEntry<EnhanceCardSlotItem>(i => i.myCard.deckIndex == 0, "SelectCardForEnhancing");
+            Assert.Equal(Play.Term("mNotEnoughCoinsEnhance"), Play.ShownMessage);
+            // Minus after the refusal keeps the enhance button off: no request is sent.
+            play.Tap("EnhanceScreenUIManager.SetEnhanceMinusButtonPressed");
+            play.Tap("EnhanceScreenUIManager.SetEnhanceLevelEnhanceButtonPressed");
+            play.Run(5);
+            Assert.Equal(1, play.Account.Characters[0].Level);
+            Assert.Equal(0, play.Count("Could not enhance card, check with server"));
+            Assert.Empty(play.Errors);
+        }
+    }
+
+    [Fact]
     public void SellingTwoCardsAddsTheirPriceAndTakesThemOffTheListTheDecksAndTheCount()
     {
         using (var play = new Play().ToHome())
