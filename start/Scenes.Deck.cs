@@ -1,4 +1,4 @@
-// The deck builder and guided deck builder screens (jobs J11, J12): the scene data their code looks into.
+// The deck builder and guided deck builder screens: the scene data their code looks into.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

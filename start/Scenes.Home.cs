@@ -1,4 +1,4 @@
-// Home, the HUD, settings, profile, help and audio (jobs J5, J20-J22, J29, J30): the scene data their code reads.
+// Home, the HUD, settings, profile, help and audio: the scene data their code reads.
 using System;
 using System.Linq;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// The local battle (J32): a build with the server battle off is a GameManager prefab with serverBattle
+// The local battle: a build with the server battle off is a GameManager prefab with serverBattle
 // unchecked; the start gives one when its environment says SERVER_BATTLE=off.
 using System;
 using UnityEngine;

@@ -1,5 +1,5 @@
-// The first run, login and the connection's life (jobs J1-J3, J10, J31): the scene data their code reads.
-// A build whose SceneLoader has loadTutorial unchecked (J3) is what the start gives when its environment says TUTORIAL=off.
+// The first run, login and the connection's life: the scene data their code reads.
+// A build whose SceneLoader has loadTutorial unchecked is what the start gives when its environment says TUTORIAL=off.
 using System;
 
 public static partial class Scenes

@@ -1,4 +1,4 @@
-// The journey map, quest battle and energy refill screens (J6, J7, J18): what their code looks into.
+// The journey map, quest battle and energy refill screens: what their code looks into.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;

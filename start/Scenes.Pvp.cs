@@ -1,4 +1,4 @@
-// The PvP creature duel, creature unlock and event screens (jobs J8, J9): the scene data their code looks into.
+// The PvP creature duel, creature unlock and event screens: the scene data their code looks into.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

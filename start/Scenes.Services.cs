@@ -1,4 +1,4 @@
-// The start's scene data for the ads, sign-in, sharing and recording services (jobs J23-J28).
+// The start's scene data for the ads, sign-in, sharing and recording services.
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,4 @@
-// The start's scene data for the store, the pack opening and the daily reward (jobs J16, J17, J19).
+// The start's scene data for the store, the pack opening and the daily reward.
 using UnityEngine;
 
 public static partial class Scenes

@@ -1,4 +1,4 @@
-// Card detail, enhance, evolve, sell and the collections (jobs J13, J14, J15): the scene data their code looks into.
+// Card detail, enhance, evolve, sell and the collections: the scene data their code looks into.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Deck building, creature wake, the guided deck builder and its rewards (J11, J12): the formation edited
+// Deck building, creature wake, the guided deck builder and its rewards: the formation edited
 // and saved, the rules that refuse a card, a sleeping creature woken, a lesson finished with its reward.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Home, the HUD, settings, profile, help, audio and language (J5, J20, J21, J22, J29, J30), tapped from Home.
+// Home, the HUD, settings, profile, help, audio and language, tapped from Home.
 using System;
 using System.Linq;
 using GameServer;

@@ -1,4 +1,4 @@
-// The local battle and the battle generator (J32), in a build whose GameManager has serverBattle off: a quest's
+// The local battle and the battle generator, in a build whose GameManager has serverBattle off: a quest's
 // battle fought by BattleManagerLocal round by round to its result, and the generator's fake PvP battle.
 using System;
 using System.Linq;

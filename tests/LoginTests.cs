@@ -1,4 +1,4 @@
-// The start, the first run, login and the connection's life (J1, J2, J3, J10, J31): boot, the faction and
+// The start, the first run, login and the connection's life: boot, the faction and
 // leader choice, a login without the tutorial, a returning player's reconnect, and what the game shows when
 // the server says no.
 using System;

@@ -1,4 +1,4 @@
-// The journey map, quest battles and energy jobs (J6, J7, J18): entering a quest, a quest battle replayed to
+// The journey map, quest battles and energy jobs: entering a quest, a quest battle replayed to
 // its rewards and the next quest, an energy refill bought with gems; the map's checks and the replay's rules.
 using System;
 using System.Linq;

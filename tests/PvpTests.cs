@@ -1,4 +1,4 @@
-// The PvP jobs (J8, J9): creature-key duels, a creature completed and unlocked, stolen keys, event battles and ranks.
+// The PvP jobs: creature-key duels, a creature completed and unlocked, stolen keys, event battles and ranks.
 using System.Collections.Generic;
 using System.Linq;
 using GameServer;

@@ -1,4 +1,4 @@
-// The service jobs (J23-J28): Facebook sign-in and sharing, Google Play and its achievements, rewarded
+// The service jobs: Facebook sign-in and sharing, Google Play and its achievements, rewarded
 // ads, duel recording, push and local notifications, analytics and exception reports.
 using System;
 using System.Linq;

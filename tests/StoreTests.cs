@@ -1,4 +1,4 @@
-// The store, card packs, pack opening and the daily reward (J16, J17, J19): packs bought with candy or a
+// The store, card packs, pack opening and the daily reward: packs bought with candy or a
 // ticket and revealed card by card, bundles through billing, and the day's reward taken once.
 using System;
 using System.Collections.Generic;

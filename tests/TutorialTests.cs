@@ -1,4 +1,4 @@
-// The tutorial (J4) in scene 2: its C# steps tapped in the order of the checkpoints SaveTutorialProgress records,
+// The tutorial in scene 2: its C# steps tapped in the order of the checkpoints SaveTutorialProgress records,
 // as the absent PlayMaker graphs would call them; a checkpoint resumed after a restart; the rules the steps rest on.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Card detail, enhance and evolve, sell, and the collections (J13, J14, J15): the coins and cards on the
+// Card detail, enhance and evolve, sell, and the collections: the coins and cards on the
 // server's account, the screens that show them, and the refusals.
 using System;
 using System.Linq;
