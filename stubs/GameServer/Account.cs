@@ -69,7 +69,7 @@ namespace GameServer
             LeaderCardId = Server.Find("Cards", leaderCardId) != null ? leaderCardId : leaders[0];
             if (!string.IsNullOrEmpty(name)) Name = name;
             foreach (int id in leaders.Concat(leaders)) Characters.Add(new DeckCard { Id = id });
-            Stacks.Add(new DeckCard { Id = Server.I(Server.Rows("StackCards")[0], "id"), Quantity = 10 });
+            Stacks.Add(new DeckCard { Id = Server.ReadInt(Server.Rows("StackCards")[0], "id"), Quantity = 10 });
             for (int i = 0; i < Characters.Count && i < Server.Var("formationColumns", 5); i++)
                 Formation[i] = new Row { { "index", i }, { "cardtype", 0 } };
             Formation[Server.Var("formationColumns", 5) + Server.Var("formationCenterColumn", 2)] = new Row { { "index", 0 }, { "cardtype", 2 }, { "quantity", 10 } };
@@ -77,7 +77,7 @@ namespace GameServer
 
         internal static int Slots { get { return Server.Var("formationRows", 3) * Server.Var("formationColumns", 5); } }
         // Mirrors GameManager.GetMaxEnergy(level, 0).
-        public int MaxQuestEnergy { get { return Server.I(Server.Range("PlayerLevelStats", "byLevel", new object[] { Level }).FirstOrDefault(), "baseenergy"); } }
+        public int MaxQuestEnergy { get { return Server.ReadInt(Server.Range("PlayerLevelStats", "byLevel", new object[] { Level }).FirstOrDefault(), "baseenergy"); } }
         public int Score(bool daily) { return daily ? DailyScore : WeeklyScore; }
 
         public List<DeckCard> Deck(int cardType)
@@ -85,8 +85,8 @@ namespace GameServer
             return cardType == 0 ? Characters : cardType == 1 ? Creatures : cardType == 2 ? Stacks : null;
         }
 
-        public int SlotType(int slot) { return Formation[slot].ContainsKey("cardtype") ? Server.I(Formation[slot], "cardtype") : -1; }
-        public int SlotIndex(int slot) { return Formation[slot].ContainsKey("index") ? Server.I(Formation[slot], "index") : Server.I(Formation[slot], "id"); }
+        public int SlotType(int slot) { return Formation[slot].ContainsKey("cardtype") ? Server.ReadInt(Formation[slot], "cardtype") : -1; }
+        public int SlotIndex(int slot) { return Formation[slot].ContainsKey("index") ? Server.ReadInt(Formation[slot], "index") : Server.ReadInt(Formation[slot], "id"); }
         public bool HasFormation { get { return Enumerable.Range(0, Formation.Count).Any(i => SlotCard(i) != null); } }
 
         // The deck card a formation slot holds, or null.
@@ -110,9 +110,9 @@ namespace GameServer
         {
             Xp += xp;
             List<Row> levels = Server.Range("PlayerLevelStats", "byLevel", null);
-            while (Level < levels.Count && Xp >= Server.I(levels[Level - 1], "xptonextlevel"))
+            while (Level < levels.Count && Xp >= Server.ReadInt(levels[Level - 1], "xptonextlevel"))
             {
-                Xp -= Server.I(levels[Level - 1], "xptonextlevel");
+                Xp -= Server.ReadInt(levels[Level - 1], "xptonextlevel");
                 Level++;
                 QuestEnergy = Math.Max(QuestEnergy, MaxQuestEnergy);
             }
@@ -134,9 +134,9 @@ namespace GameServer
         // creature wakes after deckCost * creatureDurabilityMinutesToRefill (as DeckBuilderUIManager.CreatureWake counts).
         internal void Recharge(DateTime now)
         {
-            if (Refill(ref QuestEnergy, MaxQuestEnergy, ref QuestRefillFrom, Server.D(Server.Vars, "questEnergyMinutesToRefill"), now))
+            if (Refill(ref QuestEnergy, MaxQuestEnergy, ref QuestRefillFrom, Server.ReadDouble(Server.Vars, "questEnergyMinutesToRefill"), now))
                 Server.Push(this, "TimedEnergyRefill", "ResultSuccess", true, (float)QuestEnergy);
-            if (Refill(ref PvpEnergy, Server.Var("maxPVPEnergy"), ref PvpRefillFrom, Server.D(Server.Vars, "pvpEnergyMinutesToRefill"), now))
+            if (Refill(ref PvpEnergy, Server.Var("maxPVPEnergy"), ref PvpRefillFrom, Server.ReadDouble(Server.Vars, "pvpEnergyMinutesToRefill"), now))
                 Server.Push(this, "TimedEnergyRefill", "ResultSuccess", false, (float)PvpEnergy);
             for (int i = 0; i < Creatures.Count; i++)
             {
@@ -162,7 +162,7 @@ namespace GameServer
 
         internal double SleepMinutes(DeckCard creature)
         {
-            return Server.I(Server.Find("MetaCreatures", creature.Id), "deckcost") * Server.D(Server.Vars, "creatureDurabilityMinutesToRefill");
+            return Server.ReadInt(Server.Find("MetaCreatures", creature.Id), "deckcost") * Server.ReadDouble(Server.Vars, "creatureDurabilityMinutesToRefill");
         }
 
         // A creature whose pieces are all held is completed: one of each piece is used up and the creature
@@ -172,10 +172,10 @@ namespace GameServer
             var done = new List<int>();
             foreach (Row creature in Server.Rows("MetaCreatures"))
             {
-                List<int> pieces = ((List<object>)creature["CreaturePieces"]).Select(p => Server.I((Row)p, "id")).ToList();
+                List<int> pieces = ((List<object>)creature["CreaturePieces"]).Select(p => Server.ReadInt((Row)p, "id")).ToList();
                 if (pieces.Count == 0 || !pieces.All(Pieces.Contains)) continue;
                 foreach (int p in pieces) Pieces.Remove(p);
-                int id = Server.I(creature, "id");
+                int id = Server.ReadInt(creature, "id");
                 DeckCard owned = Creatures.FirstOrDefault(c => c.Id == id);
                 if (owned == null) Creatures.Add(owned = new DeckCard { Id = id, Level = 0 });
                 owned.Level = Math.Min(5, owned.Level + 1);
@@ -230,7 +230,7 @@ namespace GameServer
         public int StackQuantity(int slot)
         {
             DeckCard c = SlotCard(slot);
-            return c == null ? 0 : Math.Min(c.Quantity, Formation[slot].ContainsKey("quantity") ? Server.I(Formation[slot], "quantity") : c.Quantity);
+            return c == null ? 0 : Math.Min(c.Quantity, Formation[slot].ContainsKey("quantity") ? Server.ReadInt(Formation[slot], "quantity") : c.Quantity);
         }
     }
 }

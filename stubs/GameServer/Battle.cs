@@ -62,9 +62,9 @@ namespace GameServer
             var units = new Unit[Account.Slots];
             for (int i = 0; i < units.Length && i < slots.Count; i++)
             {
-                int type = Server.I(slots[i], "cardtype");
+                int type = Server.ReadInt(slots[i], "cardtype");
                 if (type >= 0 && type <= 2 && !beaten.Contains(i))
-                    units[i] = Make(type, Server.I(slots[i], "cardid"), Server.I(slots[i], "cardlevel", 1), 1, Server.I(slots[i], "cardquantity", 1), 0, 0, i);
+                    units[i] = Make(type, Server.ReadInt(slots[i], "cardid"), Server.ReadInt(slots[i], "cardlevel", 1), 1, Server.ReadInt(slots[i], "cardquantity", 1), 0, 0, i);
             }
             return units;
         }
@@ -74,25 +74,25 @@ namespace GameServer
         static Unit Make(int type, int id, int level, int evolution, int quantity, int attackBonus, int defenseBonus, int slot)
         {
             Row m = Server.Find(type == 0 ? "Cards" : type == 1 ? "MetaCreatures" : "StackCards", id);
-            var u = new Unit { CardType = type, Id = id, Level = level, Quantity = quantity, Slot = slot, Origin = slot, Rarity = Server.I(m, "rarity"),
-                DeckCost = Server.I(m, "deckcost"), Ability = Server.I(m, "ability", -1), Range = Server.I(m, "range"),
-                Faction = Array.IndexOf(factions, Server.S(m, "faction")), Family = Array.IndexOf(families, Server.S(m, "family")) };
+            var u = new Unit { CardType = type, Id = id, Level = level, Quantity = quantity, Slot = slot, Origin = slot, Rarity = Server.ReadInt(m, "rarity"),
+                DeckCost = Server.ReadInt(m, "deckcost"), Ability = Server.ReadInt(m, "ability", -1), Range = Server.ReadInt(m, "range"),
+                Faction = Array.IndexOf(factions, Server.ReadString(m, "faction")), Family = Array.IndexOf(families, Server.ReadString(m, "family")) };
             if (type == 0)
             {
-                u.Attack = Stat(Server.I(m, "attack"), Server.I(m, "maxattack"), level, u.Rarity) + attackBonus;
-                u.Defense = Stat(Server.I(m, "defense"), Server.I(m, "maxdefense"), level, u.Rarity) + defenseBonus;
-                u.MaxHealth = Server.I(m, "health") + 25 * (evolution - 1);
+                u.Attack = Stat(Server.ReadInt(m, "attack"), Server.ReadInt(m, "maxattack"), level, u.Rarity) + attackBonus;
+                u.Defense = Stat(Server.ReadInt(m, "defense"), Server.ReadInt(m, "maxdefense"), level, u.Rarity) + defenseBonus;
+                u.MaxHealth = Server.ReadInt(m, "health") + 25 * (evolution - 1);
             }
             else if (type == 1)
             {
-                u.Attack = (int)Math.Round(Server.I(m, "attack") * (1 + .1 * (level - 1)));
-                u.Defense = (int)Math.Round(Server.I(m, "defense") * (1 + .1 * (level - 1)));
-                u.MaxHealth = Server.I(m, "health");
+                u.Attack = (int)Math.Round(Server.ReadInt(m, "attack") * (1 + .1 * (level - 1)));
+                u.Defense = (int)Math.Round(Server.ReadInt(m, "defense") * (1 + .1 * (level - 1)));
+                u.MaxHealth = Server.ReadInt(m, "health");
             }
             else
             {
-                u.Attack = Server.I(m, "attack");
-                u.Defense = Server.I(m, "defense");
+                u.Attack = Server.ReadInt(m, "attack");
+                u.Defense = Server.ReadInt(m, "defense");
                 u.MaxHealth = Server.Var("stackCardHealthPerCard", 10) * quantity;
             }
             u.Health = u.MaxHealth;
@@ -183,11 +183,11 @@ namespace GameServer
                 foreach (Unit u in Living(s).Where(x => x.Ability >= 0).ToList())
                 {
                     Row ab = Server.Find("MetaAbilities", u.Ability);
-                    int type = Server.I(ab, "abilitytype");
-                    if (ab == null || (type == 2 || type == 5) != start || Server.Random.Next(100) >= Server.I(ab, "triggerchance")) continue;
+                    int type = Server.ReadInt(ab, "abilitytype");
+                    if (ab == null || (type == 2 || type == 5) != start || Server.Random.Next(100) >= Server.ReadInt(ab, "triggerchance")) continue;
                     any = true;
-                    double effect = Server.D(ab, "effectpercentage");
-                    int faction = Server.I(ab, "targetfaction", -1), family = Server.I(ab, "targetfamily", -1);
+                    double effect = Server.ReadDouble(ab, "effectpercentage");
+                    int faction = Server.ReadInt(ab, "targetfaction", -1), family = Server.ReadInt(ab, "targetfamily", -1);
                     IEnumerable<Unit> targets;
                     if (type == 1 || type == 3) targets = type == 1 ? Targets(u).Take(1) : Living(s).OrderBy(t => t.Health - t.MaxHealth).Take(1);
                     else targets = Living(type == 2 || type == 4 ? s : 1 - s).Where(t => t.CardType != 1 && (faction >= 0 ? t.Faction == faction : family >= 0 && t.Family == family));

@@ -11,7 +11,7 @@ namespace GameServer
 {
     public class Room
     {
-        const string S = "ResultSuccess", F = "ResultFail";
+        const string Success = "ResultSuccess", Fail = "ResultFail";
         // The game's ServerErrorCode values.
         const int None = 0, NotEnoughEnergy = 1, NotEnoughCoins = 2, NotEnoughGems = 3, LockedQuest = 4, EmptyFormation = 5,
             CardPackBuyLimitReached = 6, UnableToLoadCardPack = 7, UnableToLoadCharacterCardDB = 8, UnableToLoadQuestOpponentFormation = 9, Banned = 10;
@@ -76,59 +76,59 @@ namespace GameServer
                 case "Authenticate": Authenticate(v); break;
                 case "ChangePlayerName":
                     string name = ((string)v[0]).Trim();
-                    if (name.Length == 0 || name.Length > Var("nameMaxLength", 20)) Send("ChangePlayerNameResult", F, None);
-                    else { a.Name = name; Send("ChangePlayerNameResult", S, name); }
+                    if (name.Length == 0 || name.Length > Var("nameMaxLength", 20)) Send("ChangePlayerNameResult", Fail, None);
+                    else { a.Name = name; Send("ChangePlayerNameResult", Success, name); }
                     break;
                 case "SetPlayerFaction":
                     int faction = (int)v[0];
-                    if (faction < 0 || faction > 2) { Send("PlayerFactionResult", F, None); break; }
+                    if (faction < 0 || faction > 2) { Send("PlayerFactionResult", Fail, None); break; }
                     if (a.Faction < 0) a.Setup(faction, -1, null); else a.Faction = faction;
-                    Send("PlayerFactionResult", S, P);
+                    Send("PlayerFactionResult", Success, P);
                     break;
                 case "FindPVPOpponents":
                     pvpPiece = (int)v[0];
                     var found = Accounts.Where(o => o != a && !o.Banned && o.HasFormation && (pvpPiece < 0 || o.Pieces.Contains(pvpPiece)));
-                    Send("FindPVPOpponentsResult", S, Json.Serialize(found.Take(10).Select(o => o.OpponentJson()).ToList()));
+                    Send("FindPVPOpponentsResult", Success, Json.Serialize(found.Take(10).Select(o => o.OpponentJson()).ToList()));
                     break;
                 case "RequestPVPDetails":
                     Account other = FindAccount((string)v[0]);
-                    if (other == null || other == a) Send("PVPDetailsResult", F, "Opponent not found");
-                    else if (a.PvpEnergy < PvpCost(pvpPiece < 0 ? 2 : 1)) Send("PVPDetailsResult", F, "NECost");
-                    else { opponent = other; Send("PVPDetailsResult", S, Json.Serialize(other.OpponentJson())); }
+                    if (other == null || other == a) Send("PVPDetailsResult", Fail, "Opponent not found");
+                    else if (a.PvpEnergy < PvpCost(pvpPiece < 0 ? 2 : 1)) Send("PVPDetailsResult", Fail, "NECost");
+                    else { opponent = other; Send("PVPDetailsResult", Success, Json.Serialize(other.OpponentJson())); }
                     break;
                 case "RequestQuestDetails": QuestDetails((int)v[0], a); break;
                 case "StartBattle": StartBattle((int)v[0], (int)v[1], a); break;
                 case "ContinueBattle":
-                    if (battle == null || battle.Type != 0 || a.QuestEnergy < I(Find("Quests", battle.Quest), "energy")) Send("ContinueBattleResult", F);
+                    if (battle == null || battle.Type != 0 || a.QuestEnergy < ReadInt(Find("Quests", battle.Quest), "energy")) Send("ContinueBattleResult", Fail);
                     else QuestRound(a);
                     break;
                 case "UpdateFormation":
                     var cards = (Json.Deserialize((string)v[0]) as Row)?["formationCards"] as List<object>;
-                    if (cards == null || cards.Count != Account.Slots) { Send("UpdateFormationResult", F, "A formation has " + Account.Slots + " slots"); break; }
+                    if (cards == null || cards.Count != Account.Slots) { Send("UpdateFormationResult", Fail, "A formation has " + Account.Slots + " slots"); break; }
                     a.Formation = cards.Select(c => (Row)c).ToList();
-                    Send("UpdateFormationResult", S);
+                    Send("UpdateFormationResult", Success);
                     break;
                 case "PurchaseEnergy":
-                    if (a.Gems < EnergyGemCost) { Send("PurchaseEnergyResult", F, NotEnoughGems); break; }
+                    if (a.Gems < EnergyGemCost) { Send("PurchaseEnergyResult", Fail, NotEnoughGems); break; }
                     a.Gems -= EnergyGemCost;
                     if ((bool)v[0]) a.QuestEnergy = Math.Max(a.QuestEnergy, a.MaxQuestEnergy);
                     if ((bool)v[1]) a.PvpEnergy = Math.Max(a.PvpEnergy, Var("maxPVPEnergy"));
-                    Send("PurchaseEnergyResult", S, P);
+                    Send("PurchaseEnergyResult", Success, P);
                     break;
                 case "IAPPurchase":
                     Row product = Server.Range("StoreProducts", "byProductID", new[] { v[0] }).FirstOrDefault();
-                    if (product == null || !paidReceipts.Remove((string)v[1])) { Send("IAPPurchaseResult", F); break; }
-                    if (I(product, "type") == 0) a.Coins += I(product, "value"); else a.Gems += I(product, "value");
+                    if (product == null || !paidReceipts.Remove((string)v[1])) { Send("IAPPurchaseResult", Fail); break; }
+                    if (ReadInt(product, "type") == 0) a.Coins += ReadInt(product, "value"); else a.Gems += ReadInt(product, "value");
                     a.Purchases++;
-                    a.LifetimeSpend += (int)Math.Round(D(product, "dollars") * 100);
-                    Send("IAPPurchaseResult", S, P, (string)v[0]);
+                    a.LifetimeSpend += (int)Math.Round(ReadDouble(product, "dollars") * 100);
+                    Send("IAPPurchaseResult", Success, P, (string)v[0]);
                     break;
                 case "EnhanceCard": Enhance((int)v[0], (int)v[1], (int)v[2], a); break;
                 case "EvolveCard": Evolve((int)v[0], (int)v[1], a); break;
                 case "OpenCardPack":
                     object opened = OpenPack((int)v[0], true, a);
-                    if (opened is int) Send("OpenCardPackResult", F, (int)opened);
-                    else Send("OpenCardPackResult", S, Json.Serialize(opened), P);
+                    if (opened is int) Send("OpenCardPackResult", Fail, (int)opened);
+                    else Send("OpenCardPackResult", Success, Json.Serialize(opened), P);
                     break;
                 case "SellCards": Sell((string)v[0], a); break;
                 case "Feedback":
@@ -137,64 +137,64 @@ namespace GameServer
                     break;
                 case "ChangeLeaderCardID":
                     a.UseFBProfileImage = (bool)v[1];
-                    if (!a.Characters.Any(c => c.Id == (int)v[0])) { Send("ChangeLeaderCardIDResult", F); break; }
+                    if (!a.Characters.Any(c => c.Id == (int)v[0])) { Send("ChangeLeaderCardIDResult", Fail); break; }
                     a.LeaderCardId = (int)v[0];
-                    Send("ChangeLeaderCardIDResult", S);
+                    Send("ChangeLeaderCardIDResult", Success);
                     break;
                 case "OpenDailyReward": DailyReward(a); break;
                 case "WakeCreature":
                     DeckCard creature = a.Creatures.FirstOrDefault(c => c.Id == (int)v[0] && c.Sleep != null);
-                    if (creature == null) { Send("WakeCreatureResult", F, None); break; }
+                    if (creature == null) { Send("WakeCreatureResult", Fail, None); break; }
                     // Mirrors DeckBuilderUIManager.CreatureWake: minutes left (whole minutes slept taken off) * creatureWakeCostPerMinute.
                     int cost = Math.Max(0, (int)a.SleepMinutes(creature) - (int)(Now - creature.Sleep.Value).TotalMinutes) * Var("creatureWakeCostPerMinute", 2);
-                    if (a.Gems < cost) { Send("WakeCreatureResult", F, NotEnoughGems); break; }
+                    if (a.Gems < cost) { Send("WakeCreatureResult", Fail, NotEnoughGems); break; }
                     a.Gems -= cost;
                     creature.Sleep = null;
                     creature.Durability = creature.Level;
-                    Send("WakeCreatureResult", S, creature.Id, P);
+                    Send("WakeCreatureResult", Success, creature.Id, P);
                     break;
                 case "AdViewReward":
                     DateTime day = Now.AddHours(Var("dailyRewardTimeZoneOffset", -7)).Date;
                     if (a.AdDay != day) { a.AdDay = day; a.AdViews = 0; }
-                    if (a.AdViews >= Var("adViewDailyLimit", 20)) { Send("AdViewRewardResult", F, None); break; }
+                    if (a.AdViews >= Var("adViewDailyLimit", 20)) { Send("AdViewRewardResult", Fail, None); break; }
                     a.AdViews++;
                     a.Gems++;
-                    Send("AdViewRewardResult", S, P);
+                    Send("AdViewRewardResult", Success, P);
                     break;
                 case "AchievementGet":
                     int lesson = (int)v[0];
                     List<int> lessonGems = Ints(Vars, "lessonRewardGems");
-                    if (lesson < 0 || lesson >= a.Lessons.Length || a.Lessons[lesson] != 0) { Send("AchievementGetResult", F); break; }
+                    if (lesson < 0 || lesson >= a.Lessons.Length || a.Lessons[lesson] != 0) { Send("AchievementGetResult", Fail); break; }
                     a.Lessons[lesson] = 1;
                     int gems = lesson < lessonGems.Count ? lessonGems[lesson] : 0;
                     a.Gems += gems;
-                    Send("AchievementGetResult", S, P, lesson, 0, gems);
+                    Send("AchievementGetResult", Success, P, lesson, 0, gems);
                     break;
                 case "ConnectFacebookAccount":
                     string fb = (string)v[0];
                     Account owner = Accounts.FirstOrDefault(o => o.FacebookId == fb || (o.Connect == "facebook" && o.Token == fb));
-                    if (string.IsNullOrEmpty(fb) || (owner != null && owner != a)) Send("ConnectFacebookAccountResult", F, "That Facebook account belongs to another player");
-                    else { a.FacebookId = fb; Send("ConnectFacebookAccountResult", S); }
+                    if (string.IsNullOrEmpty(fb) || (owner != null && owner != a)) Send("ConnectFacebookAccountResult", Fail, "That Facebook account belongs to another player");
+                    else { a.FacebookId = fb; Send("ConnectFacebookAccountResult", Success); }
                     break;
                 case "DebugGiveAllCards":
-                    a.Characters = Rows("Cards").Select(r => new DeckCard { Id = I(r, "id") }).ToList();
-                    a.Creatures = Rows("MetaCreatures").Select(r => new DeckCard { Id = I(r, "id") }).ToList();
-                    a.Stacks = Rows("StackCards").Select(r => new DeckCard { Id = I(r, "id"), Quantity = 10 }).ToList();
+                    a.Characters = Rows("Cards").Select(r => new DeckCard { Id = ReadInt(r, "id") }).ToList();
+                    a.Creatures = Rows("MetaCreatures").Select(r => new DeckCard { Id = ReadInt(r, "id") }).ToList();
+                    a.Stacks = Rows("StackCards").Select(r => new DeckCard { Id = ReadInt(r, "id"), Quantity = 10 }).ToList();
                     a.Formation = Enumerable.Range(0, Account.Slots).Select(i => new Row()).ToList();
                     Row decks = a.ToJson();
-                    Send("DebugGiveAllCardsResult", S, Json.Serialize(new Row { { "characterDeck", decks["characterDeck"] }, { "creatureDeck", decks["creatureDeck"] }, { "stackDeck", decks["stackDeck"] } }));
+                    Send("DebugGiveAllCardsResult", Success, Json.Serialize(new Row { { "characterDeck", decks["characterDeck"] }, { "creatureDeck", decks["creatureDeck"] }, { "stackDeck", decks["stackDeck"] } }));
                     break;
                 case "DebugRefillEnergy":
                     a.QuestEnergy = Math.Max(a.QuestEnergy, a.MaxQuestEnergy);
                     a.PvpEnergy = Math.Max(a.PvpEnergy, Var("maxPVPEnergy"));
-                    Send("DebugRefillEnergyResult", S, a.QuestEnergy);
+                    Send("DebugRefillEnergyResult", Success, a.QuestEnergy);
                     break;
-                case "DebugGive50KCoins": a.Coins += 50000; Send("DebugGive50KCoinsResult", S, a.Coins); break;
-                case "DebugGive100Gems": a.Gems += 100; Send("DebugGive100GemsResult", S, a.Gems); break;
+                case "DebugGive50KCoins": a.Coins += 50000; Send("DebugGive50KCoinsResult", Success, a.Coins); break;
+                case "DebugGive100Gems": a.Gems += 100; Send("DebugGive100GemsResult", Success, a.Gems); break;
                 case "DebugResetAccount":
                     a.Clear();
                     battle = null;
-                    Send("DebugResetAccountResult", S, P);
+                    Send("DebugResetAccountResult", Success, P);
                     break;
                 case "DebugCreateTestAccounts":
                     // Three players with their faction's starting formation, each holding every creature piece but one.
@@ -207,23 +207,23 @@ namespace GameServer
                         t.DailyScore = t.WeeklyScore = Server.Random.Next(100, 1000);
                         Accounts.Add(t);
                     }
-                    Send("DebugCreateTestAccountsResult", S);
+                    Send("DebugCreateTestAccountsResult", Success);
                     break;
                 case "DebugGive5CreatureKeys":
                     List<int> all = Rows("MetaCreatures").SelectMany(PieceIds).ToList();
                     for (int k = 0; k < 5; k++) a.Pieces.Add(all[Server.Random.Next(all.Count)]);
-                    Send("DebugGive5CreatureKeysResult", S, Pieces);
+                    Send("DebugGive5CreatureKeysResult", Success, Pieces);
                     CompleteCreatures();
                     break;
                 case "DebugCreateFakeScores":
                     for (int k = v.Length > 0 ? (int)v[0] : 0; k > 0; k--)
                         FakeScores.Add(new Account("fake", NewKey("fake")) { Name = "Fake " + FakeScores.Count, DailyScore = Server.Random.Next(1, 1000), WeeklyScore = Server.Random.Next(1, 5000) });
-                    Send("DebugCreateFakeScoresResult", S);
+                    Send("DebugCreateFakeScoresResult", Success);
                     break;
                 case "DebugReplaySavedMatch":
                     // The client sends no match id and reads no reply: the last saved match's steps.
-                    if (SavedMatches.Count == 0) Send("DebugReplaySavedMatchResult", F, "No saved match");
-                    else Send("DebugReplaySavedMatchResult", S, SavedMatches.Keys.Last(), SavedMatches.Values.Last());
+                    if (SavedMatches.Count == 0) Send("DebugReplaySavedMatchResult", Fail, "No saved match");
+                    else Send("DebugReplaySavedMatchResult", Success, SavedMatches.Keys.Last(), SavedMatches.Values.Last());
                     break;
                 default: Debug.LogWarning("[GameServer] unknown request " + type); break;
             }
@@ -233,7 +233,7 @@ namespace GameServer
         {
             string connect = (string)v[0], token = (string)v[1];
             Account a = FindAccount(connect, token);
-            if (a != null && a.Banned) { Send("LoginFailure", F, Banned, a.CustomerServiceId); return; }
+            if (a != null && a.Banned) { Send("LoginFailure", Fail, Banned, a.CustomerServiceId); return; }
             // New, or blank after DebugResetAccount: the chosen faction, its leader card and the starting decks.
             bool created = a == null || a.Faction < 0;
             if (a == null) Accounts.Add(a = new Account(connect, token));
@@ -266,7 +266,7 @@ namespace GameServer
         }
 
         static int PvpCost(int battleType) { return battleType == 1 ? Var("pvpBattleEnergyCost", 3) : Var("pvpEventBattleEnergyCost", 2); }
-        static IEnumerable<int> PieceIds(Row creature) { return ((List<object>)creature["CreaturePieces"]).Select(p => I((Row)p, "id")); }
+        static IEnumerable<int> PieceIds(Row creature) { return ((List<object>)creature["CreaturePieces"]).Select(p => ReadInt((Row)p, "id")); }
 
         // Mirrors GameManager.ComputeEnhanceCost: 75, 150, 225, 350, 700, 1400 per level below 10, 20, ... 60.
         static int EnhanceCost(int from, int to)
@@ -280,28 +280,28 @@ namespace GameServer
         void QuestDetails(int quest, Account a)
         {
             List<Row> slots = Server.Range("MetaPVE", "byFormation", new object[] { quest });
-            if (a != null && quest > a.Quest) { Send("QuestDetailsResult", F, LockedQuest); return; }
-            if (Find("Quests", quest) == null || slots.Count != Account.Slots) { Send("QuestDetailsResult", F, UnableToLoadQuestOpponentFormation); return; }
+            if (a != null && quest > a.Quest) { Send("QuestDetailsResult", Fail, LockedQuest); return; }
+            if (Find("Quests", quest) == null || slots.Count != Account.Slots) { Send("QuestDetailsResult", Fail, UnableToLoadQuestOpponentFormation); return; }
             List<int> beaten = a != null && quest == a.Quest ? a.QuestKilled : new List<int>();
             var formation = slots.Select((r, i) => beaten.Contains(i) ? new Row { { "cardtype", -1 } }
-                : new Row { { "id", I(r, "cardid") }, { "cardtype", I(r, "cardtype") }, { "level", I(r, "cardlevel", 1) }, { "quantity", I(r, "cardquantity", 1) } });
-            Send("QuestDetailsResult", S, Json.Serialize(formation.ToList()), quest);
+                : new Row { { "id", ReadInt(r, "cardid") }, { "cardtype", ReadInt(r, "cardtype") }, { "level", ReadInt(r, "cardlevel", 1) }, { "quantity", ReadInt(r, "cardquantity", 1) } });
+            Send("QuestDetailsResult", Success, Json.Serialize(formation.ToList()), quest);
         }
 
         void StartBattle(int type, int quest, Account a)
         {
-            if (!a.HasFormation) { Send("StartBattleResult", F, EmptyFormation); return; }
+            if (!a.HasFormation) { Send("StartBattleResult", Fail, EmptyFormation); return; }
             if (type == 0)
             {
                 Row q = Find("Quests", quest);
-                if (q == null || quest > a.Quest) { Send("StartBattleResult", F, LockedQuest); return; }
-                if (a.QuestEnergy < I(q, "energy")) { Send("StartBattleResult", F, NotEnoughEnergy); return; }
+                if (q == null || quest > a.Quest) { Send("StartBattleResult", Fail, LockedQuest); return; }
+                if (a.QuestEnergy < ReadInt(q, "energy")) { Send("StartBattleResult", Fail, NotEnoughEnergy); return; }
                 battle = new Battle(0, quest, Battle.FromAccount(a), Battle.FromQuest(quest, quest == a.Quest ? a.QuestKilled : new List<int>()));
                 QuestRound(a);
                 return;
             }
-            if (opponent == null) { Send("StartBattleResult", F, None); return; }
-            if (a.PvpEnergy < PvpCost(type)) { Send("StartBattleResult", F, NotEnoughEnergy); return; }
+            if (opponent == null) { Send("StartBattleResult", Fail, None); return; }
+            if (a.PvpEnergy < PvpCost(type)) { Send("StartBattleResult", Fail, NotEnoughEnergy); return; }
             a.SpendPvpEnergy(PvpCost(type));
             Account other = opponent;
             opponent = null;
@@ -319,7 +319,7 @@ namespace GameServer
             List<Row> steps = EndBattle(a);
             string match = NewKey("match");
             SavedMatches[match] = Json.Serialize(steps);
-            var values = new List<object> { S, Json.Serialize(steps), P, "", false };
+            var values = new List<object> { Success, Json.Serialize(steps), P, "", false };
             if (points != null) values.AddRange(points.Cast<object>());
             Send("BattleResult", values.ToArray());
             Send("PVPMatchSaveResult", match);
@@ -332,7 +332,7 @@ namespace GameServer
         void QuestRound(Account a)
         {
             Row quest = Find("Quests", battle.Quest);
-            int energy = I(quest, "energy"), perCreature = Var("piecesPerCreature", 5);
+            int energy = ReadInt(quest, "energy"), perCreature = Var("piecesPerCreature", 5);
             bool pieces = false;
             battle.Steps.Clear();
             battle.OnPlayerKill = victim =>
@@ -345,7 +345,7 @@ namespace GameServer
                 if (battle.Quest == a.Quest) { a.AreaKills++; a.QuestKilled.Add(victim.Origin); }
                 if (Server.Random.Next(100) < Var("questRewardStackCardChance"))
                 {
-                    int stack = I(quest, "stackcard");
+                    int stack = ReadInt(quest, "stackcard");
                     DeckCard owned = a.Stacks.FirstOrDefault(c => c.Id == stack);
                     if (owned == null) a.Stacks.Add(new DeckCard { Id = stack });
                     else owned.Quantity = Math.Min(owned.Quantity + 1, Var("stackCardMaxQuantity", 30));
@@ -353,7 +353,7 @@ namespace GameServer
                 }
                 if (Server.Random.Next(100) < Var("questRewardCreaturePieceChance"))
                 {
-                    int piece = I(quest, "creature") * perCreature + Server.Random.Next(perCreature);
+                    int piece = ReadInt(quest, "creature") * perCreature + Server.Random.Next(perCreature);
                     a.Pieces.Add(piece);
                     pieces = true;
                     battle.Reward(false, 4, 1, piece);
@@ -381,7 +381,7 @@ namespace GameServer
                 }
                 steps = EndBattle(a);
             }
-            Send("BattleResult", S, Json.Serialize(steps), P, "", pieces);
+            Send("BattleResult", Success, Json.Serialize(steps), P, "", pieces);
             if (pieces) CompleteCreatures();
         }
 
@@ -433,17 +433,17 @@ namespace GameServer
         void Enhance(int index, int cardType, int finalLevel, Account a)
         {
             DeckCard c = cardType == 0 ? Account.Card(a.Characters, index) : null;
-            if (c == null) { Send("EnhanceCardResult", F, "Only character cards in the deck can be enhanced"); return; }
-            int rarity = I(Find("Cards", c.Id), "rarity");
+            if (c == null) { Send("EnhanceCardResult", Fail, "Only character cards in the deck can be enhanced"); return; }
+            int rarity = ReadInt(Find("Cards", c.Id), "rarity");
             // GameManager.GetCardMaxLevel: rarity * 10 + 10.
             int level = Math.Min(finalLevel, rarity * 10 + 10), cost = EnhanceCost(c.Level, level);
-            if (level <= c.Level) Send("EnhanceCardResult", F, "The card is already at that level");
-            else if (a.Coins < cost) Send("EnhanceCardResult", F, "Not enough coins");
+            if (level <= c.Level) Send("EnhanceCardResult", Fail, "The card is already at that level");
+            else if (a.Coins < cost) Send("EnhanceCardResult", Fail, "Not enough coins");
             else
             {
                 a.Coins -= cost;
                 c.Level = level;
-                Send("EnhanceCardResult", S, P);
+                Send("EnhanceCardResult", Success, P);
             }
         }
 
@@ -452,12 +452,12 @@ namespace GameServer
         void Evolve(int index1, int index2, Account a)
         {
             DeckCard c1 = Account.Card(a.Characters, index1), c2 = Account.Card(a.Characters, index2);
-            if (c1 == null || c2 == null || c1 == c2 || c1.Id != c2.Id) { Send("EvolveCardResult", F, "Two copies of one card are needed"); return; }
-            if (Math.Max(c1.Evolution, c2.Evolution) >= Var("maxCardEvolution", 4)) { Send("EvolveCardResult", F, "The card is at its highest evolution"); return; }
+            if (c1 == null || c2 == null || c1 == c2 || c1.Id != c2.Id) { Send("EvolveCardResult", Fail, "Two copies of one card are needed"); return; }
+            if (Math.Max(c1.Evolution, c2.Evolution) >= Var("maxCardEvolution", 4)) { Send("EvolveCardResult", Fail, "The card is at its highest evolution"); return; }
             Row m = Find("Cards", c1.Id);
-            float multiplier = (float)D(Vars, "evolutionStatMultiplier");
+            float multiplier = (float)ReadDouble(Vars, "evolutionStatMultiplier");
             Func<DeckCard, string, int, int> share = (c, stat, bonus) =>
-                (int)Math.Round((Battle.Stat(I(m, stat), I(m, "max" + stat), c.Level, I(m, "rarity")) + bonus) * multiplier);
+                (int)Math.Round((Battle.Stat(ReadInt(m, stat), ReadInt(m, "max" + stat), c.Level, ReadInt(m, "rarity")) + bonus) * multiplier);
             int attack = share(c1, "attack", c1.AttackBonus) + share(c2, "attack", c2.AttackBonus);
             int defense = share(c1, "defense", c1.DefenseBonus) + share(c2, "defense", c2.DefenseBonus);
             c1.Evolution = Math.Max(c1.Evolution, c2.Evolution) + 1;
@@ -466,7 +466,7 @@ namespace GameServer
             c1.DefenseBonus = defense;
             c2.Id = -1;
             a.ClearSlots(0, index2);
-            Send("EvolveCardResult", S, "", "", P);
+            Send("EvolveCardResult", Success, "", "", P);
         }
 
         // A pack's cards, or a ServerErrorCode. Paid: by a ticket of the pack's type when one is held, else its cost in
@@ -474,13 +474,13 @@ namespace GameServer
         object OpenPack(int id, bool pay, Account a)
         {
             Row pack = Find("CardPacks", id);
-            int ticket = I(pack, "ticket", -1), cost = I(pack, "cost");
-            bool useTicket = pay && ticket >= 0 && ticket < a.Tickets.Length && a.Tickets[ticket] > 0, soft = I(pack, "currency") == 0;
-            if (pack == null || (pay && !useTicket && (I(pack, "isenabled") == 0 || DateTime.Parse(Server.S(pack, "enddate"), System.Globalization.CultureInfo.InvariantCulture) < Now))) return UnableToLoadCardPack;
-            if (pay && I(pack, "buylimit") > 0 && a.PacksOpened.Count(p => p == id) >= I(pack, "buylimit")) return CardPackBuyLimitReached;
+            int ticket = ReadInt(pack, "ticket", -1), cost = ReadInt(pack, "cost");
+            bool useTicket = pay && ticket >= 0 && ticket < a.Tickets.Length && a.Tickets[ticket] > 0, soft = ReadInt(pack, "currency") == 0;
+            if (pack == null || (pay && !useTicket && (ReadInt(pack, "isenabled") == 0 || DateTime.Parse(Server.ReadString(pack, "enddate"), System.Globalization.CultureInfo.InvariantCulture) < Now))) return UnableToLoadCardPack;
+            if (pay && ReadInt(pack, "buylimit") > 0 && a.PacksOpened.Count(p => p == id) >= ReadInt(pack, "buylimit")) return CardPackBuyLimitReached;
             if (pay && !useTicket && (soft ? a.Coins : a.Gems) < cost) return soft ? NotEnoughCoins : NotEnoughGems;
             var cards = new List<int>();
-            for (int i = 0; i < I(pack, "quantity"); i++)
+            for (int i = 0; i < ReadInt(pack, "quantity"); i++)
             {
                 int card = Draw(pack);
                 if (card < 0) return UnableToLoadCharacterCardDB;
@@ -498,12 +498,12 @@ namespace GameServer
         // then any card of that rarity at random; -1 when none has it.
         static int Draw(Row pack)
         {
-            int[] weights = Enumerable.Range(1, 5).Select(i => I(pack, "weight" + i)).ToArray();
+            int[] weights = Enumerable.Range(1, 5).Select(i => ReadInt(pack, "weight" + i)).ToArray();
             int roll = Server.Random.Next(0, weights.Sum()), rarity = 5;
             for (int r = 0, sum = 0; r < 4; r++)
                 if (roll < (sum += weights[r])) { rarity = r + 1; break; }
-            List<Row> cards = Rows("Cards").Where(c => I(c, "rarity") == rarity).ToList();
-            return cards.Count == 0 ? -1 : I(cards[Server.Random.Next(cards.Count)], "id");
+            List<Row> cards = Rows("Cards").Where(c => ReadInt(c, "rarity") == rarity).ToList();
+            return cards.Count == 0 ? -1 : ReadInt(cards[Server.Random.Next(cards.Count)], "id");
         }
 
         // Candy for each card sold, as GameManager.ComputeSellPrice prices it; sold entries become {} (a stack card
@@ -511,21 +511,21 @@ namespace GameServer
         void Sell(string json, Account a)
         {
             var sold = (Json.Deserialize(json) as Row)?["sellCards"] as List<object>;
-            if (sold == null) { Send("SellCardsResult", F, "Nothing to sell"); return; }
+            if (sold == null) { Send("SellCardsResult", Fail, "Nothing to sell"); return; }
             int total = 0;
             foreach (Row e in sold.OfType<Row>().Where(e => e.ContainsKey("cardtype")))
             {
-                int type = I(e, "cardtype"), index = I(e, "index");
+                int type = ReadInt(e, "cardtype"), index = ReadInt(e, "index");
                 DeckCard c = Account.Card(a.Deck(type), index);
                 if (c == null) continue;
                 Row m = Find(type == 0 ? "Cards" : type == 1 ? "MetaCreatures" : "StackCards", c.Id);
-                total += (I(m, "rarity") - 1) * 150 + I(m, "deckcost") * 15 + EnhanceCost(1, type == 2 ? 1 : c.Level) / 2;
-                if (type == 2) c.Quantity = Math.Max(0, c.Quantity - I(e, "quantity", c.Quantity));
+                total += (ReadInt(m, "rarity") - 1) * 150 + ReadInt(m, "deckcost") * 15 + EnhanceCost(1, type == 2 ? 1 : c.Level) / 2;
+                if (type == 2) c.Quantity = Math.Max(0, c.Quantity - ReadInt(e, "quantity", c.Quantity));
                 else c.Id = -1;
                 if (c.Id < 0 || c.Quantity == 0) a.ClearSlots(type, index);
             }
             a.Coins += Math.Max(0, total);
-            Send("SellCardsResult", S, P);
+            Send("SellCardsResult", Success, P);
         }
 
         // The day's reward (due as GameManager.CompleteLoginGameSetup decides), then its pack's cards.
@@ -535,11 +535,11 @@ namespace GameServer
             DateTime local = Now.AddHours(Var("dailyRewardTimeZoneOffset", -7));
             if (a.DailyRewardInSet >= rewards.Count || local <= a.DailyRewardOpened || local.Date == a.DailyRewardOpened.Date)
             {
-                Send("OpenDailyRewardResult", F);
+                Send("OpenDailyRewardResult", Fail);
                 return;
             }
             Row reward = rewards[a.DailyRewardInSet];
-            int type = I(reward, "rewardtype"), id = I(reward, "rewardid"), amount = I(reward, "amount");
+            int type = ReadInt(reward, "rewardtype"), id = ReadInt(reward, "rewardid"), amount = ReadInt(reward, "amount");
             a.DailyRewardCount++;
             a.DailyRewardInSet = (a.DailyRewardInSet + 1) % rewards.Count;
             a.DailyRewardOpened = local;
@@ -548,8 +548,8 @@ namespace GameServer
             else if (type == 5) a.Coins += amount;
             else if (type == 6) a.Gems += amount;
             else if (type == 9 && id >= 0 && id < a.Tickets.Length) a.Tickets[id] += amount;
-            Send("OpenDailyRewardResult", S);
-            if (type == 8) Send("OpenCardPackResult", S, Json.Serialize(cards), P);
+            Send("OpenDailyRewardResult", Success);
+            if (type == 8) Send("OpenCardPackResult", Success, Json.Serialize(cards), P);
         }
     }
 }

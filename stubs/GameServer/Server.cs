@@ -136,9 +136,9 @@ namespace GameServer
                 int index = TierReward(rewards, type, r, ranked.Count);
                 if (index < 0 || FakeScores.Contains(a)) continue;
                 Row reward = rewards[index];
-                if (I(reward, "tickettype") >= 0) a.Tickets[I(reward, "tickettype")] += I(reward, "ticketvalue");
-                a.Coins += I(reward, "candyvalue");
-                a.Gems += I(reward, "fishheadvalue");
+                if (ReadInt(reward, "tickettype") >= 0) a.Tickets[ReadInt(reward, "tickettype")] += ReadInt(reward, "ticketvalue");
+                a.Coins += ReadInt(reward, "candyvalue");
+                a.Gems += ReadInt(reward, "fishheadvalue");
                 a.EventResults.Add(new Row { { "date", Date(Now) }, { "rank", r + 1 }, { "score", a.Score(type == 1) }, { "reward", index } });
             }
             foreach (Account a in Accounts.Concat(FakeScores))
@@ -150,14 +150,14 @@ namespace GameServer
         static int TierReward(List<Row> rewards, int type, int r, int count)
         {
             float percent = r == 0 ? 100 : (count - (r + 1)) / (float)count * 100f;
-            return rewards.FindIndex(w => I(w, "eventtype") == type && percent >= 100 - I(w, "percent"));
+            return rewards.FindIndex(w => ReadInt(w, "eventtype") == type && percent >= 100 - ReadInt(w, "percent"));
         }
 
         // The "total" row of an event's ranks: the player count, and per tier number the score, rank and name of its lowest-ranked player.
         static Row RankTotals(bool daily, List<Account> ranked)
         {
             List<Row> rewards = Range("EventRewards", "byID", null);
-            int tiers = rewards.Select(w => I(w, "tier")).DefaultIfEmpty(0).Max() + 1;
+            int tiers = rewards.Select(w => ReadInt(w, "tier")).DefaultIfEmpty(0).Max() + 1;
             var scores = new object[tiers];
             var ranks = new object[tiers];
             var users = new object[tiers];
@@ -166,7 +166,7 @@ namespace GameServer
             {
                 int index = TierReward(rewards, daily ? 1 : 2, r, ranked.Count);
                 if (index < 0) continue;
-                int tier = I(rewards[index], "tier");
+                int tier = ReadInt(rewards[index], "tier");
                 scores[tier] = ranked[r].Score(daily);
                 ranks[tier] = r + 1;
                 users[tier] = ranked[r].Name;
@@ -223,7 +223,7 @@ namespace GameServer
                 rows = Tables.TryGetValue(table, out var t) ? t.Values : Enumerable.Empty<Row>();
             rows = rows.Where(r => r.ContainsKey(field));
             if (path != null && path.Length > 0) rows = rows.Where(r => Convert.ToString(r[field], CultureInfo.InvariantCulture) == Convert.ToString(path[0], CultureInfo.InvariantCulture));
-            return rows.OrderBy(r => r[field], Comparer<object>.Create(CompareValues)).ThenBy(r => I(r, "id")).ToList();
+            return rows.OrderBy(r => r[field], Comparer<object>.Create(CompareValues)).ThenBy(r => ReadInt(r, "id")).ToList();
         }
 
         static int CompareValues(object a, object b)
@@ -235,22 +235,22 @@ namespace GameServer
         // ---- data helpers ----
 
         internal static Row Vars { get { return Load("GlobalVariables", "0"); } }
-        internal static int Var(string name, int fallback = 0) { return I(Vars, name, fallback); }
+        internal static int Var(string name, int fallback = 0) { return ReadInt(Vars, name, fallback); }
         internal static List<Row> Rows(string table) { return Range(table, "byID", null); }
-        internal static Row Find(string table, int id) { return Rows(table).FirstOrDefault(r => I(r, "id") == id); }
+        internal static Row Find(string table, int id) { return Rows(table).FirstOrDefault(r => ReadInt(r, "id") == id); }
 
-        internal static int I(Row row, string field, int fallback = 0)
+        internal static int ReadInt(Row row, string field, int fallback = 0)
         {
             object v;
             return row != null && row.TryGetValue(field, out v) && v != null ? Convert.ToInt32(v, CultureInfo.InvariantCulture) : fallback;
         }
 
-        internal static double D(Row row, string field)
+        internal static double ReadDouble(Row row, string field)
         {
             return Convert.ToDouble(row[field], CultureInfo.InvariantCulture);
         }
 
-        internal static string S(Row row, string field)
+        internal static string ReadString(Row row, string field)
         {
             object v;
             return row != null && row.TryGetValue(field, out v) && v != null ? v.ToString() : "";
