@@ -52,7 +52,7 @@ namespace GameServer
             if (!closed) send(type, values);
         }
 
-        string P { get { return Json.Serialize(Account.ToJson()); } }
+        string PlayerJson { get { return Json.Serialize(Account.ToJson()); } }
         string Pieces { get { return Json.Serialize(Account.Pieces); } }
 
         public void Receive(string type, object[] v)
@@ -83,7 +83,7 @@ namespace GameServer
                     int faction = (int)v[0];
                     if (faction < 0 || faction > 2) { Send("PlayerFactionResult", Fail, None); break; }
                     if (a.Faction < 0) a.Setup(faction, -1, null); else a.Faction = faction;
-                    Send("PlayerFactionResult", Success, P);
+                    Send("PlayerFactionResult", Success, PlayerJson);
                     break;
                 case "FindPVPOpponents":
                     pvpPiece = (int)v[0];
@@ -113,7 +113,7 @@ namespace GameServer
                     a.Gems -= EnergyGemCost;
                     if ((bool)v[0]) a.QuestEnergy = Math.Max(a.QuestEnergy, a.MaxQuestEnergy);
                     if ((bool)v[1]) a.PvpEnergy = Math.Max(a.PvpEnergy, Var("maxPVPEnergy"));
-                    Send("PurchaseEnergyResult", Success, P);
+                    Send("PurchaseEnergyResult", Success, PlayerJson);
                     break;
                 case "IAPPurchase":
                     Row product = Server.Range("StoreProducts", "byProductID", new[] { v[0] }).FirstOrDefault();
@@ -121,14 +121,14 @@ namespace GameServer
                     if (ReadInt(product, "type") == 0) a.Coins += ReadInt(product, "value"); else a.Gems += ReadInt(product, "value");
                     a.Purchases++;
                     a.LifetimeSpend += (int)Math.Round(ReadDouble(product, "dollars") * 100);
-                    Send("IAPPurchaseResult", Success, P, (string)v[0]);
+                    Send("IAPPurchaseResult", Success, PlayerJson, (string)v[0]);
                     break;
                 case "EnhanceCard": Enhance((int)v[0], (int)v[1], (int)v[2], a); break;
                 case "EvolveCard": Evolve((int)v[0], (int)v[1], a); break;
                 case "OpenCardPack":
                     object opened = OpenPack((int)v[0], true, a);
                     if (opened is int) Send("OpenCardPackResult", Fail, (int)opened);
-                    else Send("OpenCardPackResult", Success, Json.Serialize(opened), P);
+                    else Send("OpenCardPackResult", Success, Json.Serialize(opened), PlayerJson);
                     break;
                 case "SellCards": Sell((string)v[0], a); break;
                 case "Feedback":
@@ -151,7 +151,7 @@ namespace GameServer
                     a.Gems -= cost;
                     creature.Sleep = null;
                     creature.Durability = creature.Level;
-                    Send("WakeCreatureResult", Success, creature.Id, P);
+                    Send("WakeCreatureResult", Success, creature.Id, PlayerJson);
                     break;
                 case "AdViewReward":
                     DateTime day = Now.AddHours(Var("dailyRewardTimeZoneOffset", -7)).Date;
@@ -159,7 +159,7 @@ namespace GameServer
                     if (a.AdViews >= Var("adViewDailyLimit", 20)) { Send("AdViewRewardResult", Fail, None); break; }
                     a.AdViews++;
                     a.Gems++;
-                    Send("AdViewRewardResult", Success, P);
+                    Send("AdViewRewardResult", Success, PlayerJson);
                     break;
                 case "AchievementGet":
                     int lesson = (int)v[0];
@@ -168,7 +168,7 @@ namespace GameServer
                     a.Lessons[lesson] = 1;
                     int gems = lesson < lessonGems.Count ? lessonGems[lesson] : 0;
                     a.Gems += gems;
-                    Send("AchievementGetResult", Success, P, lesson, 0, gems);
+                    Send("AchievementGetResult", Success, PlayerJson, lesson, 0, gems);
                     break;
                 case "ConnectFacebookAccount":
                     string fb = (string)v[0];
@@ -194,7 +194,7 @@ namespace GameServer
                 case "DebugResetAccount":
                     a.Clear();
                     battle = null;
-                    Send("DebugResetAccountResult", Success, P);
+                    Send("DebugResetAccountResult", Success, PlayerJson);
                     break;
                 case "DebugCreateTestAccounts":
                     // Three players with their faction's starting formation, each holding every creature piece but one.
@@ -240,11 +240,11 @@ namespace GameServer
             if (created) a.Setup((int)v[10], (int)v[11], (string)v[2]);
             Account = a;
             a.LastLogin = Now;
-            if (created) Send("CreateAccountSuccess", P, a.Key);
-            else if (a.EventResults.Count == 0) Send("LoginSuccess", P, Pieces, "", "", a.Key);
+            if (created) Send("CreateAccountSuccess", PlayerJson, a.Key);
+            else if (a.EventResults.Count == 0) Send("LoginSuccess", PlayerJson, Pieces, "", "", a.Key);
             else
             {
-                Send("LoginSuccess", P, Pieces, "", "", a.Key, Json.Serialize(a.EventResults));
+                Send("LoginSuccess", PlayerJson, Pieces, "", "", a.Key, Json.Serialize(a.EventResults));
                 a.EventResults.Clear();
             }
             foreach (object[] key in a.StolenKeys) Send("KeyStolen", key);
@@ -262,7 +262,7 @@ namespace GameServer
 
         void CompleteCreatures()
         {
-            foreach (int id in Account.CompleteCreatures()) Push(Account, "CreatureCompletedResult", id, P, Pieces);
+            foreach (int id in Account.CompleteCreatures()) Push(Account, "CreatureCompletedResult", id, PlayerJson, Pieces);
         }
 
         static int PvpCost(int battleType) { return battleType == 1 ? Var("pvpBattleEnergyCost", 3) : Var("pvpEventBattleEnergyCost", 2); }
@@ -319,7 +319,7 @@ namespace GameServer
             List<Row> steps = EndBattle(a);
             string match = NewKey("match");
             SavedMatches[match] = Json.Serialize(steps);
-            var values = new List<object> { Success, Json.Serialize(steps), P, "", false };
+            var values = new List<object> { Success, Json.Serialize(steps), PlayerJson, "", false };
             if (points != null) values.AddRange(points.Cast<object>());
             Send("BattleResult", values.ToArray());
             Send("PVPMatchSaveResult", match);
@@ -381,7 +381,7 @@ namespace GameServer
                 }
                 steps = EndBattle(a);
             }
-            Send("BattleResult", Success, Json.Serialize(steps), P, "", pieces);
+            Send("BattleResult", Success, Json.Serialize(steps), PlayerJson, "", pieces);
             if (pieces) CompleteCreatures();
         }
 
@@ -443,7 +443,7 @@ namespace GameServer
             {
                 a.Coins -= cost;
                 c.Level = level;
-                Send("EnhanceCardResult", Success, P);
+                Send("EnhanceCardResult", Success, PlayerJson);
             }
         }
 
@@ -466,7 +466,7 @@ namespace GameServer
             c1.DefenseBonus = defense;
             c2.Id = -1;
             a.ClearSlots(0, index2);
-            Send("EvolveCardResult", Success, "", "", P);
+            Send("EvolveCardResult", Success, "", "", PlayerJson);
         }
 
         // A pack's cards, or a ServerErrorCode. Paid: by a ticket of the pack's type when one is held, else its cost in
@@ -525,7 +525,7 @@ namespace GameServer
                 if (c.Id < 0 || c.Quantity == 0) a.ClearSlots(type, index);
             }
             a.Coins += Math.Max(0, total);
-            Send("SellCardsResult", Success, P);
+            Send("SellCardsResult", Success, PlayerJson);
         }
 
         // The day's reward (due as GameManager.CompleteLoginGameSetup decides), then its pack's cards.
@@ -549,7 +549,7 @@ namespace GameServer
             else if (type == 6) a.Gems += amount;
             else if (type == 9 && id >= 0 && id < a.Tickets.Length) a.Tickets[id] += amount;
             Send("OpenDailyRewardResult", Success);
-            if (type == 8) Send("OpenCardPackResult", Success, Json.Serialize(cards), P);
+            if (type == 8) Send("OpenCardPackResult", Success, Json.Serialize(cards), PlayerJson);
         }
     }
 }
