@@ -493,9 +493,10 @@ using I2.Loc;
             }
 
             deckSortType = newSortType;
-            // The deck is cleared here and nothing in this method rebuilds it, so the deck grid is
-            // empty after sorting.
+            // The lesson's deck is rebuilt from its own cards in the new order.
+            Card[] cards = deckCards.Select(d => d.myCard).ToArray();
             ClearDeck();
+            PopulateDeck(SingletonPersistent<GameManager>.Instance.SortCardArray(cards, deckSortType, SortOrder.Descending), true, deckCardItemPrefab);
 
             ShowSortPanel(false);
         }

@@ -247,6 +247,11 @@ public class DeckTests
             TapSlot(play, 15 + 7, "OnGuidedDeckBuilderClicked");
             Assert.Equal(0, Guide.formationSlots[7].myDeckCard.cardID);
             Assert.Contains("FormationCardSelected", PlayMakerFSM.SentEvents);
+            // A sort rebuilds the lesson's deck in its order, the placed card still spent.
+            play.Tap("GuidedDeckBuilderUIManager.SortDeckBy DeckCost");
+            Assert.Equal(new[] { 0, 11, 29, 38, 42, 62, 96, 97 }, Guide.deckCards.Select(d => d.myCard.cardID).OrderBy(id => id));
+            Assert.Equal(Guide.deckCards.Select(d => d.myCard.deckCost).OrderByDescending(cost => cost), Guide.deckCards.Select(d => d.myCard.deckCost));
+            Assert.False(Guide.deckCards.Single(d => d.myCard.cardID == 0).IsPlaceable);
 
             int gems = play.Account.Gems;
             play.Tap("GuidedDeckBuilderUIManager.FinishedGuide");
