@@ -164,8 +164,9 @@ public class RewardScreenUIManager : Singleton<RewardScreenUIManager> {
 
 			StartCoroutine (ProcessSpecialRewardAnimation ());
 		}
+		// In the tutorial scene neither piece 0, which coin and gem entries carry, nor -1 is a key.
 		else if ((rewards.creaturePieceID != -1 && SingletonPersistent<GameManager>.Instance.IsMainGameplayScene) || 
-			(rewards.creaturePieceID != 0 && SingletonPersistent<GameManager>.Instance.IsTutorialScene)) {
+			(rewards.creaturePieceID > 0 && SingletonPersistent<GameManager>.Instance.IsTutorialScene)) {
             bgSmokeManager.StartSmokeRotate();
 			rewardWonImage.gameObject.SetActive (false);
 			creatureKeyImage.gameObject.SetActive (true);
@@ -184,6 +185,12 @@ public class RewardScreenUIManager : Singleton<RewardScreenUIManager> {
 			// stackCardID indexes stackCardSprites directly, so it must be within that array.
 			newCardImage.sprite = SingletonPersistent<GameManager>.Instance.stackCardSprites[rewards.stackCardID];
 			StartCoroutine (ProcessSoulCardAnimation());
+		}
+		else
+		{
+			// Nothing to show here: the reward still ends a frame later, after any other reward of
+			// the same batch has taken the callback, so it fires once.
+			StartCoroutine (ProcessCandyRewardAnimation (rewards.coins));
 		}
 	}
 
